@@ -1,0 +1,41 @@
+using UnityEngine;
+
+public class ApplyBleedOnDamage : MonoBehaviour
+{
+    public float Damage = 10f;
+    public float Duration = 5f;
+    public float Interval = 1f / 4f;
+
+    private IDamageSource damageSource;
+
+    private void OnEnable() {
+        damageSource = GetComponent<IDamageSource>();
+        // Subscribes in OnEnable and never unsubscribes, so a component that is enabled more than
+        // once adds the handler again.
+        damageSource.DidDamage += OnDidDamage;
+    }
+
+    public void OnDidDamage(DamageInfo damageInfo) {
+        // Skips dead targets and damage that comes from a bleed itself, so bleed ticks do not
+        // reapply bleed.
+        if (!damageInfo.HitBox.Health.IsAlive || damageInfo.Source is BleedStatusEffect) {
+            return;
+        }
+
+        Entity entity = damageInfo.HitBox.Health.Entity;
+
+        // Only one bleed per entity; an existing bleed is neither refreshed nor stacked.
+        BleedStatusEffect chill = entity.StatusEffects.Find(se => se is BleedStatusEffect) as BleedStatusEffect;
+        if (chill != null) {
+            return;
+        }
+
+        BleedStatusEffect chilled = new BleedStatusEffect {
+            DamageParent = damageSource,
+            Damage = Damage,
+            Duration = Duration,
+            Interval = Interval
+        };
+        chilled.Apply(entity);
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Pool for Corpse instances; all behaviour comes from ObjectPool.
+/// </summary>
+public class CorpsePool : ObjectPool<Corpse>
+{
+}

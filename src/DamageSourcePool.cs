@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Pool for DamageSource instances, with no extra behaviour.
+/// </summary>
+public class DamageSourcePool : ObjectPool<DamageSource>
+{
+}

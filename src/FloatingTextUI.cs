@@ -1,0 +1,35 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class FloatingTextUI : MonoBehaviour, IPoolObject<FloatingTextUI>
+{
+    public ObjectPool<FloatingTextUI> Pool { get; set; }
+    
+    public TextMeshPro Text;
+    public SpriteRenderer Icon;
+    public Animator Animator;
+    public void Initialize(string text, Sprite icon, Color? color)
+    {
+        Text.text = text;
+        Icon.sprite = icon;
+        // Without a color the previous color stays, which on a pooled object may come from an
+        // earlier use.
+        if (color.HasValue) Text.color = color.Value;
+        // Restarts from time zero so a reused object does not resume mid-animation.
+        Animator.Play("Floating Text", 0, 0);
+    }
+    public void Initialize()
+    {
+        
+    }
+
+    public void Spawn() { }
+
+    public void Despawn() { }
+    
+    public void AnimDestroy()
+    {
+        Pool.Despawn(this);
+    }
+}

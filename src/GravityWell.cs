@@ -1,0 +1,41 @@
+using UnityEngine;
+public class GravityWell : DamageSource
+{
+    public float Strength = 10;
+    public float Radius = 5;
+
+    public AnimationCurve RadialStrength;
+    
+    public LayerMask LayerMask;
+    
+    Collider[] colliders = new Collider[256];
+
+    void FixedUpdate()
+    {
+        // The query uses the unscaled Radius while the falloff below uses the scaled one, so hits
+        // and falloff only agree at a uniform x scale of 1. At most 256 colliders are seen per
+        // step.
+        int count = Physics.OverlapSphereNonAlloc(transform.position, Radius, colliders, LayerMask, QueryTriggerInteraction.Ignore);
+        Vector3 position = transform.position;
+        float radius = Radius * transform.lossyScale.x;
+
+        for (int i = 0; i < count; i++)
+        {
+            Collider collider = colliders[i];
+            if (!collider.attachedRigidbody)
+            {
+                continue;
+            }
+
+            Vector3 v = (position - collider.ClosestPoint(position));
+            // Normalized distance from the surface, 0 at the centre to 1 at the scaled edge. With
+            // radius 5 and a surface 2.5 away, the curve is sampled at 0.5.
+            float x = Mathf.Clamp01(v.magnitude / radius);
+
+            // The force points toward the well; a collider whose closest point is the centre gets
+            // a zero direction.
+            Vector3 force = v.normalized * RadialStrength.Evaluate(x) * Strength;
+            collider.attachedRigidbody.AddForce(force, ForceMode.Force);
+        }
+    }
+}

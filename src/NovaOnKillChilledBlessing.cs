@@ -1,0 +1,80 @@
+using System.Collections.Generic;
+using System.Linq;
+using Extensions;
+using UnityEngine;
+
+public class NovaOnKillChilledBlessing : Blessing
+{
+    public float Force = 5f;
+
+    public float Damage = 20f;
+
+    public LevelStat<int> ProjectileCount;
+
+    public ProjectilePool ProjectilePool;
+
+    public override int Level
+    {
+        get
+        {
+            return ProjectileCount.Level;
+        }
+        protected set
+        {
+            ProjectileCount.Level = value;
+        }
+    }
+
+    public override int MaxLevel => ProjectileCount.MaxLevel;
+
+    public override void Apply(Player player, bool first)
+    {
+        base.Apply(player, first);
+        player.DidDamage += OnPlayerDidDamage;
+    }
+
+    public override void Remove(Player player)
+    {
+        base.Remove(player);
+        player.DidDamage -= OnPlayerDidDamage;
+    }
+
+    /// <summary>
+    /// Spawns a ring of projectiles only when the hit killed an entity that was chilled.
+    /// </summary>
+    private void OnPlayerDidDamage(DamageInfo damageInfo)
+    {
+        if (damageInfo.HitBox.Health.IsAlive)
+        {
+            return;
+        }
+
+        Entity entity = damageInfo.HitBox.Health.Entity;
+        if (entity == null)
+        {
+            return;
+        }
+
+        if (!entity.StatusEffects.Any(se => se is ChilledStatusEffect))
+            return;
+
+        // A random start angle keeps successive rings from lining up.
+        float offset = UnityEngine.Random.Range(0f, 360f);
+        for (int i = 0; i < ProjectileCount.Value; i++)
+        {
+            // Projectiles are spread evenly: with 4 they are 90 degrees apart from the offset.
+            float angle = ((float)i / (float)ProjectileCount.Value * 360f) + offset;
+            Vector3 vector = Quaternion.Euler(0f, angle, 0f) * Vector3.forward;
+            Vector3 position = entity.transform.position + vector + Vector3.up;
+            // The projectiles are credited to the damage source of the killing hit.
+            ProjectilePool.Spawn(position, Quaternion.LookRotation(vector), null, true).Initialize(damageInfo.Source.GetComponent<DamageSource>(), Force, 1f);
+        }
+    }
+
+    public override List<StatInfo> GetSpellStatInfos()
+    {
+        List<StatInfo> list = new List<StatInfo>();
+        list.Add(SpellStats.GetStatInfo("statinfo_chill_affinity", ProjectileCount));
+        return list;
+    }
+}

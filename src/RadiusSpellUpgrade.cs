@@ -1,0 +1,7 @@
+public class RadiusSpellUpgrade : StatLevelSpellUpgrade<float>
+{
+    public override LevelStat<float> GetStat()
+    {
+        return Stats.Radius;
+    }
+}

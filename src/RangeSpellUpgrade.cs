@@ -1,0 +1,7 @@
+public class RangeSpellUpgrade : StatLevelSpellUpgrade<float>
+{
+    public override LevelStat<float> GetStat()
+    {
+        return Stats.Range;
+    }
+}

@@ -1,0 +1,7 @@
+public class RechargeTimeSpellUpgrade : StatLevelSpellUpgrade<float>
+{
+    public override LevelStat<float> GetStat()
+    {
+        return Stats.RechargeTime;
+    }
+}

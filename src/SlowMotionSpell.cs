@@ -1,0 +1,77 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Time-slowing boost that refreshes and speeds up every other equipped spell for the Duration
+/// stat.
+/// </summary>
+public class SlowMotionSpell : SimpleSpell, ISpellInfoStat
+{
+    public LevelStat<float> TimeScale;
+    public LevelStat<float> Haste;
+
+    public SoundEffect CastSoundEffect;
+
+    public override IEnumerator Cast(int chargeIndex)
+    {
+        // One modifier instance is shared by all the stats it is added to, so that the same
+        // instance can be removed from each at the end.
+        MultiplyFloatModifier hasteModifier = new MultiplyFloatModifier() { Value = Haste.Value };
+        MultiplyFloatModifier timeScaleModifier = new MultiplyFloatModifier() { Value = TimeScale.Value };
+        CastSoundEffect.Play(Player.transform.position);
+        foreach (ComposedSpell composed in Spells.Spells)
+        {
+            // Skips this spell itself and any empty slot.
+            if (composed == ComposedSpell || composed == null)
+            {
+                continue;
+            }
+
+            Debug.Log($"ACTI: {composed} {Haste.Value}", composed);
+            // Resets cooldowns and refills charges at the start, then adds the haste multiplier to
+            // cooldown, fire rate and recharge time.
+            composed.Spell.ResetCooldown();
+            composed.Spell.Stats.Cooldown.AddModifier(hasteModifier);
+            composed.Spell.Stats.FireRate.AddModifier(hasteModifier);
+            composed.Spell.RestoreCharges(composed.Spell.Stats.Charges.Value);
+            composed.Spell.Stats.RechargeTime.AddModifier(hasteModifier);
+        }
+
+        Singleton<GameManager>.Instance.TimeScale.AddModifier(timeScaleModifier);
+        EndCast();
+
+        // Unscaled time is used, so the effect lasts its real-time Duration even while its own
+        // time scale is applied.
+        float start = Time.unscaledTime;
+        // Stops early if the player dies, so the modifiers are still removed.
+        while (Player.Health.IsAlive && Time.unscaledTime - start < Stats.Duration.Value)
+        {
+            yield return null;
+        }
+
+        // The spell list is walked again, so a spell equipped during the effect never got the
+        // modifier and one removed during it keeps it.
+        foreach (ComposedSpell composed in Spells.Spells)
+        {
+            if (composed == ComposedSpell || composed == null)
+            {
+                continue;
+            }
+
+            composed.Spell.Stats.Cooldown.RemoveModifier(hasteModifier);
+            composed.Spell.Stats.FireRate.RemoveModifier(hasteModifier);
+            composed.Spell.Stats.RechargeTime.RemoveModifier(hasteModifier);
+        }
+
+        Singleton<GameManager>.Instance.TimeScale.RemoveModifier(timeScaleModifier);
+    }
+
+    public List<StatInfo> GetSpellStatInfos()
+    {
+        List<StatInfo> statInfos = new List<StatInfo>();
+        statInfos.Add(SpellStats.GetStatInfo("statinfo_haste_multiplier", Haste));
+        statInfos.Add(SpellStats.GetStatInfo("statinfo_time_scale", TimeScale));
+        return statInfos;
+    }
+}
