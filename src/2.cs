@@ -67,15 +67,6 @@ public interface ICloneable<T> {
   T Clone();
 }
 
-public interface ICustomVFXBindable {
-  bool Enabled { get; set; }
-  UnityEngine.Vector3 Position { get; set; }
-  UnityEngine.Vector3 Velocity { get; set; }
-  UnityEngine.Vector3 Direction { get; set; }
-  UnityEngine.Color VFXColor { get; set; }
-  float VFXRadius { get; set; }
-}
-
 public interface IDamageSource {
   int ChargeIndex { get; set; }
   IDamageSource DamageParent { get; }
@@ -163,5 +154,3 @@ public interface ISpellInfoStat {
 public interface IStatModifier<T> {
   T ModifyStat(T stat);
 }
-
-public enum InputMode { KeyboardAndMouse, Controller }

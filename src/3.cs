@@ -49,18 +49,6 @@ public enum OnCanInteractResult {
   NoMissingDependency
 }
 
-public enum PathTileType {
-  Pit,
-  Wall,
-  Ground,
-  Pool,
-  Entrance,
-  Exit,
-  Blocker,
-  EWBridge,
-  NSBridge
-}
-
 public enum RandomRewardType {
   None,
   Blessing,

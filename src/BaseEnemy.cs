@@ -157,7 +157,7 @@ public class BaseEnemy : Entity, IPoolObject<BaseEnemy>
         yield return null;
     }
 
-    public void TurnTowards(Vector3 position, float smooth, bool rotate = false)
+    public void TurnTowards(Vector3 position, float smooth = 5f, bool rotate = false)
     {
         var delta = position - transform.position;
         // Flattened so height differences do not tilt the enemy or affect the sprite flip.

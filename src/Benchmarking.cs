@@ -52,7 +52,7 @@ public class Benchmarking : DamageSource {
 		UIRoot.SetActive(false);
 
 		Generator.Clear();
-		Generator.Generate();
+		Generator.Regenerate();
 
 		Singleton<CameraFade>.Instance.SetFadedIn();
 		Singleton<CameraFollow>.Instance.Teleport(transform.position);
@@ -140,7 +140,7 @@ public class Benchmarking : DamageSource {
 		for (var i = 0; i < testEnemies; i++) {
 			var spawnIndex = i % spawns.Count;
 			var enemy = Singleton<EnemyManager>.Instance.SpawnEnemy(EnemyPrefab, spawns[spawnIndex].transform.position, transform
-				, spawn: true
+				, active: true
 			);
 			enemy.Target = transform;
 			enemies.Add(enemy);

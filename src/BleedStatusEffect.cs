@@ -11,7 +11,7 @@ public class BleedStatusEffect : StatusEffect
 
     private HitBox hitBox;
     private float lastDamage;
-    public override Sprite Icon => Singleton<IconLibrary>.Instance.BleedStatusEffect;
+    public override Sprite Icon => Singleton<IconManager>.Instance.BleedStatusEffect;
 
     public static List<BleedStatusEffect> AllBleedStatusEffects = new List<BleedStatusEffect>();
     public override void Apply(Entity entity)

@@ -7,7 +7,7 @@ public class ChilledStatusEffect : StatusEffect
 {
     public static List<ChilledStatusEffect> AllChilledStatusEffects = new List<ChilledStatusEffect>();
     public float Damp = 5f;
-    public override Sprite Icon => Singleton<IconLibrary>.Instance.ChilledStatusEffect;
+    public override Sprite Icon => Singleton<IconManager>.Instance.ChilledStatusEffect;
 
     private Rigidbody rigidbody;
     public override void Apply(Entity entity)

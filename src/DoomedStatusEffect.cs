@@ -6,7 +6,7 @@ using UnityEngine;
 public class DoomedStatusEffect : StatusEffect
 {
     public float Damage = 100f;
-    public override Sprite Icon => Singleton<IconLibrary>.Instance.DoomedStatusEffect;
+    public override Sprite Icon => Singleton<IconManager>.Instance.DoomedStatusEffect;
 
     public static List<DoomedStatusEffect> AllDoomedStatusEffects = new List<DoomedStatusEffect>();
     public override void Apply(Entity entity)

@@ -146,7 +146,7 @@ public class EffectsManager : Singleton<EffectsManager>
         SendCustomVFXBindableEvent(ProjectileTrails, "Muzzle Flash", bindable);
     }
 
-    public void MuzzleFlash(Vector3 position, Vector3 velocity, Vector3 direction, Color color, float radius)
+    public void MuzzleFlash(Vector3 position, Vector3 velocity, Vector3 direction, Color color, float radius = 1f)
     {
         SendFullEvent(ProjectileTrails, "Muzzle Flash", position, velocity, direction, color, radius);
     }
@@ -156,7 +156,7 @@ public class EffectsManager : Singleton<EffectsManager>
         SendCustomVFXBindableEvent(ProjectileHits, "Hit", bindable);
     }
 
-    public void ProjectileHit(Vector3 position, Vector3 velocity, Vector3 direction, Color color, float radius)
+    public void ProjectileHit(Vector3 position, Vector3 velocity, Vector3 direction, Color color, float radius = 1f)
     {
         // Queued instead of sent immediately; Update drains this list.
         projectileHitInfo.Add((position, velocity, direction, color, radius, Time.time));

@@ -9,7 +9,7 @@ public class FloatingTextUI : MonoBehaviour, IPoolObject<FloatingTextUI>
     public TextMeshPro Text;
     public SpriteRenderer Icon;
     public Animator Animator;
-    public void Initialize(string text, Sprite icon, Color? color)
+    public void Initialize(string text, Sprite icon = null, Color? color = null)
     {
         Text.text = text;
         Icon.sprite = icon;

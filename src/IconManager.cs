@@ -16,6 +16,11 @@ public class IconManager : Singleton<IconManager>
 
 	public Sprite[] UpgradeTierBorders;
 
+	[Header("Status Effects")]
+	public Sprite BleedStatusEffect;
+	public Sprite ChilledStatusEffect;
+	public Sprite DoomedStatusEffect;
+
 	public Sprite GetIcon(ShopLevelType type)
 	{
 		// Null when no entry has this type.

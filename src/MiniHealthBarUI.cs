@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using TMPro;
 using System.Linq;
+using TELDAVIK.Data;
 
 /// <summary>
 /// World-space health bar shown only while the target is damaged and alive, adding up hits into one

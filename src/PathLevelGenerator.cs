@@ -4,8 +4,8 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// Bridge_Hor and Bridge_Ver are pinned to 7 and 8, so value 6 is skipped; serialized or stored
-/// values rely on these numbers staying put.
+/// Bridge_Hor and Bridge_Ver are pinned to 7 and 8; Blocker takes the slot 6 between them.
+/// Serialized or stored values rely on these numbers staying put.
 /// </summary>
 public enum PathTileType
 {
@@ -15,6 +15,7 @@ public enum PathTileType
 	Entrance,
 	Exit,
 	Pool,
+	Blocker = 6,
 	Bridge_Hor = 7,
 	Bridge_Ver = 8,
 }
@@ -41,7 +42,7 @@ public class PathTile
 	/// <summary>
 	/// Only the four unit directions match; any other vector leaves every flag unchanged.
 	/// </summary>
-	public void SetConnection(Vector2Int dir, bool c)
+	public void SetConnection(Vector2Int dir, bool c = true)
 	{
 		if (dir == Vector2Int.up) ConnectedUp = c;
 		if (dir == Vector2Int.down) ConnectedDown = c;

@@ -50,7 +50,7 @@ public class RailDamage : DamageSource
         StartEffectSphere.localScale = new Vector3(width, width, width + age * 3);
     }
 
-    public void Initialize(IDamageSource parent, int chargeIndex, int pierce, int bounces, float maxLength, float radius)
+    public void Initialize(IDamageSource parent, int chargeIndex, int pierce, int bounces, float maxLength, float radius = 1f)
     {
         ChargeIndex = chargeIndex;
         DamageParent = parent;

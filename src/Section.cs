@@ -77,7 +77,7 @@ public class Section : MonoBehaviour
 		for (int i = 0; i < snapshot.Length; i++)
 		{
 			ShopItem addablePlayerItem = snapshot[i];
-			if (addablePlayerItem.Type == ShopItemType.PrimarySpell || addablePlayerItem.Type == ShopItemType.Blessing)
+			if ((addablePlayerItem.Type == ShopItemType.Spell && addablePlayerItem.GetComponent<Spell>().Type == SpellType.Primary) || addablePlayerItem.Type == ShopItemType.Blessing)
 			{
 				if (addablePlayerItem.CanPurchase(RunManager.Instance.Player.Interact, true).IsYes())
 				{
@@ -131,7 +131,7 @@ public class Section : MonoBehaviour
 		random = new XRandom(seed);
 		// A seeded shuffle: each item is ordered by a random float from the section's generator,
 		// so the same seed gives the same order.
-		rewards = ShopItemManager.Instance.Items.Where(si => si.Type is ShopItemType.PrimarySpell or ShopItemType.Blessing).OrderBy(si => random.Float()).ToList();
+		rewards = ShopItemManager.Instance.Items.Where(si => (si.Type == ShopItemType.Spell && si.GetComponent<Spell>().Type == SpellType.Primary) || si.Type == ShopItemType.Blessing).OrderBy(si => random.Float()).ToList();
 
 		LevelOption nextLevel = new LevelOption
 		{

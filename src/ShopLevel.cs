@@ -137,7 +137,7 @@ public class ShopLevel : Level
 	/// Reuses the existing interactibles in place. The new list must not hold more items than
 	/// shopItemInteractibles does.
 	/// </summary>
-	private void DoReroll()
+	public void DoReroll()
 	{
 		List<ShopItem> rewards = GetRandomItems();
 		for (int i = 0; i < rewards.Count; i++)

@@ -1,0 +1,16 @@
+// Stand-in for the engine's AudioMixer: it keeps each exposed parameter's value by name and gives it back. Nothing
+// is mixed.
+using System.Collections.Generic;
+
+namespace UnityEngine.Audio {
+    public class AudioMixer : Object {
+        readonly Dictionary<string, float> values = new Dictionary<string, float>();
+
+        public bool SetFloat(string name, float value) {
+            values[name] = value;
+            return true;
+        }
+
+        public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
+    }
+}
