@@ -44,6 +44,13 @@ public class GameScene
         scene.Settings.RimLightSRF = Asset<Blit>("RimLight");
         scene.Settings.ColorGradeSRF = Asset<Blit>("ColorGrade");
         scene.Settings.MainLight = new GameObject("Main Light").AddComponent<Light>();
+        Settings defaults = scene.Settings;
+        defaults.MasterVolume.Value = defaults.MusicVolume.Value = defaults.SoundEffectsVolume.Value = defaults.ScreenShake.Value = 1f;
+        defaults.Resolution.Value = Screen.currentResolution;
+        defaults.WindowMode.Value = WindowMode.FullScreen;
+        foreach (Modifiable<bool> quality in new[] { defaults.QualitySSAO, defaults.QualityRimLight, defaults.QualityShadows, defaults.QualityColorGrade, defaults.QualitySquash,
+            defaults.QualityTrails, defaults.QualityProjectileSquash, defaults.QualityFlash, defaults.QualityDamageNumbers, defaults.ShowIntro, defaults.AutomaticallySubmitScore, defaults.LeaderboardTop })
+            quality.Value = true;
         settings.SetActive(true);
 
         GameObject fade = Object("CameraFade");

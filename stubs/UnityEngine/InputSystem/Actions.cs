@@ -17,7 +17,7 @@ namespace UnityEngine.InputSystem
 
     public struct InputBinding
     {
-        internal string id, path, overridePath, action;
+        internal string id, path, overridePath;
         internal bool isComposite, isPartOfComposite;
 
         public string name { get; internal set; }
@@ -206,7 +206,7 @@ namespace UnityEngine.InputSystem
                     var action = map.FindAction(Text(b, "action"), true);
                     action.m_Bindings = action.m_Bindings.Append(new InputBinding
                     {
-                        name = Text(b, "name"), id = Text(b, "id"), path = Text(b, "path"), groups = Text(b, "groups"), action = action.name,
+                        name = Text(b, "name"), id = Text(b, "id"), path = Text(b, "path"), groups = Text(b, "groups"),
                         isComposite = Flag(b, "isComposite"), isPartOfComposite = Flag(b, "isPartOfComposite")
                     }).ToArray();
                 }

@@ -7,18 +7,13 @@ namespace UnityEngine.InputSystem.Controls
 
     public class ButtonControl : AxisControl
     {
-        public bool isPressed => value.x >= PressPoint;
         public bool wasPressedThisFrame => pressedThisFrame;
-        public bool wasReleasedThisFrame => releasedThisFrame;
 
         public void HostPress() => HostSet(new Vector2(1f, 0f));
         public void HostRelease() => HostSet(Vector2.zero);
     }
 
-    public class KeyControl : ButtonControl
-    {
-        public Key keyCode { get; internal set; }
-    }
+    public class KeyControl : ButtonControl { }
 
     /// <summary>Pressed while any key is; set by the keyboard, not by the host.</summary>
     public class AnyKeyControl : ButtonControl { }

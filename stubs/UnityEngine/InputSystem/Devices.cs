@@ -20,8 +20,8 @@ namespace UnityEngine.InputSystem
         internal string subPath;
         internal string[] usages = new string[0];
         internal Vector2 live, value;
-        internal bool pressedThisFrame, releasedThisFrame;
-        bool pendingPress, pendingRelease;
+        internal bool pressedThisFrame;
+        bool pendingPress;
 
         public string name { get; internal set; }
         public string displayName { get; internal set; }
@@ -34,9 +34,7 @@ namespace UnityEngine.InputSystem
         public void HostSet(Vector2 v)
         {
             if (v.x == live.x && v.y == live.y) return;
-            bool was = live.magnitude >= PressPoint, now = v.magnitude >= PressPoint;
-            pendingPress |= !was && now;
-            pendingRelease |= was && !now;
+            pendingPress |= live.magnitude < PressPoint && v.magnitude >= PressPoint;
             live = v;
             owner?.Changed();
         }
@@ -45,8 +43,7 @@ namespace UnityEngine.InputSystem
         {
             value = live;
             pressedThisFrame = pendingPress;
-            releasedThisFrame = pendingRelease;
-            pendingPress = pendingRelease = false;
+            pendingPress = false;
         }
     }
 
@@ -100,9 +97,7 @@ namespace UnityEngine.InputSystem
             {
                 if (k == Key.None) continue;
                 string n = k.ToString().Replace("Digit", "");
-                var c = Add<KeyControl>(char.ToLowerInvariant(n[0]) + n.Substring(1), "Key", k == Key.Escape ? new[] { "Back", "Cancel" } : new string[0]);
-                c.keyCode = k;
-                keys[k] = c;
+                keys[k] = Add<KeyControl>(char.ToLowerInvariant(n[0]) + n.Substring(1), "Key", k == Key.Escape ? new[] { "Back", "Cancel" } : new string[0]);
             }
         }
 
