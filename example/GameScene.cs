@@ -5,12 +5,13 @@ using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 
-public class GameScene
+public partial class GameScene
 {
     public PlatformManager PlatformManager;
     public Settings Settings;
     public GameManager GameManager;
     public CameraFade CameraFade;
+    public CameraFollow CameraFollow;
     public DifficultySetting[] Difficulties;
 
     /// <summary>Starts an object inactive so its fields can be set before Awake and OnEnable, as a scene load does.</summary>
@@ -20,6 +21,33 @@ public class GameScene
         go.SetActive(false);
         if (parent != null) go.transform.SetParent(parent, false);
         return go;
+    }
+
+    /// <summary>A placeholder object with a component, for fields a scene would fill with art or sound.</summary>
+    public static T Part<T>(string name, Transform parent = null) where T : Component
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    /// <summary>The camera rig: it follows Source toward Target inside the level's Bounds.</summary>
+    void BuildCamera()
+    {
+        GameObject rig = Object("Camera Rig");
+        CameraFollow = rig.AddComponent<CameraFollow>();
+        CameraFollow.Rotation = new GameObject("Rotation").transform;
+        CameraFollow.Rotation.SetParent(rig.transform, false);
+        CameraFollow.Distance = new GameObject("Distance").transform;
+        CameraFollow.Distance.SetParent(CameraFollow.Rotation, false);
+        CameraFollow.Camera = Part<Camera>("Main Camera", CameraFollow.Distance);
+        CameraFollow.Camera.tag = "MainCamera";
+        BoxCollider bounds = Part<BoxCollider>("Camera Bounds");
+        bounds.isTrigger = true;
+        bounds.size = new Vector3(20f, 1f, 20f);
+        CameraFollow.Bounds = bounds;
+        CameraFollow.Source = CameraFollow.Target = new GameObject("Camera Focus").transform;
+        rig.SetActive(true);
     }
 
     public static T Asset<T>(string name) where T : ScriptableObject
@@ -71,6 +99,8 @@ public class GameScene
         scene.GameManager.Difficulties = scene.Difficulties;
         game.SetActive(true);
 
+        scene.BuildCamera();
+        // Each part of the game adds its objects here, in the order the scene enables them.
         return scene;
     }
 }
