@@ -101,6 +101,9 @@ public partial class GameScene
 
         scene.BuildCamera();
         // Each part of the game adds its objects here, in the order the scene enables them.
+        scene.BuildPlayer();
+        scene.BuildAudio();
+        scene.BuildLevels();
         return scene;
     }
 }

@@ -18,6 +18,9 @@ public static class Program
         scene.Settings.MusicVolume.Value = scene.Settings.MusicVolume.Value == 0.5f ? 0.8f : 0.5f;
         Host.Run(2f);
 
+        AudioStart.Run(scene, seed);
+        PlayerStart.Run(scene, seed);
+        LevelsStart.Run(scene, seed);
         Host.Quit();
         Console.WriteLine($"Quit after {Time.frameCount} frames");
         return Host.Exceptions.Count == 0 ? 0 : 1;

@@ -26,6 +26,10 @@ public class PathLevelSpawnPointPlacer : PathLevelGeneratorStep {
     // Spawn points from an earlier run are dropped from the list here; their objects are destroyed
     // in Clear.
     generator.SpawnPoints.Clear();
+    if (Spacing <= 0f) {
+      Debug.LogWarning($"{name}: Spacing must be above zero, no spawn points placed");
+      return;
+    }
 
     for (int y = 0; y < height; y++) {
       for (int x = 0; x < width; x++) {
@@ -33,8 +37,7 @@ public class PathLevelSpawnPointPlacer : PathLevelGeneratorStep {
 
         // Spawn point placer
         if (tile != null && tile.Type == PathTileType.Ground) {
-          // Samples start 1 unit in from each edge and step by Spacing; a Spacing of zero or less
-          // never ends the loop.
+          // Samples start 1 unit in from each edge and step by Spacing.
           for (float f = 1f; f < ss - 1f; f += Spacing) {
             for (float g = 1f; g < cs - 1f; g += Spacing) {
               // Offsets g/cs and f/ss are fractions of one tile, shifted by -0.5 so they run

@@ -20,11 +20,11 @@ public class PathLevelTileMatcherStep : PathLevelGeneratorStep {
     for (int y = 0; y < tiles.GetLength(1); y++) {
       for (int x = 0; x < tiles.GetLength(0); x++) {
         PathTile tile = tiles[x, y];
+        if (tile == null) continue;
 
         // Matchers are tried in library order and the first that fits wins, so order sets
         // priority.
         foreach (PathLevelTileMatcher matcher in matchers) {
-          // Tiles are read without a null check, so every cell of the grid must hold a tile here.
           if (matcher.CanPlace(generator, tile.Position, random)) {
             Vector3 position = matrix * new Vector3(x, tile.Height, y);
 

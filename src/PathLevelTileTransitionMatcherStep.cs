@@ -30,19 +30,8 @@ public class PathLevelTileTransitionMatcherStep : PathLevelGeneratorStep {
     Matrix4x4 matrix = generator.GetMatrix();
     Quaternion rotation = Quaternion.Euler(0f, generator.Angle, 0f);
 
-    // NOTE: This should only contain tiles placed in the current generation.
+    // Only copies placed in this generation count; the last run's copies are still being destroyed.
     Dictionary<string, List<PathLevelTileTransitionMatcher>> placedByTags = new Dictionary<string, List<PathLevelTileTransitionMatcher>>();
-
-
-    // Every transition matcher in the scene is counted, library templates and copies left from
-    // earlier runs included, so tag limits and distances also see them.
-    foreach (PathLevelTileTransitionMatcher matcher in FindObjectsOfType<PathLevelTileTransitionMatcher>()) {
-      if (!placedByTags.ContainsKey(matcher.Tag)) {
-        placedByTags[matcher.Tag] = new List<PathLevelTileTransitionMatcher> { matcher };
-      } else {
-        placedByTags[matcher.Tag].Add(matcher);
-      }
-    }
 
     for (int y = 0; y < tiles.GetLength(1); y++) {
       for (int x = 0; x < tiles.GetLength(0); x++) {

@@ -180,14 +180,13 @@ public class SurvivalMusicPlayer : MonoBehaviour {
         BPM = float.Parse(xmlDoc.SelectSingleNode("//float[@name='BPM']").Attributes["value"].Value);
 
         var markers = xmlDoc.SelectNodes("//obj[@class='MRangeMarkerEvent']");
-        // Marker Start and Length are scaled into sample frames by (60 / BPM) * 100. The values
-        // are parsed as int, so a marker with a fractional value throws.
+        // Marker Start and Length are scaled into sample frames by (60 / BPM) * 100.
         float loopMultiplier = ((60f / BPM) * 100f);
 
         foreach (XmlNode id in markers) {
             var ID = int.Parse(id.SelectSingleNode("int[@name='ID']").Attributes["value"].Value);
-            int Start = Mathf.FloorToInt(int.Parse(id.SelectSingleNode("float[@name='Start']").Attributes["value"].Value) * loopMultiplier);
-            int Length = Mathf.FloorToInt(int.Parse(id.SelectSingleNode("float[@name='Length']").Attributes["value"].Value) * loopMultiplier);
+            int Start = Mathf.FloorToInt(float.Parse(id.SelectSingleNode("float[@name='Start']").Attributes["value"].Value) * loopMultiplier);
+            int Length = Mathf.FloorToInt(float.Parse(id.SelectSingleNode("float[@name='Length']").Attributes["value"].Value) * loopMultiplier);
             int End = Start + Length;
             loops.Add(new AudioLoop { Start = Start, End = End, Length = Length, Channels = clip.channels });
         }
@@ -204,8 +203,7 @@ public class SurvivalMusicPlayer : MonoBehaviour {
     private float _debugTime;
     /// <summary>
     /// Maps a time to the loop that holds it, after shifting by the position inside the bar. When
-    /// no loop matches, or the last loop matches, it returns the second-to-last index; the last
-    /// loop is never returned.
+    /// no loop matches, it returns the last loop.
     /// </summary>
     public int GetLoopIndexForTime(float time) {
         _debugTime = time;
@@ -216,8 +214,8 @@ public class SurvivalMusicPlayer : MonoBehaviour {
         double barDuration = (time % BeatDuration) * sampleRate;
         sampleIndex += barDuration;
         int index = loops.FindIndex(l => sampleIndex >= l.Start && sampleIndex < l.End);
-        if (index < 0 || index >= loops.Count - 1) {
-            return loops.Count - 2;
+        if (index < 0) {
+            return loops.Count - 1;
         }
         return index;
     }

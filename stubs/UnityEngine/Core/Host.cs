@@ -51,6 +51,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in objects.ToArray()) go.DestroyNow();
             objects.Clear();
+            componentCache.Clear();
             coroutines.Clear();
             pendingDestroys.Clear();
             pendingScene = null;
@@ -148,19 +149,27 @@ namespace UnityEngine
 
         internal static void Track(Coroutine c) => coroutines.Add(c);
 
-        internal static void Register(GameObject go) => objects.Add(go);
+        static int worldVersion;
+        static readonly Dictionary<Type, (int version, Array items)> componentCache = new Dictionary<Type, (int, Array)>();
 
-        internal static void Unregister(GameObject go) => objects.Remove(go);
+        internal static void Register(GameObject go) { objects.Add(go); worldVersion++; }
 
-        internal static void Register(Component c) { }
+        internal static void Unregister(GameObject go) { objects.Remove(go); worldVersion++; }
 
-        internal static void Unregister(Component c) { }
+        internal static void Register(Component c) => worldVersion++;
+
+        internal static void Unregister(Component c) => worldVersion++;
 
         internal static IEnumerable<GameObject> LiveGameObjects() => objects.Where(g => !g.destroyed);
 
         /// <summary>Live (not asset, not destroyed) components of type T, on active and inactive objects.</summary>
-        internal static IEnumerable<T> AllComponents<T>() where T : class =>
-            objects.ToArray().SelectMany(g => g.components.ToArray()).Where(c => !c.destroyed).OfType<T>();
+        internal static IEnumerable<T> AllComponents<T>() where T : class
+        {
+            if (componentCache.TryGetValue(typeof(T), out var cached) && cached.version == worldVersion) return (T[])cached.items;
+            T[] items = objects.SelectMany(g => g.components).Where(c => !c.destroyed).OfType<T>().ToArray();
+            componentCache[typeof(T)] = (worldVersion, items);
+            return items;
+        }
 
         internal static void ScheduleDestroy(Object obj, float time)
         {

@@ -1,0 +1,245 @@
+// The level generator as the game scene holds it: the generator with its steps in order, the meshes,
+// roots and navmesh surface under it, and a section's matcher library (templates for ground, walls,
+// pools, the entrance, the exits and a few transitions; plain placeholders) set as Section.Activate sets it.
+using Unity.AI.Navigation;
+using UnityEngine;
+
+public partial class GameScene
+{
+    public PathLevelGenerator LevelGenerator;
+    public PathLevelMatcherLibrary MatcherLibrary;
+    public PathLevelSpawnPointPlacer SpawnPointPlacer;
+    public PathLevelGroundMeshStep GroundMeshStep;
+    public MeshFilter CombinedTiles;
+    public Transform LevelStart;
+
+    void BuildLevels()
+    {
+        MatcherLibrary = BuildMatcherLibrary();
+
+        GameObject root = Object("Level Generator");
+        LevelGenerator = root.AddComponent<PathLevelGenerator>();
+        LevelGenerator.Size = new Vector2Int(10, 8);
+        LevelGenerator.DesiredCount = 8;
+        LevelGenerator.DesiredCountExpand = 12;
+
+        GroundMeshStep = root.AddComponent<PathLevelGroundMeshStep>();
+        GroundMeshStep.MeshFilter = MeshPart("Ground Mesh", root.transform, null);
+        GroundMeshStep.FoliageMeshFilter = MeshPart("Foliage Mesh", root.transform, null);
+        GroundMeshStep.GroundCoverageMeshFilter = MeshPart("Ground Cover Mesh", root.transform, null);
+        GroundMeshStep.FoliageSourceTexture = new Texture2D(256, 16, TextureFormat.RGBA32, false) { name = "Foliage Autotiles" };
+        var leaves = new Color[256 * 16];
+        for (int i = 0; i < leaves.Length; i++) leaves[i] = new Color(0.2f, 0.6f, 0.2f, 1f);
+        GroundMeshStep.FoliageSourceTexture.SetPixels(leaves);
+
+        Transform tiles = new GameObject("Tiles").transform;
+        tiles.SetParent(root.transform, false);
+        root.AddComponent<PathLevelTileMatcherStep>().Root = tiles;
+
+        var transitions = root.AddComponent<PathLevelTileTransitionMatcherStep>();
+        transitions.Root = new GameObject("Transitions").transform;
+        transitions.Root.SetParent(root.transform, false);
+        transitions.Library = MatcherLibrary.transform;
+
+        root.AddComponent<PathLevelRandomizeTransformStep>();
+
+        var runes = root.AddComponent<PathLevelRunePathStep>();
+        runes.Root = new GameObject("Runes").transform;
+        runes.Root.SetParent(root.transform, false);
+        runes.LinePrefab = Host.Prefab("Rune Line").AddComponent<LineRenderer>();
+        runes.LinePrefab.sharedMaterial = new Material(Shader.Find("Runes")) { name = "Runes" };
+
+        SpawnPointPlacer = root.AddComponent<PathLevelSpawnPointPlacer>();
+        SpawnPointPlacer.Root = new GameObject("Spawn Points").transform;
+        SpawnPointPlacer.Root.SetParent(root.transform, false);
+        SpawnPointPlacer.SpawnPointPrefab = SpawnPointPrefab();
+
+        LevelStart = new GameObject("Level Start").transform;
+        root.AddComponent<PathLevelPlaceAtEntrance>().Transforms = new[] { LevelStart };
+
+        root.AddComponent<NavMeshSurface>();
+        root.AddComponent<PathLevelNavMeshStep>();
+
+        CombinedTiles = MeshPart("Combined Tiles", root.transform, null);
+        var combine = root.AddComponent<CombineMeshesStep>();
+        combine.Source = tiles;
+        combine.Destination = CombinedTiles.transform;
+
+        // As Section.Activate does.
+        LevelGenerator.MatcherLibrary = MatcherLibrary;
+        root.SetActive(true);
+    }
+
+    PathLevelMatcherLibrary BuildMatcherLibrary()
+    {
+        GameObject go = Object("Forest Library");
+        var library = go.AddComponent<PathLevelMatcherLibrary>();
+        library.GroundMaterial = new Material(Shader.Find("Ground")) { name = "Ground" };
+        library.GroundCoverageMaterial = new Material(Shader.Find("Ground Cover")) { name = "Ground Cover" };
+        library.FoliageMaterial = new Material(Shader.Find("Foliage")) { name = "Foliage" };
+        var wallMaterial = new Material(Shader.Find("Wall")) { name = "Wall" };
+        var waterMaterial = new Material(Shader.Find("Water")) { name = "Water" };
+        Sprite[] tufts = { LevelSprite("Tuft A"), LevelSprite("Tuft B"), LevelSprite("Tuft C") };
+
+        PathLevelTileMatcher deadEndRock = TileTemplate("Dead End Rock", PathTileType.Ground, go.transform);
+        deadEndRock.RequireDeadEnd = true;
+        deadEndRock.Chance = 0.5f;
+        GroundBox(deadEndRock.gameObject);
+        GameObject rock = new GameObject("Rock");
+        rock.transform.SetParent(deadEndRock.transform, false);
+        rock.AddComponent<SphereCollider>().radius = 1.5f;
+        rock.AddComponent<RandomTransform>();
+
+        PathLevelTileMatcher ground = TileTemplate("Ground", PathTileType.Ground, go.transform);
+        GroundBox(ground.gameObject);
+        GameObject tuft = new GameObject("Tuft");
+        tuft.transform.SetParent(ground.transform, false);
+        tuft.AddComponent<SpriteRenderer>();
+        tuft.AddComponent<RandomSprite>().Sprites = tufts;
+        tuft.AddComponent<RandomTransform>();
+
+        PathLevelTileMatcher wall = TileTemplate("Wall", PathTileType.Wall, go.transform);
+        MeshFilter cliff = MeshPart("Cliff", wall.transform, wallMaterial);
+        cliff.gameObject.layer = LayerMask.NameToLayer("Walls");
+        cliff.sharedMesh = CliffMesh();
+        cliff.gameObject.AddComponent<MeshCollider>().sharedMesh = cliff.sharedMesh;
+
+        PathLevelTileMatcher pool = TileTemplate("Pool", PathTileType.Pool, go.transform);
+        pool.gameObject.layer = LayerMask.NameToLayer("Water");
+        MeshPart("Water", pool.transform, waterMaterial).transform.localPosition = new Vector3(0f, -0.25f, 0f);
+
+        PathLevelTileMatcher entrance = TileTemplate("Entrance", PathTileType.Entrance, go.transform);
+        GroundBox(entrance.gameObject);
+        entrance.gameObject.AddComponent<PathLevelEntrance>();
+
+        PathLevelTileMatcher exit = TileTemplate("Exit", PathTileType.Exit, go.transform);
+        GroundBox(exit.gameObject);
+        var door = exit.gameObject.AddComponent<ExitInteractible>();
+        GameObject trigger = new GameObject("Exit Trigger");
+        trigger.transform.SetParent(exit.transform, false);
+        BoxCollider triggerBox = trigger.AddComponent<BoxCollider>();
+        triggerBox.isTrigger = true;
+        triggerBox.size = new Vector3(4f, 2f, 4f);
+        triggerBox.center = new Vector3(0f, 1f, 0f);
+        door.ExitTrigger = trigger.AddComponent<TriggerRelay>();
+        GameObject icon = new GameObject("Option Icon");
+        icon.transform.SetParent(exit.transform, false);
+        door.OptionIcon = icon.AddComponent<SpriteRenderer>();
+
+        library.Tiles = new[] { deadEndRock, ground, wall, pool, entrance, exit };
+
+        PathLevelTileTransitionMatcher edge = TransitionTemplate("Cliff Edge", PathTileType.Ground, PathTileType.Pit, go.transform);
+        edge.IgnoreHeightDifference = true;
+        edge.Chance = 0.5f;
+        edge.Tag = "edge";
+        edge.MinDistanceToTag = 8f;
+        GameObject edgeSprite = new GameObject("Edge Grass");
+        edgeSprite.transform.SetParent(edge.transform, false);
+        edgeSprite.transform.localPosition = new Vector3(0f, 0f, 3f);
+        edgeSprite.AddComponent<SpriteRenderer>();
+        edgeSprite.AddComponent<RandomSprite>().Sprites = tufts;
+
+        PathLevelTileTransitionMatcher torch = TransitionTemplate("Exit Torch", PathTileType.Ground, PathTileType.Exit, go.transform);
+        torch.RequireConnection = true;
+        torch.Tag = "torch";
+        torch.MaxTagCount = 1;
+        GameObject flame = new GameObject("Flame");
+        flame.transform.SetParent(torch.transform, false);
+        flame.transform.localPosition = new Vector3(2.5f, 0f, 3f);
+        flame.AddComponent<Light>();
+
+        PathLevelTileTransitionMatcher cornerRock = TransitionTemplate("Corner Rock", PathTileType.Ground, PathTileType.Wall, go.transform);
+        cornerRock.Diagonal = true;
+        cornerRock.IgnoreHeightDifference = true;
+        cornerRock.Chance = 0.5f;
+        cornerRock.Tag = "rock";
+        cornerRock.KeepAwayFromTags = new[] { "edge" };
+        cornerRock.KeepAwayFromTagsDistance = 4f;
+        GameObject boulder = new GameObject("Boulder");
+        boulder.transform.SetParent(cornerRock.transform, false);
+        boulder.transform.localPosition = new Vector3(0f, 0f, 3f);
+        boulder.AddComponent<SphereCollider>().radius = 1f;
+
+        library.Transitions = new[] { edge, torch, cornerRock };
+        go.SetActive(true);
+        return library;
+    }
+
+    /// <summary>A library template, kept inactive as the library keeps them while playing.</summary>
+    static PathLevelTileMatcher TileTemplate(string name, PathTileType type, Transform library)
+    {
+        GameObject go = Object(name, library);
+        var matcher = go.AddComponent<PathLevelTileMatcher>();
+        matcher.Type = type;
+        return matcher;
+    }
+
+    static PathLevelTileTransitionMatcher TransitionTemplate(string name, PathTileType from, PathTileType to, Transform library)
+    {
+        GameObject go = Object(name, library);
+        var matcher = go.AddComponent<PathLevelTileTransitionMatcher>();
+        matcher.FromType = from;
+        matcher.ToType = to;
+        return matcher;
+    }
+
+    /// <summary>A tile-sized walkable box whose top is the tile's height.</summary>
+    static void GroundBox(GameObject tile)
+    {
+        tile.layer = LayerMask.NameToLayer("Ground");
+        BoxCollider box = tile.AddComponent<BoxCollider>();
+        box.size = new Vector3(6f, 1f, 6f);
+        box.center = new Vector3(0f, -0.5f, 0f);
+    }
+
+    /// <summary>A mesh object; with a material it gets a tile-sized flat quad as placeholder art.</summary>
+    static MeshFilter MeshPart(string name, Transform parent, Material material)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        MeshFilter filter = go.AddComponent<MeshFilter>();
+        go.AddComponent<MeshRenderer>().sharedMaterial = material;
+        if (material != null)
+        {
+            var builder = new MeshBuilder();
+            builder.AddSimpleQuad(Vector3.zero, Quaternion.LookRotation(Vector3.up, Vector3.forward), 6f, new Vector2(0f, 0f), new Vector2(1f, 1f));
+            filter.sharedMesh = builder.BuildMesh();
+            filter.sharedMesh.name = name;
+        }
+        return filter;
+    }
+
+    /// <summary>A tile-sized block 3 units high: its top and four sides.</summary>
+    static Mesh CliffMesh()
+    {
+        var builder = new MeshBuilder();
+        builder.AddSimpleQuad(new Vector3(0f, 3f, 0f), Quaternion.LookRotation(Vector3.up, Vector3.forward), 6f, new Vector2(0f, 0f), new Vector2(1f, 1f));
+        foreach (Vector3 side in new[] { Vector3.forward, Vector3.back, Vector3.left, Vector3.right })
+            builder.AddSimpleQuad(side * 3f + new Vector3(0f, 1.5f, 0f), Quaternion.LookRotation(side, Vector3.up), new Vector2(6f, 3f), new Vector2(0f, 0f), new Vector2(1f, 1f));
+        Mesh mesh = builder.BuildMesh();
+        mesh.name = "Cliff";
+        return mesh;
+    }
+
+    static Sprite LevelSprite(string name)
+    {
+        Sprite sprite = Sprite.Create(new Texture2D(1, 1, TextureFormat.RGBA32, false), new Rect(0, 0, 1, 1), new Vector2(0.5f, 0.5f));
+        sprite.name = name;
+        return sprite;
+    }
+
+    static SpawnPoint SpawnPointPrefab()
+    {
+        GameObject prefab = Host.Prefab("Spawn Point");
+        var point = prefab.AddComponent<SpawnPoint>();
+        point.GroundMask = LayerMask.GetMask("Ground");
+        Vector3[] offsets = { Vector3.zero, new Vector3(1f, 0f, 0f), new Vector3(-1f, 0f, 1f), new Vector3(0f, 0f, -1.5f) };
+        foreach (Vector3 offset in offsets)
+        {
+            Transform child = Host.Prefab("Position").transform;
+            child.SetParent(prefab.transform, false);
+            child.localPosition = offset;
+        }
+        return point;
+    }
+}

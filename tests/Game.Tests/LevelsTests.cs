@@ -1,0 +1,205 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.AI;
+using Xunit;
+
+public class LevelsTests : WorldTest
+{
+    readonly GameScene scene;
+
+    public LevelsTests() => scene = GameScene.Build();
+    PathLevelGenerator Generator => scene.LevelGenerator;
+
+    /// <summary>Generates as a level does and lets the frame end, so the last level's copies are gone.</summary>
+    PathLevelGenerator Generate(int seed)
+    {
+        Generator.Generate(seed);
+        Host.Frame();
+        return Generator;
+    }
+
+    IEnumerable<PathTile> Tiles => Generator.Tiles.Cast<PathTile>();
+
+    Vector2Int TileAt(Vector3 world)
+    {
+        Vector3 p = Quaternion.Inverse(Quaternion.Euler(0f, Generator.Angle, 0f)) * world;
+        return new Vector2Int(Mathf.RoundToInt(p.x / Generator.Scale.x), Mathf.RoundToInt(p.z / Generator.Scale.z));
+    }
+
+    string Snapshot() =>
+        string.Join(",", Tiles.Select(t => $"{t.Type}{t.Height}"))
+        + "|" + string.Join(",", Generator.SpawnPoints.Select(sp => sp.transform.position.ToString()))
+        + "|" + string.Join(",", Generator.GetComponentsInChildren<ExitInteractible>().Select(e => e.transform.position.ToString()));
+
+    [Fact]
+    public void ASeedGivesTheSameLevelEachTimeAndAnotherSeedADifferentOne()
+    {
+        int announced = -1;
+        Generator.Generated += (g, s) => announced = s;
+        Generate(1);
+        string first = Snapshot();
+        Assert.Equal(1, announced);
+        Generator.Regenerate();
+        Host.Frame();
+        Assert.Equal(first, Snapshot());
+        Generate(2);
+        Assert.NotEqual(first, Snapshot());
+
+        Assert.Equal(PathTileType.Entrance, Generator.Get(Generator.Border - 1, Generator.Size.y / 2).Type);
+        Assert.True(Tiles.Count(t => t.Type == PathTileType.Ground) >= Generator.DesiredCount);
+        var ground = Tiles.Where(t => t.Type == PathTileType.Ground).Select(t => t.Position).ToList();
+        int width = ground.Max(p => p.x) - ground.Min(p => p.x) + 1, height = ground.Max(p => p.y) - ground.Min(p => p.y) + 1;
+        Assert.Equal(new Vector3(width * 6f, 0f, height * 6f), scene.CameraFollow.Bounds.transform.localScale);
+        Vector3 middle = new Vector3((ground.Max(p => p.x) + ground.Min(p => p.x)) * 3f, 0f, (ground.Max(p => p.y) + ground.Min(p => p.y)) * 3f);
+        Assert.True(Vector3.Distance(Quaternion.Euler(0f, Generator.Angle, 0f) * middle, scene.CameraFollow.Bounds.transform.position) < 0.01f);
+    }
+
+    [Fact]
+    public void TheStepsBuildGroundDecorationSpawnPointsExitsAndNavmeshOverTheTiles()
+    {
+        Generate(1);
+        var ground = Tiles.Where(t => t.Type == PathTileType.Ground).ToList();
+
+        MeshFilter groundMesh = scene.GroundMeshStep.MeshFilter;
+        var covered = groundMesh.sharedMesh.vertices.Select(v => TileAt(groundMesh.transform.localToWorldMatrix.MultiplyPoint3x4(v))).ToHashSet();
+        Assert.All(ground, t => Assert.Contains(t.Position, covered));
+        Assert.Equal(UnityEngine.Rendering.IndexFormat.UInt32, groundMesh.sharedMesh.indexFormat);
+        Texture2D foliage = scene.GroundMeshStep.foliageTexture;
+        Assert.Same(foliage, scene.MatcherLibrary.GroundMaterial.GetTexture("_GrassTex"));
+        Assert.Same(foliage, scene.MatcherLibrary.GroundCoverageMaterial.GetTexture("_MainTex"));
+        Assert.Contains(foliage.GetPixels(), c => c.a > 0f);
+
+        foreach (PathLevelTileMatcher placed in Generator.GetComponentsInChildren<PathLevelTileMatcher>())
+            Assert.Equal(placed.Type, Generator.Get(TileAt(placed.transform.position)).Type);
+        Assert.Equal(Tiles.Count(t => t.Type != PathTileType.Pit), Generator.GetComponentsInChildren<PathLevelTileMatcher>().Length);
+        ExitInteractible[] exits = Generator.GetComponentsInChildren<ExitInteractible>();
+        Assert.Equal(2, exits.Length);
+        Assert.All(exits, e => Assert.Equal(PathTileType.Exit, Generator.Get(TileAt(e.transform.position)).Type));
+        Assert.All(exits, e => Assert.Same(e.transform, e.ExitTrigger.transform.parent));
+        Assert.Single(Generator.GetComponentsInChildren<PathLevelTileTransitionMatcher>(), m => m.Tag == "torch");
+        Assert.All(Generator.GetComponentsInChildren<RandomSprite>(), r => Assert.Contains(r.GetComponent<SpriteRenderer>().sprite, r.Sprites));
+        Assert.All(Generator.GetComponentsInChildren<RandomTransform>(), r => Assert.InRange(r.transform.localScale.x, 0.8f, 1.25f));
+        Assert.NotEmpty(Generator.GetComponentsInChildren<LineRenderer>());
+        Assert.All(Generator.GetComponentsInChildren<LineRenderer>(), l => Assert.True(l.positionCount >= 2 && l.GetPosition(l.positionCount - 1) != Vector3.zero));
+        Assert.Equal(PathTileType.Entrance, Generator.Get(TileAt(scene.LevelStart.position)).Type);
+
+        Assert.True(Generator.SpawnPoints.Count > ground.Count);
+        Assert.All(Generator.SpawnPoints, sp =>
+        {
+            Assert.Equal(PathTileType.Ground, Generator.Get(TileAt(sp.transform.position)).Type);
+            Assert.Empty(Physics.OverlapSphere(sp.transform.position + Vector3.up * 1.35f, 1.25f));
+        });
+
+        Matrix4x4 matrix = Generator.GetMatrix();
+        foreach (PathTile tile in ground)
+        {
+            Assert.True(NavMesh.SamplePosition(matrix.MultiplyPoint3x4(new Vector3(tile.Position.x, tile.Height + 1f, tile.Position.y)), out NavMeshHit hit, 2f, NavMesh.AllAreas));
+            Assert.InRange(hit.position.y, tile.Height - 0.25f, tile.Height + 0.75f);
+        }
+
+        int walls = Tiles.Count(t => t.Type == PathTileType.Wall), pools = Tiles.Count(t => t.Type == PathTileType.Pool);
+        Assert.Equal(walls * 20 + pools * 4, scene.CombinedTiles.sharedMesh.vertices.Length);
+        Assert.All(Generator.GetComponent<CombineMeshesStep>().Source.GetComponentsInChildren<MeshRenderer>(), r => Assert.False(r.enabled));
+
+        Generator.Clear();
+        Assert.False(NavMesh.SamplePosition(matrix.MultiplyPoint3x4(new Vector3(ground[0].Position.x, 1f, ground[0].Position.y)), out _, 2f, NavMesh.AllAreas));
+    }
+
+    [Fact]
+    public void TheWalkStaysInsideTheBorderAndExitsOpenOnlyWhereAsked()
+    {
+        foreach (PathLevelGeneratorStep step in Generator.GetComponents<PathLevelGeneratorStep>()) step.Enabled = false;
+        foreach ((bool east, bool north) in new[] { (true, false), (false, true), (false, false) })
+        {
+            Generator.EastExit = east;
+            Generator.NorthExit = north;
+            for (int seed = 1; seed <= 4; seed++)
+            {
+                Generate(seed);
+                Assert.All(Tiles.Where(t => t.Type == PathTileType.Ground), t => Assert.True(Generator.InBounds(t.Position, Generator.Border)));
+                List<PathTile> exits = Tiles.Where(t => t.Type == PathTileType.Exit).ToList();
+                Assert.Equal((east ? 1 : 0) + (north ? 1 : 0), exits.Count);
+                Vector2Int back = east ? Vector2Int.left : Vector2Int.down;
+                Assert.All(exits, e => Assert.True(e.GetConnection(back) && Generator.Get(e.Position + back).Type == PathTileType.Ground));
+                if (east) Assert.All(Tiles.Where(t => t.Type == PathTileType.Ground && t.Position.y == exits[0].Position.y), t => Assert.True(t.Position.x < exits[0].Position.x));
+            }
+        }
+    }
+
+    [Fact]
+    public void SpawnPointsFollowTheSpacingAndNoneArePlacedWithoutOne()
+    {
+        scene.GroundMeshStep.Enabled = false;
+        int spaced2 = Generate(1).SpawnPoints.Count;
+        scene.SpawnPointPlacer.Spacing = 4f;
+        int spaced4 = Generate(1).SpawnPoints.Count;
+        Assert.InRange(spaced4, 1, spaced2 / 2);
+
+        scene.SpawnPointPlacer.Spacing = 0f;
+        Assert.Empty(Generate(1).SpawnPoints);
+        Assert.Empty(scene.SpawnPointPlacer.Root.GetComponentsInChildren<SpawnPoint>());
+        Assert.Contains(Host.Log, l => l.Contains("Spacing must be above zero"));
+    }
+
+    [Fact]
+    public void TransitionTagLimitsCountOnlyTheCopiesOfThisGeneration()
+    {
+        scene.GroundMeshStep.Enabled = scene.SpawnPointPlacer.Enabled = false;
+        Generator.Generate(1);
+        Generator.Generate(1);
+        Host.Frame();
+        var placed = Generator.GetComponentsInChildren<PathLevelTileTransitionMatcher>();
+        Assert.Single(placed, m => m.Tag == "torch");
+        var edges = placed.Where(m => m.Tag == "edge").ToList();
+        Assert.NotEmpty(edges);
+        Assert.All(edges, a => Assert.All(edges.Where(b => b != a), b => Assert.True(Vector3.Distance(a.EdgeCenterWS, b.EdgeCenterWS) >= 8f)));
+        // A rock keeps away from the edges placed before it.
+        foreach (var rock in placed.Where(m => m.Tag == "rock"))
+            Assert.All(placed.TakeWhile(m => m != rock).Where(m => m.Tag == "edge"), e => Assert.True(Vector3.Distance(rock.EdgeCenterWS, e.EdgeCenterWS) >= 4f));
+    }
+
+    [Fact]
+    public void AHandCraftedLayoutGivesTheTilesItPaints()
+    {
+        var layout = GameScene.Object("Layout").AddComponent<HandCraftedLevelLayout>();
+        layout.LevelSize = new Vector2Int(6, 4);
+        layout.Layout = new[] { 0, 0, 0, 0, 0, 0,
+                                0, 3, 1, 1, 4, 0,
+                                0, 1, 5, 7, 2, 0,
+                                0, 0, 0, 0, 0, 0 };
+        layout.gameObject.SetActive(true);
+        Generator.Size = layout.LevelSize;
+        Generator.Generate(1, layout.CustomGeneration);
+
+        Assert.All(Tiles.Where(t => t.Position != new Vector2Int(3, 2)), t => Assert.Equal(layout.Layout[t.Position.x + t.Position.y * 6], (int)t.Type));
+        Assert.Equal(PathTileType.Pit, Generator.Get(3, 2).Type);
+        Assert.Equal(1, Generator.Get(3, 1).Height);
+        Assert.True(Generator.Get(2, 1).ConnectedLeft && Generator.Get(1, 1).ConnectedRight && Generator.Get(3, 1).ConnectedRight);
+        Assert.False(Generator.Get(1, 2).ConnectedRight);
+        Assert.Single(Generator.GetComponentsInChildren<ExitInteractible>());
+    }
+
+    class RecordingStep : GenerationStep
+    {
+        public List<string> Calls = new List<string>();
+        public override void Clear() => Calls.Add("clear");
+        public override void Generate(int seed) => Calls.Add($"generate {seed}");
+    }
+
+    [Fact]
+    public void TheOlderSeededGeneratorClearsThenRunsItsEnabledStepsWithTheSeed()
+    {
+        GameObject go = GameScene.Object("Seeded");
+        var generator = go.AddComponent<SeededGenerator>();
+        var step = go.AddComponent<RecordingStep>();
+        var off = go.AddComponent<RecordingStep>();
+        off.Enabled = false;
+        go.SetActive(true);
+        generator.Generate(5);
+        generator.Regenerate();
+        Assert.Equal(new[] { "clear", "generate 5", "clear", "generate 5" }, step.Calls);
+        Assert.Equal(new[] { "clear", "clear" }, off.Calls);
+        Assert.True(generator._Generated);
+    }
+}

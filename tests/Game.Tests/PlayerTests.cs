@@ -1,0 +1,154 @@
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+public class PlayerTests : WorldTest
+{
+    readonly GameScene scene;
+    readonly Player player;
+
+    public PlayerTests()
+    {
+        scene = GameScene.Build();
+        player = scene.Player;
+        scene.RunManager.Difficulty.Activate();
+        player.StartCoroutine(player.Respawn(Vector3.zero));
+        Host.Run(2.5f);
+    }
+
+    DamageTrigger Trap(float amount, DamageType type)
+    {
+        GameObject go = GameScene.Object("Trap");
+        go.AddComponent<SphereCollider>().isTrigger = true;
+        DamageTrigger trap = go.AddComponent<DamageTrigger>();
+        trap.Amount = amount;
+        trap.DamageType = type;
+        go.transform.position = player.transform.position + Vector3.up;
+        go.SetActive(true);
+        Host.Run(0.1f);
+        go.SetActive(false);
+        return trap;
+    }
+
+    [Fact]
+    public void ThePlayerSpawnsWalksWhereTheKeysSayAndAimsAtTheMouse()
+    {
+        Assert.True(player.CanAct);
+        Keyboard.current.HostPress(Key.D);
+        Host.Run(0.5f);
+        Keyboard.current.HostRelease(Key.D);
+        Assert.InRange(player.transform.position.x, 2.5f, 5f);
+        Assert.Equal(Vector3.right, player.Movement.LastMove);
+        Mouse.current.HostMove(new Vector2(Screen.width * 0.5f, Screen.height * 0.95f));
+        Host.Run(0.1f);
+        Assert.True(player.Aim.AimDirection.z > 0.9f);
+    }
+
+    [Fact]
+    public void DamageIsRefusedWhileInvulnerableAPitReturnsToSafeGroundAndDeathComesOnce()
+    {
+        int died = 0;
+        player.Health.Died += (h, d) => died++;
+        Trap(10, DamageType.Physical);
+        Trap(10, DamageType.Physical);
+        Assert.Equal(player.Health.Max - 10, player.Health.Amount);
+
+        Host.Run(1.5f);
+        Vector3 safe = player.transform.position;
+        player.transform.position = new Vector3(40f, 0f, 0f);
+        Trap(5, DamageType.Pit);
+        Assert.True(Vector3.Distance(safe, player.transform.position) < 2f);
+
+        Host.Run(1.5f);
+        Trap(999, DamageType.Physical);
+        player.Health.Modify(new DamageInfo { Delta = -5 });
+        Assert.Equal(1, died);
+        Assert.False(player.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void CoinsAreCollectedUpToTheCapAndAHeartHeals()
+    {
+        player.Stats.MaxCurrencyStat.BaseValue = 50;
+        Trap(20, DamageType.Physical);
+        scene.PickupManager.SpawnCurrency(400, player.transform.position + Vector3.right);
+        scene.PickupManager.HealthPickupPool.Spawn(player.transform.position + Vector3.left, Quaternion.identity);
+        Host.Run(3f);
+        Assert.Equal(50, player.Currency.Amount);
+        Assert.Equal(player.Health.Max - 5, player.Health.Amount);
+    }
+
+    [Fact]
+    public void HealthRoundsAwayFromZeroAndClamps()
+    {
+        Health health = player.Health;
+        health.Amount = 50;
+        health.Modify(new DamageInfo { Delta = -2.2f });
+        Assert.Equal(47, health.Amount);
+        health.Modify(new DamageInfo { Delta = 1.1f });
+        Assert.Equal(49, health.Amount);
+        health.Modify(new DamageInfo { Delta = 500 });
+        Assert.Equal(health.Max, health.Amount);
+    }
+
+    [Fact]
+    public void InvulnerabilityTokensBlockDamageUntilRemovedOrDestroyed()
+    {
+        Host.Run(1.5f);
+        Health health = player.Health;
+        float start = health.Amount;
+        var token = new GameObject("Token");
+        health.AddInvulnerableToken(scene.GameManager);
+        health.AddInvulnerableToken(token);
+        health.Modify(new DamageInfo { Delta = -5 });
+        health.Modify(new DamageInfo { Delta = 3 });
+        health.RemoveInvulnerableToken(scene.GameManager);
+        Object.DestroyImmediate(token);
+        health.Modify(new DamageInfo { Delta = -5 });
+        Assert.Equal(start - 5, health.Amount);
+    }
+
+    [Fact]
+    public void ABleedTicksThenExpiresAndTakesItsOverlayWithIt()
+    {
+        Host.Run(1.5f);
+        float start = player.Health.Amount;
+        FlashSprite flash = player.GetComponent<FlashSprite>();
+        var bleed = new BleedStatusEffect { Duration = 2.5f, Interval = 1.2f, Damage = 2 };
+        bleed.Apply(player);
+        Assert.Single(flash.OverlayColor.Modifiers);
+        Host.Run(3f);
+        Assert.Equal(start - 6, player.Health.Amount);
+        Assert.Equal(0, player.StatusEffects.Count);
+        Assert.Empty(flash.OverlayColor.Modifiers);
+    }
+
+    [Fact]
+    public void TheSchemeFollowsTheDeviceUsedAndRebindingsSurviveARestart()
+    {
+        InputManager input = scene.InputManager;
+        Gamepad pad = Gamepad.HostConnect();
+        pad.buttonSouth.HostPress();
+        Host.Run(0.1f);
+        Assert.Equal(InputManager.ControllerTwinStick, input.CurrentControlScheme);
+        Assert.Equal(InputMode.Controller, input.InputMode);
+        pad.buttonSouth.HostRelease();
+        Keyboard.current.HostPress(Key.E);
+        Host.Run(0.1f);
+        Keyboard.current.HostRelease(Key.E);
+        Assert.Equal(InputMode.KeyboardAndMouse, input.InputMode);
+        input.LockoutInput(1f);
+        Assert.False(input.Actions.Default.enabled);
+        Host.Run(1.1f);
+        Assert.True(input.Actions.Default.enabled);
+
+        input.Actions.Default.Interact.ApplyBindingOverride("<Keyboard>/f", InputManager.KeyboardAndMouse);
+        input.Save();
+        Host.Run(1.5f);
+        Host.Reset();
+        GameScene again = GameScene.Build();
+        Keyboard.current.HostPress(Key.F);
+        Host.Run(0.1f);
+        Assert.True(again.InputManager.Actions.Default.Interact.IsPressed());
+    }
+}
