@@ -40,6 +40,15 @@ public static class PlayerStart
         Host.Run(0.5f);
         Debug.Log($"[start] after holding W for 1 s the player stands at {player.transform.position}");
 
+        Gamepad pad = Gamepad.HostConnect();
+        pad.leftStick.HostSet(new Vector2(-1f, 0f));
+        Host.Run(0.5f);
+        pad.leftStick.HostSet(Vector2.zero);
+        Host.Run(0.3f);
+        Debug.Log($"[start] gamepad stick left for 0.5 s: the player stands at {player.transform.position}, input mode {Singleton<InputManager>.Instance.InputMode}");
+        Mouse.current.leftButton.HostPress();
+        Host.Run(0.1f);
+        Mouse.current.leftButton.HostRelease();
         Mouse.current.HostMove(new Vector2(Screen.width * 0.9f, Screen.height * 0.5f));
         Host.Run(0.2f);
         Debug.Log($"[start] mouse at the right edge: aim direction {player.Aim.AimDirection}");
