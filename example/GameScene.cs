@@ -1,6 +1,7 @@
 // The host's part of the start: builds the objects that the game's scene and prefabs would hold,
 // in the order the scene would enable them. Art and sound are blank placeholders; values that a
 // prefab would hold get plain working numbers.
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
@@ -12,6 +13,7 @@ public partial class GameScene
     public GameManager GameManager;
     public CameraFade CameraFade;
     public CameraFollow CameraFollow;
+    public LocalizationManager LocalizationManager;
     public DifficultySetting[] Difficulties;
 
     /// <summary>Starts an object inactive so its fields can be set before Awake and OnEnable, as a scene load does.</summary>
@@ -50,6 +52,16 @@ public partial class GameScene
         rig.SetActive(true);
     }
 
+    /// <summary>The localization tables shipped in Data/Localization, English first.</summary>
+    static TextAsset[] LocalizationTables()
+    {
+        string folder = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Data", "Localization");
+        return System.IO.Directory.GetFiles(folder, "*.txt")
+            .OrderBy(f => System.IO.Path.GetFileNameWithoutExtension(f) == "English" ? 0 : 1)
+            .Select(f => new TextAsset(System.IO.File.ReadAllText(f)) { name = System.IO.Path.GetFileNameWithoutExtension(f) })
+            .ToArray();
+    }
+
     public static T Asset<T>(string name) where T : ScriptableObject
     {
         T asset = ScriptableObject.CreateInstance<T>();
@@ -80,6 +92,11 @@ public partial class GameScene
             defaults.QualityTrails, defaults.QualityProjectileSquash, defaults.QualityFlash, defaults.QualityDamageNumbers, defaults.ShowIntro, defaults.AutomaticallySubmitScore, defaults.LeaderboardTop })
             quality.Value = true;
         settings.SetActive(true);
+
+        GameObject localization = Object("LocalizationManager");
+        scene.LocalizationManager = localization.AddComponent<LocalizationManager>();
+        scene.LocalizationManager.Sources = LocalizationTables();
+        localization.SetActive(true);
 
         GameObject fade = Object("CameraFade");
         scene.CameraFade = fade.AddComponent<CameraFade>();
