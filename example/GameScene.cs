@@ -121,6 +121,9 @@ public partial class GameScene
         scene.BuildPlayer();
         scene.BuildAudio();
         scene.BuildLevels();
+        scene.BuildMenus();
+        scene.BuildSpells();
+        scene.BuildEnemies();
         return scene;
     }
 }

@@ -21,6 +21,10 @@ public static class Program
         AudioStart.Run(scene, seed);
         PlayerStart.Run(scene, seed);
         LevelsStart.Run(scene, seed);
+        SpellsStart.Run(scene, seed);
+        EnemiesStart.Run(scene, seed);
+        // Loads the game scene afresh and reloads it: keep it last.
+        MenusStart.Run(scene, seed);
         Host.Quit();
         Console.WriteLine($"Quit after {Time.frameCount} frames");
         return Host.Exceptions.Count == 0 ? 0 : 1;

@@ -10,9 +10,11 @@ public class ApplyBleedOnDamage : MonoBehaviour
 
     private void OnEnable() {
         damageSource = GetComponent<IDamageSource>();
-        // Subscribes in OnEnable and never unsubscribes, so a component that is enabled more than
-        // once adds the handler again.
         damageSource.DidDamage += OnDidDamage;
+    }
+
+    private void OnDisable() {
+        damageSource.DidDamage -= OnDidDamage;
     }
 
     public void OnDidDamage(DamageInfo damageInfo) {

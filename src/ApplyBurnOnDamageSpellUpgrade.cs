@@ -7,7 +7,7 @@ public class ApplyBurnOnDamageSpellUpgrade : SpellUpgrade
 {
     public LevelStat<float> Damage;
 
-    public override int Level { get; set; }
+    public override int Level { get => Damage.Level; set => Damage.Level = value; }
     public override int MaxLevel => Damage.MaxLevel;
 
     public override void Apply()

@@ -59,6 +59,7 @@ public class BaseEnemy : Entity, IPoolObject<BaseEnemy>
     public override void Spawn()
     {
         base.Spawn();
+        HasDied = false;
         Singleton<EnemyManager>.Instance.Add(this);
         if (Target == null)
         {
@@ -130,6 +131,7 @@ public class BaseEnemy : Entity, IPoolObject<BaseEnemy>
         // HasDied guards against running OnDeath twice if health changes again after death.
         if (!HasDied && !health.IsAlive)
         {
+            HasDied = true;
             OnDeath(damageInfo);
         }
     }
@@ -380,7 +382,7 @@ public class BaseEnemy : Entity, IPoolObject<BaseEnemy>
 
     public FastProjectile ShootRegular(Vector3 position, float inaccuracy = 0f, float speed = 1f)
     {
-        var delta = position - transform.position;
+        var delta = Quaternion.Euler(0f, UnityEngine.Random.Range(-inaccuracy, inaccuracy), 0f) * (position - transform.position);
         // Spawned one unit up and one unit toward the target so it does not start inside this
         // enemy; base speed is 12 times speed.
         var projectile = Singleton<ProjectileManager>.Instance.Create(transform.position + Vector3.up + delta.normalized, delta.normalized * 12f * speed, 1.25f, 20f);

@@ -8,6 +8,7 @@ public class BerzerkSpell : SimpleSpell, ISpellInfoStat {
     public SoundEffect CastSoundEffect;
     private MultiplyFloatModifier haste = new MultiplyFloatModifier();
     private MultiplyFloatModifier movementModifier = new MultiplyFloatModifier();
+    private List<ComposedSpell> hasted = new List<ComposedSpell>();
     public override IEnumerator Cast(int chargeIndex) {
         // Inverting the multiplier shortens intervals: a haste value of 2 gives 0.5, halving
         // cooldown, fire interval and recharge time.
@@ -17,6 +18,7 @@ public class BerzerkSpell : SimpleSpell, ISpellInfoStat {
         // skipped.
         foreach (var spell in Spells.Spells) {
             if (spell == this.ComposedSpell || spell == null) { continue; }
+            hasted.Add(spell);
             spell.Spell.ResetCooldown();
             spell.Spell.Stats.Cooldown.AddModifier(haste);
             spell.Spell.Stats.FireRate.AddModifier(haste);
@@ -34,26 +36,27 @@ public class BerzerkSpell : SimpleSpell, ISpellInfoStat {
             ComposedSpell.CurrentStateProgress = t / Stats.Duration.Value;
             return false;
         });
-        // The modifier removal mirrors the additions above, so the same skip rules must stay in
-        // step.
-        foreach (var spell in Spells.Spells) {
-            if (spell == this.ComposedSpell || spell == null) { continue; }
+        // Only the spells hasted above lose the modifier, even if the slots changed meanwhile.
+        foreach (var spell in hasted) {
+            if (spell == null) { continue; }
             spell.Spell.Stats.Cooldown.RemoveModifier(haste);
             spell.Spell.Stats.FireRate.RemoveModifier(haste);
             spell.Spell.Stats.RechargeTime.RemoveModifier(haste);
         }
+        hasted.Clear();
         ComposedSpell.Player.Stats.MovementSpeedStat.RemoveModifier(movementModifier);
     }
     /// <summary>
     /// Unequipping mid-buff ends the cast coroutine, so the modifiers are removed here as well.
     /// </summary>
     public override void OnUnequipped(ComposedSpell composedSpell) {
-        foreach (var spell in Spells.Spells) {
-            if (spell == this.ComposedSpell || spell == null) { continue; }
+        foreach (var spell in hasted) {
+            if (spell == null) { continue; }
             spell.Spell.Stats.Cooldown.RemoveModifier(haste);
             spell.Spell.Stats.FireRate.RemoveModifier(haste);
             spell.Spell.Stats.RechargeTime.RemoveModifier(haste);
         }
+        hasted.Clear();
         RunManager.Instance.Player.Stats.MovementSpeedStat.RemoveModifier(movementModifier);
         base.OnUnequipped(composedSpell);
     }

@@ -36,6 +36,7 @@ public class BoomerangProjectile : DamageSource {
     }
     public void Recall() {
         RecallTime = Time.time;
+        recallCollisions.Clear();
         Singleton<EffectsManager>.Instance.RemoveProjectile(CustomVFXBindable);
         Recalled = true;
     }
@@ -50,7 +51,7 @@ public class BoomerangProjectile : DamageSource {
     }
 
     private void OnCollisionStay(Collision other) {
-        // Counts the physics steps spent touching each collider. The count is never reset.
+        // Counts the physics steps spent touching each collider; a recall starts the count again.
         if (!recallCollisions.ContainsKey(other.collider)) {
             recallCollisions[other.collider] = 1;
         } else {

@@ -9,8 +9,7 @@ public class CameraShake : Singleton<CameraShake> {
     private float amount = 0f;
 
     public void Shake(Vector3 position, float intensity = 1f) {
-        // The z axis is dropped despite the name, so the distance is measured in the XY plane.
-        float xzDistance = Vector3.Scale(position - transform.position, new Vector3(1, 1, 0)).magnitude;
+        float xzDistance = Vector3.Scale(position - transform.position, new Vector3(1, 0, 1)).magnitude;
         // Lerp clamps its t value. A shake within half of MaxDistance gives full intensity, and
         // one at 1.5 × MaxDistance or further gives none.
         amount += intensity * Mathf.Lerp(1f, 0f, (xzDistance / MaxDistance) - .5f);

@@ -25,7 +25,7 @@ public class ChainLightningSpell : RepeatedSpell, ISpellInfoStat {
             return;
         }
         
-        LineRenderer.widthMultiplier = FlashCurve.Evaluate(delta / FadeDuration);
+        LineRenderer.widthMultiplier = FlashCurve.Evaluate(delta);
     }
     public override IEnumerator Cast(int chargeIndex) {
         LineRenderer.widthMultiplier = 1f;
@@ -38,10 +38,10 @@ public class ChainLightningSpell : RepeatedSpell, ISpellInfoStat {
 
         
         Singleton<EffectsManager>.Instance.MuzzleFlash(position, aimDirection, aimDirection, Color);
-        // Each jump sweeps from the last hit point in the original aim direction and takes the
-        // nearest living target not hit yet.
+        // Each jump sweeps from the last hit point in the original aim direction, one unit shorter
+        // than the jump before, and takes the nearest living target not hit yet.
         for (int i = 0; i < Jumps.Value; i++) {
-            var hitTuple = Physics.SphereCastAll(position, BeamRadius, aimDirection, Stats.Range.Value, LayerMask, QueryTriggerInteraction.Collide)
+            var hitTuple = Physics.SphereCastAll(position, BeamRadius, aimDirection, range, LayerMask, QueryTriggerInteraction.Collide)
                                   .Select(rch => (rch, rch.collider.GetComponent<HitBox>()))
                                   .Where(hit => hit.Item2 != null && hit.Item2.Health != null && hit.Item2.Health.IsAlive && !hits.Contains(hit.rch.collider))
                                   .OrderBy(hit => hit.rch.distance).FirstOrDefault();

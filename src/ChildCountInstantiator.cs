@@ -27,10 +27,9 @@ public class ChildCountInstantiator<T>where T : MonoBehaviour
         if ( Items.Count > count )
         {
             int toRemove = Items.Count - count;
-            // Destroys the trailing items but leaves them in the list; they are pruned as null on
-            // a later call.
             for( int i = Items.Count - toRemove; i < Items.Count; i++ )
                 GameObject.Destroy( Items[i].gameObject );
+            Items.RemoveRange( count, toRemove );
         } else
         {
             int toAdd = count - Items.Count;

@@ -16,8 +16,8 @@ public class ComposedSpell : DamageSource, IPurchasable, ISellable {
     public float CurrentStateProgress;
     public float CurrentStateDuration;
     private SpellsAction spells;
-    public SpellsAction Spells { get; set; }
-    public int CurrentSlot { get; private set; }
+    public SpellsAction Spells { get => spells; set => spells = value; }
+    public int CurrentSlot { get; set; }
     public Player Player { get => spells?.Player; }
     private ShopItem shopItem;
     public ShopItem ShopItem { get => shopItem; }

@@ -64,6 +64,7 @@ public class ControlRebindButtonUI : MonoBehaviour
             .OnCancel(operation =>
             {
                 Debug.Log("Rebind OnCancel.");
+                rebindingOperation.Dispose();
                 UpdateText();
                 Singleton<UIManager>.Instance.EventSystem.enabled = true;
                 RebindEnded?.Invoke(this, bindingGroup);
@@ -75,7 +76,6 @@ public class ControlRebindButtonUI : MonoBehaviour
                 
                 UpdateText();
 
-                // Dispose is only called here; the cancel path leaves the operation undisposed.
                 rebindingOperation.Dispose();
                 RebindEnded?.Invoke(this, bindingGroup);
 
@@ -202,9 +202,13 @@ public class ControlRebindButtonUI : MonoBehaviour
             RebindControllerButton.interactable = false;
         }
 
-        // This subscription is never removed, so the row keeps receiving scheme changes until the
-        // manager lets it go.
         Singleton<InputManager>.Instance.ControlSchemeChanged += OnControlSchemeChanged;
+    }
+
+    private void OnDestroy()
+    {
+        if (Singleton<InputManager>.Instance != null)
+            Singleton<InputManager>.Instance.ControlSchemeChanged -= OnControlSchemeChanged;
     }
 
     public void UpdateText()

@@ -11,11 +11,8 @@ public class ControlRebindUI : UIContext
 
     private List<ControlRebindButtonUI> buttons = new();
 
-    public override void OnEnable()
+    private void Awake()
     {
-        base.OnEnable();
-        // A listener is added on every enable and never removed, so each re-enable adds one more
-        // reset call per click.
         ResetAllButton.onClick.AddListener(() =>
         {
             Singleton<InputManager>.Instance.ResetAllBindings();

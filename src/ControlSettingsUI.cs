@@ -76,14 +76,14 @@ public class ControlSettingsUI : BaseSectionPanelUI
     }
 
     /// <summary>
-    /// While a rebind is listening, every row is locked; only for the "Mouse And Keyboard" group
+    /// While a rebind is listening, every row is locked; only for the "Keyboard And Mouse" group
     /// does the row being rebound stay interactable.
     /// </summary>
     private void OnRebindStarted(ControlRebindButtonUI bindingButton, string bindingGroup)
     {
         foreach (var otherButton in buttons)
         {
-            otherButton.CanvasGroup.interactable = bindingGroup == "Mouse And Keyboard" && bindingButton == otherButton;
+            otherButton.CanvasGroup.interactable = bindingGroup == "Keyboard And Mouse" && bindingButton == otherButton;
         }
     }
 

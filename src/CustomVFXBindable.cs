@@ -45,9 +45,7 @@ class CustomVFXBinder : VFXBinderBase
 
     void UpdateTexture()
     {
-        // The early exit only runs when the list is empty and count is still positive, so an empty
-        // list otherwise still reaches the width-zero texture path below.
-        if (Targets == null || Targets.Count == 0 && count > 0)
+        if (Targets == null || Targets.Count == 0)
         {
             count = 0;
             return;

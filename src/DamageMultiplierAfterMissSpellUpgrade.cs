@@ -5,7 +5,7 @@ public class DamageMultiplierAfterMissSpellUpgrade : StatLevelSpellUpgrade<float
 {
     public MultiplierStat Multiplier;
 
-    private bool lastRailDidDamage = true;
+    private bool lastRailMissed;
     private RailSpell railSpell;
 
     public override void Apply()
@@ -16,16 +16,9 @@ public class DamageMultiplierAfterMissSpellUpgrade : StatLevelSpellUpgrade<float
         Spell.BeforeDamage += OnSpellBeforeDamage;
     }
 
-    public override void LevelUp()
-    {
-        base.LevelUp();
-        // Multiplier runs one level ahead of the upgrade level.
-        Multiplier.Level = this.Level + 1;
-    }
-
     private void OnSpellBeforeDamage(DamageInfo damageInfo)
     {
-        if (!lastRailDidDamage)
+        if (!lastRailMissed)
         {
             return;
         }
@@ -34,8 +27,7 @@ public class DamageMultiplierAfterMissSpellUpgrade : StatLevelSpellUpgrade<float
 
     private void OnFiredRail(RailDamage railDamage, float chargeAmount)
     {
-        // Set true when the rail dealt no damage, despite the field name.
-        lastRailDidDamage = railDamage.DamageDone <= 0;
+        lastRailMissed = railDamage.DamageDone <= 0;
     }
 
     public override LevelStat<float> GetStat()

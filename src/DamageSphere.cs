@@ -69,8 +69,9 @@ public class DamageSphere : DamageSource {
             }
 
             UnityEngine.Vector3 delta = transform.position - lastPosition;
-            // Only the x scale sizes the sphere, so non-uniform scaling is ignored.
-            var cols = Physics.OverlapSphere(transform.position, Radius * transform.lossyScale.x, LayerMask);
+            // Only the x scale sizes the sphere, so non-uniform scaling is ignored; a mirrored
+            // (negative) x scale sizes it the same.
+            var cols = Physics.OverlapSphere(transform.position, Radius * Mathf.Abs(transform.lossyScale.x), LayerMask);
             bool didDoDamage = false;
             foreach (var col in cols) {
                 if (Damp != 0f) {

@@ -61,9 +61,9 @@ public class DashSpell : SimpleSpell {
 			}
 
 			Debug.DrawRay(blockHit.point, blockHit.normal, Color.yellow, 10f);
-			// Ends 0.5 units short of the hit so the player is not placed inside the blocker. A
-			// hit closer than 0.5 gives a negative distance and moves the player backwards.
-			return startPosition + direction * (blockHit.distance - 0.5f);
+			// Ends 0.5 units short of the hit so the player is not placed inside the blocker; a
+			// closer hit keeps the player where they stand.
+			return startPosition + direction * Mathf.Max(0f, blockHit.distance - 0.5f);
 		}
 
 		var floorHit = new RaycastHit();
@@ -114,9 +114,8 @@ public class DashSpell : SimpleSpell {
 		}
 
 		// Shortens the dash time in line with the cut distance, keeping the speed the same. A 3
-		// unit dash out of a range of 6 lasts half of Duration. A Range of zero divides by zero
-		// here.
-		duration *= maxDistance / distance;
+		// unit dash out of a range of 6 lasts half of Duration; a Range of zero keeps Duration.
+		duration *= distance > 0f ? maxDistance / distance : 1f;
 
 		if(maxDistance > 0f) {
 			IsDashing = true;

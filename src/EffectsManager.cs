@@ -69,7 +69,7 @@ public class EffectsManager : Singleton<EffectsManager>
         eventAttribute.SetVector3("direction", direction);
         eventAttribute.SetVector4("bullshit", color);
         eventAttribute.SetFloat("radius", radius);
-        eventAttribute.SetFloat("lifespan", radius);
+        eventAttribute.SetFloat("lifespan", lifespan);
         effect.SendEvent(eventName, eventAttribute);
     }
 
@@ -194,10 +194,10 @@ public class EffectsManager : Singleton<EffectsManager>
         // spam when many projectiles land together.
         if (projectileHitInfo.Count > 0)
         {
-            // A random queued hit is played, while the removal below always takes the oldest
-            // entry, so the played entry may stay queued and play again.
-            var (position, velocity, direction, color, radius, time) = projectileHitInfo[Random.Range(0, projectileHitInfo.Count)];
-            projectileHitInfo.RemoveAt(0);
+            // A random queued hit is played and taken off the queue.
+            int index = Random.Range(0, projectileHitInfo.Count);
+            var (position, velocity, direction, color, radius, time) = projectileHitInfo[index];
+            projectileHitInfo.RemoveAt(index);
             SendFullEvent(ProjectileHits, "Hit", position, velocity, direction, color, radius);
             ProjectileHitSoundEffect?.Play(position, 1f, 1f);
         }

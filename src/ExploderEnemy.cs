@@ -20,7 +20,7 @@ public class ExploderEnemy : BaseEnemy {
         Rigidbody.drag = 20;
 
         FlashSprite.Flash();
-        yield return SwellThen(0.5f);
+        yield return SwellThen(0.5f, ignoreAlive: true);
 
         Health.RemoveInvulnerableToken(this);
         var source = Instantiate(ExplosionPrefab, transform.position, Quaternion.identity);

@@ -32,7 +32,10 @@ public class GoldenShieldBlessing : Blessing
     public override void Apply(Player player, bool first)
     {
         base.Apply(player, first);
-        player.Health.BeforeModified += OnBeforePlayerHealthModified;
+        if (first)
+        {
+            player.Health.BeforeModified += OnBeforePlayerHealthModified;
+        }
     }
 
     /// <summary>

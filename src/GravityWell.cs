@@ -12,12 +12,11 @@ public class GravityWell : DamageSource
 
     void FixedUpdate()
     {
-        // The query uses the unscaled Radius while the falloff below uses the scaled one, so hits
-        // and falloff only agree at a uniform x scale of 1. At most 256 colliders are seen per
-        // step.
-        int count = Physics.OverlapSphereNonAlloc(transform.position, Radius, colliders, LayerMask, QueryTriggerInteraction.Ignore);
-        Vector3 position = transform.position;
+        // The query and the falloff both use Radius scaled by x. At most 256 colliders are seen
+        // per step.
         float radius = Radius * transform.lossyScale.x;
+        int count = Physics.OverlapSphereNonAlloc(transform.position, radius, colliders, LayerMask, QueryTriggerInteraction.Ignore);
+        Vector3 position = transform.position;
 
         for (int i = 0; i < count; i++)
         {

@@ -29,7 +29,7 @@ public class GroundEffect : MonoBehaviour, ICustomVFXBindable
 
     private void OnDisable()
     {
-        Singleton<GroundEffectManager>.Instance.Remove(this);
+        Singleton<GroundEffectManager>.Instance?.Remove(this);
     }
 
     private void OnDrawGizmos()

@@ -44,7 +44,10 @@ public class HasteOnKillBlessing : Blessing, IStatModifier<float>
     public override void Apply(Player player, bool first)
     {
         base.Apply(player, first);
-        Singleton<EventManager>.Instance.PlayerDidDamage += OnPlayerDidDamage;
+        if (first)
+        {
+            Singleton<EventManager>.Instance.PlayerDidDamage += OnPlayerDidDamage;
+        }
         shopItem = GetComponent<ShopItem>();
     }
 

@@ -7,7 +7,7 @@ public class LastSlashSpellUpgrade : SpellUpgrade
 {
     public RangeStat RangeMultiplier;
 
-    public override int Level { get; set; }
+    public override int Level { get => RangeMultiplier.Level; set => RangeMultiplier.Level = value; }
     public override int MaxLevel => RangeMultiplier.MaxLevel;
 
     public override void Apply()

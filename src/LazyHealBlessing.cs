@@ -46,7 +46,7 @@ public class LazyHealBlessing : Blessing
     /// </summary>
     private void Update()
     {
-        if (player == null || !player.Health.IsAlive)
+        if (!IsEquipped || !player.Health.IsAlive)
         {
             return;
         }

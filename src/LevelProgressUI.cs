@@ -40,7 +40,7 @@ public class LevelProgressUI : UIContext
 					(levelIcon.SectionIndex < sectionIndex) ||
 					(levelIcon.SectionIndex == sectionIndex && levelIcon.LevelIndex < levelIndex);
 
-				levelIcon.UpdateUI(current, cleared, t);
+				levelIcon.UpdateUI(current, cleared, t / 3);
 			}
 
 			return false;

@@ -45,9 +45,10 @@ public class LocalizationManager : Singleton<LocalizationManager>
         {
             // Couldn't find that one, fallback on English
             Debug.Log("Couldn't find localization: " + localizationName);
-            // If English is also absent, source stays null and reading its text below throws.
             localizationName = "English";
             source = Sources.Where(ta => ta.name.StartsWith(localizationName)).FirstOrDefault();
+            if (source == null)
+                return new Dictionary<string, string>();
         }
 
         var retval = new Dictionary<string, string>();
@@ -148,7 +149,7 @@ public class LocalizationManager : Singleton<LocalizationManager>
 
     /// <summary>
     /// Replaces "[Name]" with the button prompt for Name. Example: "Press [Jump]" becomes "Press "
-    /// plus the prompt for "Jump". Brackets do not nest, and an unclosed "[" drops the rest of the
+    /// plus the prompt for "Jump". Brackets do not nest; a lone "]" and an unclosed "[" stay as
     /// text.
     /// </summary>
     private string Interpolate(string text)
@@ -165,9 +166,8 @@ public class LocalizationManager : Singleton<LocalizationManager>
                 inBracket = true;
                 continue;
             } 
-            else if (c == ']') 
+            else if (c == ']' && inBracket) 
             {
-                // A lone "]" outside brackets calls the prompt lookup with an empty name.
                 output.Append(Singleton<InputManager>.Instance.GetButtonPrompt(buttonName));
                 buttonName = "";
                 inBracket = false; 
@@ -181,6 +181,8 @@ public class LocalizationManager : Singleton<LocalizationManager>
 
             output.Append(c);
         }
+        if (inBracket)
+            output.Append('[').Append(buttonName);
         return output.ToString();
     }
 }

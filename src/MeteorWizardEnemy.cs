@@ -127,11 +127,11 @@ public class MeteorWizardEnemy : BaseEnemy
 
             var offset = MeteorRadius;
             var targetPosition = Target.position + Vector2Utils.AsVector3(Random.insideUnitCircle) * offset;
-            // The meteor only drops if a NavMesh point exists near the random spot, but it lands
-            // on the unsnapped spot itself.
+            // The meteor only drops if a NavMesh point exists near the random spot, and it lands
+            // on that point.
             if (NavMesh.SamplePosition(targetPosition, out var hit, TeleportRadius, NavMesh.AllAreas))
             {
-                Singleton<RunManager>.Instance.StartCoroutine(Meteor(targetPosition));
+                Singleton<RunManager>.Instance.StartCoroutine(Meteor(hit.position));
             }
 
             // The barrage ends early once the target is within TeleportRadius, which hands control

@@ -38,6 +38,7 @@ public class MovementAction : PlayerAction
 		Vector3 velocity = body.velocity;
 		Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), input * speed, Acceleration * speed * Time.fixedDeltaTime);
 		body.velocity = new Vector3(flat.x, velocity.y, flat.z);
+		body.useGravity = UseGravity;
 		if (UseGravity)
 		{
 			body.AddForce(Vector3.down * ExtraGravity, ForceMode.Acceleration);

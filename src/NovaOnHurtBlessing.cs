@@ -29,7 +29,10 @@ public class NovaOnHurtBlessing : Blessing
     public override void Apply(Player player, bool first)
     {
         base.Apply(player, first);
-        player.Health.Modified += OnHealthModified;
+        if (first)
+        {
+            player.Health.Modified += OnHealthModified;
+        }
     }
 
     /// <summary>
@@ -70,9 +73,8 @@ public class NovaOnHurtBlessing : Blessing
         }
         for (int i = 0; i < count; i++)
         {
-            // Dividing by count - 1 makes the first and last projectiles both land at 0 and 360
-            // degrees; with count 5 the step is 90 degrees.
-            float angle = 360f / (float)(count - 1) * (float)i;
+            // Evenly spaced around the ring; with count 5 the step is 72 degrees.
+            float angle = 360f / (float)count * (float)i;
             LaunchProjectile(position, angle, i, pierce, bounces);
         }
     }

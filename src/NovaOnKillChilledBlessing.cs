@@ -30,7 +30,10 @@ public class NovaOnKillChilledBlessing : Blessing
     public override void Apply(Player player, bool first)
     {
         base.Apply(player, first);
-        player.DidDamage += OnPlayerDidDamage;
+        if (first)
+        {
+            player.DidDamage += OnPlayerDidDamage;
+        }
     }
 
     public override void Remove(Player player)

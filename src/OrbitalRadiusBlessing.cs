@@ -29,7 +29,14 @@ public class OrbitalRadiusBlessing : Blessing
 		base.Apply(player, first);
 		// Refreshes the value from the current level before registering it.
 		addRadiusModifier.Value = AddRadius.Value;
-		player.Orbitals.Radius.AddModifier(addRadiusModifier);
+		if (first)
+		{
+			player.Orbitals.Radius.AddModifier(addRadiusModifier);
+		}
+		else
+		{
+			player.Orbitals.Radius.UpdateValue();
+		}
 	}
 
 	public override void Remove(Player player)

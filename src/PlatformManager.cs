@@ -30,7 +30,9 @@ public class PlatformManager : Singleton<PlatformManager>
 
     void Update()
     {
-        Platform.Update();
+        // A duplicate from a reloaded scene has no platform until it is gone at the end of the frame.
+        if (Platform != null)
+            Platform.Update();
     }
 
     void OnApplicationQuit()

@@ -67,7 +67,7 @@ public class ProjectileSpell : RepeatedSpell {
 
 			var projectile = ProjectilePool.Spawn(spawnPosition, spawnRotation);
 			projectile.transform.localScale = spawnScale;
-			projectile.Initialize(this, initialForce, lifespan * Lifespan);
+			projectile.Initialize(this, initialForce, lifespanMultiplier * (RangeAffectsLifespan ? range : 1f));
 
 			var rigidbody = projectile.GetComponent<Rigidbody>();
 			// Sets the velocity outright, which clears any leftover velocity from the pool, and

@@ -85,17 +85,12 @@ public class RailDamage : DamageSource
                 continue;
             }
 
-            // The beam is cut at the last target; the first target beyond pierce sets the cut but
-            // isn't damaged.
+            // The beam is cut at the last target; the first target beyond pierce is the last one hit.
             newDistance = b.distance; // We didn't hurt anyone else so it's our new max distance
             didHits++;
-            if (didHits > pierce)
-            {
-                break;
-            }
 
             DamageInfo damageInfo = new DamageInfo() {
-                Source = parent,
+                Source = this,
                 Delta = -Damage,
                 HitBox = hitbox,
                 Position = b.point,
@@ -113,6 +108,11 @@ public class RailDamage : DamageSource
 
             // spawn impact vfx
             EffectsManager.Instance.ProjectileHit(b.point, transform.forward * 10, b.normal, ColorUtils.Cyan, 1);
+
+            if (didHits > pierce)
+            {
+                break;
+            }
         }
 
         // Spawn another thing at the end to keep bouncing

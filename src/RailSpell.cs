@@ -95,10 +95,7 @@ public class RailSpell : ChargedSpell {
 		}
 
 		if(superCharge) {
-			powerlevel += 1f;
-			// The preview adds 1.25 for super, but the fired rail adds 2; the preview width is
-			// only an approximation.
-			powerlevel += 0.25f;
+			powerlevel += 2f;
 		}
 
 		if(strongCharge || superCharge) {

@@ -49,7 +49,7 @@ public class ResultsPanelUI : BaseSectionPanelUI
 
         SubmitScoreButton.gameObject.SetActive(false);
         ToLeaderboardsButton.gameObject.SetActive(true);
-        // Adds a listener on each call, so repeated calls stack handlers.
+        ToLeaderboardsButton.onClick.RemoveAllListeners();
         ToLeaderboardsButton.onClick.AddListener(() => LeaderboardsPanelUI.Activate(id));
         ToLeaderboardsButton.interactable = true;
 
@@ -103,8 +103,6 @@ public class ResultsPanelUI : BaseSectionPanelUI
     {
         isSubmitting = true;
         SubmitScoreButton.interactable = false;
-        // On a failed post the counter is not decremented, so a retry increments it again and the
-        // leaderboards button stays locked.
         waitingForGoToLeaderboards++;
         yield return null;
 
@@ -120,6 +118,7 @@ public class ResultsPanelUI : BaseSectionPanelUI
 
             if (failed)
             {
+                waitingForGoToLeaderboards--;
                 ll.Initialize("run_results_submit_score");
                 StartCoroutine(AddDataText("run_results_error_submitting", ""));
                 SubmitScoreButton.interactable = true;
@@ -141,8 +140,7 @@ public class ResultsPanelUI : BaseSectionPanelUI
     }
 
     /// <summary>
-    /// Drives the results screen. It never finishes (see the final loop), so the caller has to stop
-    /// it.
+    /// Drives the results screen until its buttons are enabled.
     /// </summary>
     public IEnumerator Activate(RunResults runResults)
     {
@@ -207,11 +205,6 @@ public class ResultsPanelUI : BaseSectionPanelUI
         if (Singleton<Settings>.Instance.AutomaticallySubmitScore.Value && waitingForGoToLeaderboards <= 0)
         {
             EnableGoToLeaderboards();
-        }
-
-        while (true)
-        {
-            yield return null;
         }
     }
 }

@@ -94,10 +94,12 @@ public class SectionsUI : UIContext
     }
 
     /// <summary>
-    /// Loops forever if every panel is hidden; at least one must stay visible.
+    /// Stays on the current panel when every panel is hidden.
     /// </summary>
     private void PageLeft()
     {
+        if (System.Array.TrueForAll(Panels, p => p.Hidden))
+            return;
         int index = GetCurrentPanelIndex();
         do
         {
@@ -115,6 +117,8 @@ public class SectionsUI : UIContext
 
     private void PageRight()
     {
+        if (System.Array.TrueForAll(Panels, p => p.Hidden))
+            return;
         int index = GetCurrentPanelIndex();
         do
         {

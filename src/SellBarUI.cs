@@ -45,7 +45,7 @@ public class SellBarUI : MonoBehaviour
             holdTimer += Time.unscaledDeltaTime;
             if (holdTimer >= Duration)
             {
-                // Fires every frame while held past Duration, because the timer is not reset here.
+                holdTimer = 0f;
                 OnSell();
             }
         }

@@ -76,8 +76,7 @@ public class ShootBehaviour : EnemyBehaviour
 
             yield return CoroutineUtils.DurationUpdate(Interval, t =>
             {
-                // The swell curve is sampled over 0.75 s, while the wind up lasts Interval.
-                var lerp = t / 0.75f;
+                var lerp = t / Interval;
                 var sweepScale = 1f + SwellCurve.Evaluate(lerp);
                 SwellRoot.transform.localScale = Vector3.one * sweepScale;
                 return false;

@@ -20,6 +20,7 @@ public class SlowMotionSpell : SimpleSpell, ISpellInfoStat
         MultiplyFloatModifier hasteModifier = new MultiplyFloatModifier() { Value = Haste.Value };
         MultiplyFloatModifier timeScaleModifier = new MultiplyFloatModifier() { Value = TimeScale.Value };
         CastSoundEffect.Play(Player.transform.position);
+        List<ComposedSpell> hasted = new List<ComposedSpell>();
         foreach (ComposedSpell composed in Spells.Spells)
         {
             // Skips this spell itself and any empty slot.
@@ -27,6 +28,7 @@ public class SlowMotionSpell : SimpleSpell, ISpellInfoStat
             {
                 continue;
             }
+            hasted.Add(composed);
 
             Debug.Log($"ACTI: {composed} {Haste.Value}", composed);
             // Resets cooldowns and refills charges at the start, then adds the haste multiplier to
@@ -50,11 +52,10 @@ public class SlowMotionSpell : SimpleSpell, ISpellInfoStat
             yield return null;
         }
 
-        // The spell list is walked again, so a spell equipped during the effect never got the
-        // modifier and one removed during it keeps it.
-        foreach (ComposedSpell composed in Spells.Spells)
+        // Only the spells hasted above lose the modifier, even if the slots changed meanwhile.
+        foreach (ComposedSpell composed in hasted)
         {
-            if (composed == ComposedSpell || composed == null)
+            if (composed == null)
             {
                 continue;
             }

@@ -96,9 +96,7 @@ public class SniperEnemy : BaseEnemy
                 {
                     yield return SwellThen(0.1f);
                     var position = transform.position + Vector3.up;
-                    // Each shot pushes the sniper backwards in proportion to the aim length, not
-                    // only its direction.
-                    Rigidbody.AddForce(-targetDelta * PushBack, ForceMode.Impulse);
+                    Rigidbody.AddForce(-targetDelta.normalized * PushBack, ForceMode.Impulse);
                     Instantiate(RailDamagePrefab, position + targetDelta.normalized.normalized, Quaternion.LookRotation(targetDelta.normalized, Vector3.up))
                         .Initialize(this, i, 1, 0, MaxLength);
 

@@ -38,9 +38,11 @@ public class SpawnOnDamageDone : DamageSource
 
     private void OnDidDamageSpawn(DamageInfo damageInfo)
     {
-        SpawnPrefab();
-        // Despawning through here also fires the despawn event, which can spawn a second prefab
-        // when SpawnOnDespawn is set.
+        // Despawning fires the despawn event, which spawns the prefab when SpawnOnDespawn is set.
+        if (!DespawnOnTrigger || !SpawnOnDespawn)
+        {
+            SpawnPrefab();
+        }
         if (DespawnOnTrigger)
         {
             DamageSource.DoDespawn();

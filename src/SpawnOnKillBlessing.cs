@@ -28,7 +28,10 @@ public class SpawnOnKillBlessing : Blessing
 	public override void Apply(Player player, bool first)
 	{
 		base.Apply(player, first);
-		Singleton<EventManager>.Instance.PlayerDidDamage += OnPlayerDidDamage;
+		if (first)
+		{
+			Singleton<EventManager>.Instance.PlayerDidDamage += OnPlayerDidDamage;
+		}
 	}
 
 	public override void Remove(Player player)

@@ -47,10 +47,10 @@ public abstract class Spell : DamageSource
     /// Input slots are 1-based while ComposedSpell slots are 0-based.
     /// </summary>
     public int CurrentSlot => ComposedSpell.CurrentSlot + 1;
-    public bool ButtonPressed => Player.Controls.Spell(CurrentSlot);
+    public bool ButtonPressed => ComposedSpell.TestButtonPressed || Player.Controls.Spell(CurrentSlot);
     public bool ButtonWasPressedThisFrame => Player.Controls.SpellAction(CurrentSlot).WasPressedThisFrame();
     public bool ButtonWasReleasedThisFrame => Player.Controls.SpellAction(CurrentSlot).WasReleasedThisFrame();
-    public bool ButtonWasPressedRecently => TimeUtils.Since(lastButtonPressStart) < 0.25f;
+    public bool ButtonWasPressedRecently => ComposedSpell.TestButtonPressed || TimeUtils.Since(lastButtonPressStart) < 0.25f;
 
     private Coroutine lifeCycle;
 

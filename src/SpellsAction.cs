@@ -40,6 +40,9 @@ public class SpellsAction : PlayerAction
 	public void Equip(int slot, ComposedSpell spell)
 	{
 		Spells[slot] = spell;
+		// Listeners of SpellAdded read the spell's owner and slot before ComposedSpell.Equip runs.
+		spell.Spells = this;
+		spell.CurrentSlot = slot;
 		SpellAdded?.Invoke(this, spell, slot);
 	}
 
@@ -57,8 +60,8 @@ public class SpellsAction : PlayerAction
 	public void SwapSpells(int a, int b)
 	{
 		(Spells[a], Spells[b]) = (Spells[b], Spells[a]);
-		Spells[a]?.Equip(this, a);
-		Spells[b]?.Equip(this, b);
+		if (Spells[a] != null) Spells[a].CurrentSlot = a;
+		if (Spells[b] != null) Spells[b].CurrentSlot = b;
 		SpellsSwapped?.Invoke(this, a, b);
 	}
 

@@ -26,7 +26,10 @@ public class SwoleBlessing : Blessing
 		base.Apply(player, first);
 		// Starts neutral until the player is at full health.
 		multiplier.Value = 1f;
-		player.Health.Modified += OnPlayerHealthModified;
+		if (first)
+		{
+			player.Health.Modified += OnPlayerHealthModified;
+		}
 		if (player.Health.Amount >= player.Health.Max)
 		{
 			EnableMultiplier();

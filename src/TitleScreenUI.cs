@@ -95,7 +95,7 @@ public class TitleScreenUI : UIContext
                 Singleton<Settings>.Instance.Difficulty.Value = _d;
                 updateDifficultyButtons();
             });
-            button.GetComponentInChildren<LocalizedLabel>().Key = difficulty.LocalizationKey;
+            button.GetComponentInChildren<LocalizedLabel>().Initialize(difficulty.LocalizationKey);
             button.gameObject.SetActive(true);
         }
 

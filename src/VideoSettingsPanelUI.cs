@@ -41,8 +41,7 @@ public class VideoSettingsPanelUI : BaseSectionPanelUI
             resolutionIndex++;
         }
 
-        // Reads Screen.resolutions again, which assumes its order matches the options built above.
-        ResolutionDropdown.onValueChanged.AddListener((int index) => Singleton<Settings>.Instance.Resolution.Value = Screen.resolutions[index]);
+        ResolutionDropdown.onValueChanged.AddListener((int index) => Singleton<Settings>.Instance.Resolution.Value = resolutions[index]);
 
         FullScreenToggle.isOn = Singleton<Settings>.Instance.WindowMode.Value == WindowMode.FullScreen;
 

@@ -52,6 +52,7 @@ namespace UnityEngine
             foreach (GameObject go in objects.ToArray()) go.DestroyNow();
             objects.Clear();
             componentCache.Clear();
+            receivers.Clear();
             coroutines.Clear();
             pendingDestroys.Clear();
             pendingScene = null;
@@ -81,22 +82,22 @@ namespace UnityEngine
         {
             FrameStarting?.Invoke();
             Time.BeginFrame(deltaTime);
-            ForEachComponent(c => { if (!c.started) { c.started = true; SendStart(c); } });
+            ForEachComponent("Start", (c, m) => { if (!c.started) { c.started = true; SendStart(c, m); } });
 
             fixedAccumulator += Time.deltaTime;
             while (fixedAccumulator >= Time.fixedDeltaTime && Time.fixedDeltaTime > 0)
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
                 Time.BeginFixedStep();
-                ForEachComponent(c => Send(c, "FixedUpdate"));
+                ForEachComponent("FixedUpdate", Call);
                 FixedStepDone?.Invoke();
                 ResumeCoroutines(Phase.Fixed);
                 Time.EndFixedStep();
             }
 
-            ForEachComponent(c => Send(c, "Update"));
+            ForEachComponent("Update", Call);
             ResumeCoroutines(Phase.Update);
-            ForEachComponent(c => Send(c, "LateUpdate"));
+            ForEachComponent("LateUpdate", Call);
             ResumeCoroutines(Phase.EndOfFrame);
 
             foreach (var d in pendingDestroys.Where(d => d.time <= Time.time).ToArray())
@@ -116,24 +117,34 @@ namespace UnityEngine
             foreach (Component c in AllComponents<Component>().ToArray()) Send(c, "OnApplicationQuit");
         }
 
-        static void SendStart(Component c)
+        static void SendStart(Component c, MethodInfo m)
         {
-            if (Find(c.GetType(), "Start")?.Invoke(c, null) is System.Collections.IEnumerator routine && c is MonoBehaviour mb)
+            if (m.Invoke(c, null) is System.Collections.IEnumerator routine && c is MonoBehaviour mb)
                 mb.StartCoroutine(routine);
         }
 
-        static void ForEachComponent(Action<Component> action)
+        static void Call(Component c, MethodInfo m) => m.Invoke(c, null);
+
+        static readonly Dictionary<string, (int version, (Component, MethodInfo)[] list)> receivers = new Dictionary<string, (int, (Component, MethodInfo)[])>();
+
+        /// <summary>Calls the message on every live component that has it, in creation order; the list is rebuilt when the world changes.</summary>
+        static void ForEachComponent(string message, Action<Component, MethodInfo> action)
         {
-            foreach (GameObject go in objects.ToArray())
+            if (!receivers.TryGetValue(message, out var cached) || cached.version != worldVersion)
             {
-                if (!go.activeInHierarchy) continue;
-                foreach (Component c in go.components.ToArray())
-                {
-                    if (c.destroyed || !c.awakened || !c.IsEnabledForMessages || !go.activeInHierarchy) continue;
-                    try { action(c); }
-                    catch (TargetInvocationException e) { LogException(e.InnerException); }
-                    catch (Exception e) { LogException(e); }
-                }
+                var list = new List<(Component, MethodInfo)>();
+                foreach (GameObject go in objects)
+                    foreach (Component c in go.components)
+                        if (Find(c.GetType(), message) is MethodInfo m && m.GetParameters().Length == 0) list.Add((c, m));
+                receivers[message] = cached = (worldVersion, list.ToArray());
+            }
+            foreach (var (c, m) in cached.list)
+            {
+                if (c.destroyed || !c.awakened || !c.IsEnabledForMessages || !c.gameObject.activeInHierarchy) continue;
+                if (message == "Start" && c.started) continue;
+                try { action(c, m); }
+                catch (TargetInvocationException e) { LogException(e.InnerException); }
+                catch (Exception e) { LogException(e); }
             }
         }
 

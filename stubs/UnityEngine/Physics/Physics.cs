@@ -2,8 +2,9 @@
 // QueryTriggerInteraction, SpherecastCommand). Queries test every enabled collider on an active object, honouring layer
 // masks and triggers (UseGlobal hits triggers). A sphere cast tests the ray against shapes inflated by its radius and
 // reports shapes it starts in at distance 0. Each fixed step integrates the rigidbodies, pushes them out of static
-// colliders, and sends OnTriggerEnter/Stay/Exit and OnCollisionEnter/Stay for overlapping pairs. There is no layer
-// collision matrix, no rigidbody-rigidbody response, no OnCollisionExit.
+// colliders, and sends OnTriggerEnter/Stay/Exit and OnCollisionEnter/Stay for overlapping pairs, skipping layer pairs the
+// host set apart with IgnoreLayerCollision (the layer collision matrix). There is no rigidbody-rigidbody response, no
+// OnCollisionExit.
 using System;
 using System.Collections.Generic;
 using Unity.Collections;
@@ -17,7 +18,7 @@ namespace UnityEngine
     {
         static readonly string[] names = {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "Ground", "Walls",
-            "Player", "PlayerDash", "Enemies", "Projectiles", "Pickups", "", "", "",
+            "Player", "PlayerDash", "Enemies", "Projectiles", "Pickups", "Corpses", "", "",
             "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
 
         int mask;
@@ -109,14 +110,28 @@ namespace UnityEngine
 
         internal static int Query;
         static Dictionary<(Collider, Collider), bool> contacts = new Dictionary<(Collider, Collider), bool>();
+        // The layer collision matrix of the project's physics settings: pairs of layers that never touch.
+        static readonly HashSet<(int, int)> ignoredLayers = new HashSet<(int, int)>();
 
         static Physics() {
             Host.FixedStepDone += Step;
             Host.Resetting += () => {
                 contacts.Clear();
+                ignoredLayers.Clear();
                 gravity = defaultGravity;
             };
         }
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) {
+            var key = (Math.Min(layer1, layer2), Math.Max(layer1, layer2));
+            if (ignore) ignoredLayers.Add(key);
+            else ignoredLayers.Remove(key);
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) =>
+            ignoredLayers.Contains((Math.Min(layer1, layer2), Math.Max(layer1, layer2)));
+
+        static bool Ignored(Collider a, Collider b) => ignoredLayers.Count > 0 && GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer);
 
         internal static void Touch() { }
 
@@ -218,7 +233,7 @@ namespace UnityEngine
                     if (!ReferenceEquals(bodies[i], rb) || cols[i].isTrigger) continue;
                     cols[i].Aabb(out lo[i], out hi[i]);
                     for (int s = 0; s < count; s++) {
-                        if (bodies[s] != null || cols[s].isTrigger || !PhysicsMath.Overlap(lo[i], hi[i], lo[s], hi[s], 0)) continue;
+                        if (bodies[s] != null || cols[s].isTrigger || Ignored(cols[i], cols[s]) || !PhysicsMath.Overlap(lo[i], hi[i], lo[s], hi[s], 0)) continue;
                         float depth = -Contact(cols[i], cols[s], out var n);
                         if (depth <= 0) continue;
                         rb.transform.position += n * depth;
@@ -237,7 +252,7 @@ namespace UnityEngine
                 for (int j = i + 1; j < count; j++) {
                     Collider a = cols[i], b = cols[j];
                     Rigidbody ra = bodies[i], rb = bodies[j];
-                    if (ReferenceEquals(ra, rb)) continue;
+                    if (ReferenceEquals(ra, rb) || Ignored(a, b)) continue;
                     bool trigger = a.isTrigger || b.isTrigger;
                     if (!trigger && !(ra != null && !ra.isKinematic || rb != null && !rb.isKinematic)) continue;
                     float pad = trigger ? 0 : 0.01f;

@@ -1,7 +1,7 @@
 // Stand-in for TextMesh Pro (TMPro): text components keep the text, colour and font size the game sets
 // (nothing is laid out or drawn). TMP_Dropdown keeps its options and value, shows the chosen option's text in
-// its caption and raises onValueChanged; its pop-up list does not exist (the host sets `value`, as picking an
-// item would).
+// its caption (also on Start) and raises onValueChanged; its pop-up list does not exist (the host sets `value`,
+// as picking an item would).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -52,6 +52,12 @@ namespace TMPro
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         public int value { get => m_Value; set => SetValue(value, true); }
+
+        protected override void Start()
+        {
+            base.Start();
+            RefreshShownValue();
+        }
 
         public void SetValueWithoutNotify(int input) => SetValue(input, false);
 
