@@ -123,6 +123,7 @@ public partial class GameScene
         scene.BuildLevels();
         scene.BuildMenus();
         scene.BuildSpells();
+        scene.BuildBlessings();
         scene.BuildEnemies();
         return scene;
     }

@@ -22,6 +22,7 @@ public static class Program
         PlayerStart.Run(scene, seed);
         LevelsStart.Run(scene, seed);
         SpellsStart.Run(scene, seed);
+        BlessingsStart.Run(scene, seed);
         EnemiesStart.Run(scene, seed);
         // Loads the game scene afresh and reloads it: keep it last.
         MenusStart.Run(scene, seed);

@@ -76,7 +76,7 @@ public static class EnemiesStart
         Player player = EnterLevel(scene, seed);
         home = player.transform.position;
         EnemyManager manager = scene.EnemyManager;
-        Debug.Log($"[enemies] level {seed} generated; the player stands at {home} with {Hp(player)} HP");
+        Debug.Log($"[enemies] level {seed} generated; the player stands at {home} with {Hp(player)} HP and {player.GetComponent<Orbitals>().AllOrbitals.Count} orbitals striking enemies that come near");
 
         // E1: a wave telegraphs, then spawns through the pool; health is the pool's times the difficulty's.
         Vector3 near = GroundNear(home, 7f);
@@ -126,13 +126,16 @@ public static class EnemiesStart
         Debug.Log($"[enemies] exploder reached the player and swelled to height x{swell:0.00}; explosion: player {player.Health.Max} -> {Hp(player)} HP, exploder back in its pool: {!exploder.gameObject.activeSelf}");
 
         // The ghost hen wanders and lays eggs; an egg hatches (its animation event) into a chaser.
-        manager.SpawnEnemy(scene.EnemyPrefab<GhostHenEnemy>(), GroundNear(player.transform.position, 6f));
-        Host.RunUntil(() => Object.FindObjectOfType<GhostEgg>() != null, 5f);
+        BaseEnemy hen = manager.SpawnEnemy(scene.EnemyPrefab<GhostHenEnemy>(), GroundNear(player.transform.position, 10f));
+        Host.RunUntil(() => Object.FindObjectOfType<GhostEgg>() != null || !hen.Health.IsAlive, 5f);
         GhostEgg egg = Object.FindObjectOfType<GhostEgg>();
-        Debug.Log($"[enemies] ghost hen laid an egg: {egg != null}, counted as an enemy: {manager.Enemies.Contains(egg)}");
-        egg.DoSpawn();
-        Host.Frame();
-        Debug.Log($"[enemies] the egg hatched (its animation event) into a chaser: {manager.Enemies.OfType<ChaserEnemy>().Count() == 1}, egg gone: {egg == null}");
+        Debug.Log($"[enemies] ghost hen laid an egg: {egg != null}, counted as an enemy: {manager.Enemies.Contains(egg)}{(hen.Health.IsAlive ? "" : " (the hen was killed first)")}");
+        if (egg != null)
+        {
+            egg.DoSpawn();
+            Host.Frame();
+            Debug.Log($"[enemies] the egg hatched (its animation event) into a chaser: {manager.Enemies.OfType<ChaserEnemy>().Count() == 1}, egg gone: {egg == null}");
+        }
         Despawn(scene);
 
         // The worm's segments follow its head, hurt on contact, and break apart into coins when all are dead.
