@@ -125,6 +125,9 @@ public partial class GameScene
         scene.BuildSpells();
         scene.BuildBlessings();
         scene.BuildEnemies();
+        scene.BuildRun();
+        scene.BuildLeaderboards();
+        scene.BuildDebug();
         return scene;
     }
 }

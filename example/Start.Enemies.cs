@@ -76,7 +76,7 @@ public static class EnemiesStart
         Player player = EnterLevel(scene, seed);
         home = player.transform.position;
         EnemyManager manager = scene.EnemyManager;
-        Debug.Log($"[enemies] level {seed} generated; the player stands at {home} with {Hp(player)} HP and {player.GetComponent<Orbitals>().AllOrbitals.Count} orbitals striking enemies that come near");
+        Debug.Log($"[enemies] level {seed} generated; the player stands at {home} with {Hp(player)} HP, blessings: {string.Join(", ", player.GetComponent<PlayerBlessings>().Blessings.Select(b => b.name))}");
 
         // E1: a wave telegraphs, then spawns through the pool; health is the pool's times the difficulty's.
         Vector3 near = GroundNear(home, 7f);
@@ -127,9 +127,11 @@ public static class EnemiesStart
 
         // The ghost hen wanders and lays eggs; an egg hatches (its animation event) into a chaser.
         BaseEnemy hen = manager.SpawnEnemy(scene.EnemyPrefab<GhostHenEnemy>(), GroundNear(player.transform.position, 10f));
+        string killer = null;
+        hen.Health.Died += (h, d) => killer = ((d.Source as DamageSource)?.DamageParent ?? d.Source)?.ToString();
         Host.RunUntil(() => Object.FindObjectOfType<GhostEgg>() != null || !hen.Health.IsAlive, 5f);
         GhostEgg egg = Object.FindObjectOfType<GhostEgg>();
-        Debug.Log($"[enemies] ghost hen laid an egg: {egg != null}, counted as an enemy: {manager.Enemies.Contains(egg)}{(hen.Health.IsAlive ? "" : " (the hen was killed first)")}");
+        Debug.Log($"[enemies] ghost hen laid an egg: {egg != null}, counted as an enemy: {manager.Enemies.Contains(egg)}{(killer == null ? "" : $" (the hen was killed first, by {killer})")}");
         if (egg != null)
         {
             egg.DoSpawn();
@@ -196,6 +198,7 @@ public static class EnemiesStart
     {
         Rest(player);
         Enemy legacy = Object.Instantiate(scene.LegacyEnemy, GroundNear(home, 9f), Quaternion.identity);
+        legacy.Health.Amount = legacy.Health.Max = 400f; // outlasts what the player's blessings strike back with
         Host.RunUntil(() => legacy.Target != null, 2f);
         float far = Vector3.Distance(legacy.transform.position, player.transform.position);
         legacy.StartCoroutine(legacy.GetComponent<ChaserBehaviour>().Behave(legacy.Target, () => Vector3.Distance(legacy.transform.position, legacy.Target.position) < 5f));
@@ -237,7 +240,7 @@ public static class EnemiesStart
         Debug.Log($"[enemies] a stunning hit stuns it: {stunned}, then {legacy.State}");
 
         int money = Money(player);
-        Hit(legacy, 100f);
+        Hit(legacy, 1000f);
         Host.Frame();
         Debug.Log($"[enemies] legacy enemy killed: {Money(player) - money} currency dropped, destroyed: {legacy == null}");
     }

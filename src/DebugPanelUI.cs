@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using System.Linq;
 
 /// <summary>
 /// Debug page, hidden from paging and the section icons by default.
@@ -20,6 +21,20 @@ public class DebugPanelUI : BaseSectionPanelUI
         base.Initialize(sectionsUI, sectionButton);
 
         Hidden = true;
+
+        foreach (var (toggle, setting) in new (Toggle toggle, Modifiable<bool> setting)[] { (DebugModeToggle, Singleton<Settings>.Instance.DebugMode),
+            (ShowFPSToggle, Singleton<Settings>.Instance.ShowFPS), (ShowFPSGraphsToggle, Singleton<Settings>.Instance.ShowFPSGraphs) })
+        {
+            toggle.isOn = setting.Value;
+            toggle.onValueChanged.AddListener((isOn) => setting.Value = isOn);
+        }
+
+        shopButtons = Singleton<ShopItemManager>.Instance.Items.Select(item =>
+        {
+            var button = Instantiate(DebugShopButtonUIPrefab, ShopRoot);
+            button.Initialize(item);
+            return button;
+        }).ToList();
     }
 
     /// <summary>

@@ -21,11 +21,18 @@ public class DebugShopButtonUI : MonoBehaviour
         GetComponentInParent<DebugPanelUI>();
         Button.onClick.AddListener(OnClickedButton);
 
-        // This handler is never removed, so it keeps firing after the button is destroyed.
-        Singleton<Settings>.Instance.Language.Modified += _ =>
+        // Removed when the button is destroyed.
+        Singleton<Settings>.Instance.Language.Modified += OnLanguageModified;
+    }
+
+    void OnLanguageModified(Language language) => UpdateTexts();
+
+    void OnDestroy()
+    {
+        if (Singleton<Settings>.Instance != null)
         {
-            UpdateTexts();
-        };
+            Singleton<Settings>.Instance.Language.Modified -= OnLanguageModified;
+        }
     }
 
     public void UpdateTexts()

@@ -148,8 +148,9 @@ public class EncounterLevel : Level
         foreach (var wave in Waves)
         {
             // Reshuffled and refiltered each wave; if every point is within 10 units of the
-            // entrance the list is empty and the index below divides by zero.
-            allSpawnPoints = allSpawnPoints.OrderBy(z => random.Float()).Where(sp => Vector3.Distance(enterance, sp.transform.position) > 10f).ToList();
+            // entrance, those nearer points are kept rather than none.
+            var farSpawnPoints = allSpawnPoints.OrderBy(z => random.Float()).Where(sp => Vector3.Distance(enterance, sp.transform.position) > 10f).ToList();
+            allSpawnPoints = farSpawnPoints.Count > 0 ? farSpawnPoints : allSpawnPoints;
             Singleton<GlobalEvents>.Instance.OnWaveStarted(wave, Waves);
 
             var groupsLeft = new List<WaveGroup>(wave.Groups);
@@ -256,10 +257,10 @@ public class EncounterLevel : Level
                 if (enemy == null)
                 {
                     // Falls back to the cheapest type so the loop always ends, which can take the
-                    // budget below zero; a zero-cost cheapest type would never end it.
+                    // budget below zero; a zero-cost type still uses one, so the loop ends anyway.
                     enemy = SelectedEnemies.OrderBy(et => et.Cost).First();
                 }
-                waveBudget -= enemy.Cost;
+                waveBudget -= Mathf.Max(1, enemy.Cost);
                 enemies.Add(enemy);
             }
 

@@ -77,6 +77,7 @@ public class LeaderboardUI : UIContext
 		LoadingText.gameObject.SetActive(true);
 		ErrorText.gameObject.SetActive(false);
 		EntriesRoot.DestroyChildren();
+		Platform.Instance.GetLeaderboardEntries(LeaderboardId, OnGotLeaderboardEntries);
 	}
 
 	void OnExitClick()

@@ -75,9 +75,19 @@ public class RewardInteractible : Interactible
             UpgradeIcon.enabled = shopItem.IconBorder != null;
         }
 
-        // Subscribed on every Initialize and never removed, so a reused pedestal stacks handlers,
-        // and they keep this object alive after it is destroyed.
-        Singleton<Settings>.Instance.Language.Modified += l => UpdateTexts();                
+        // Subscribed once per pedestal and removed when it is destroyed.
+        Singleton<Settings>.Instance.Language.Modified -= OnLanguageModified;
+        Singleton<Settings>.Instance.Language.Modified += OnLanguageModified;
+    }
+
+    void OnLanguageModified(Language language) => UpdateTexts();
+
+    void OnDestroy()
+    {
+        if (Singleton<Settings>.Instance != null)
+        {
+            Singleton<Settings>.Instance.Language.Modified -= OnLanguageModified;
+        }
     }
 
     void UpdateTexts()

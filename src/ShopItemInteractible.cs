@@ -85,8 +85,19 @@ public class ShopItemInteractible : Interactible
 
         UpdateTexts();
 
-        // Added on each Initialize and never removed; repeat calls stack handlers.
-        Singleton<Settings>.Instance.Language.Modified += l => UpdateTexts();
+        // Added once per pedestal and removed when it is destroyed.
+        Singleton<Settings>.Instance.Language.Modified -= OnLanguageModified;
+        Singleton<Settings>.Instance.Language.Modified += OnLanguageModified;
+    }
+
+    void OnLanguageModified(Language language) => UpdateTexts();
+
+    void OnDestroy()
+    {
+        if (Singleton<Settings>.Instance != null)
+        {
+            Singleton<Settings>.Instance.Language.Modified -= OnLanguageModified;
+        }
     }
 
     void UpdateTexts()

@@ -55,6 +55,10 @@ public class ShopLevel : Level
 			interactibles.Add(shopInteractible);
 			shopItemInteractibles.Add(shopInteractible);
 		}
+		interactibles.Add(Instantiate(SacrificeInteractiblePrefab, campExtraPositions.PutFirstLast(), SacrificeInteractiblePrefab.transform.rotation));
+		RerollInteractible reroll = Instantiate(RerollInteractiblePrefab, campExtraPositions.PutFirstLast(), RerollInteractiblePrefab.transform.rotation);
+		reroll.Shop = this;
+		interactibles.Add(reroll);
 
 		CameraFollow.Instance.DesiredCameraAngle = 35f;
 		EffectsManager.Instance.SetRuneColor(ColorUtils.Cyan);

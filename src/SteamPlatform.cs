@@ -56,6 +56,7 @@ public class SteamPlatform : Platform
             if (handle == null)
             {
                 Debug.LogError("Couldn't get leaderboard handle in PostScore: (" + leaderboardId + ")");
+                callback(-1);
                 return;
             }
 
@@ -63,8 +64,7 @@ public class SteamPlatform : Platform
                 (LeaderboardScoreUploaded_t result, bool ioError) =>
                 {
                     Debug.Log("ScoreSubmitted " + leaderboardId + ": " + result.m_bSuccess + " : " + ioError);
-                    // Reports 0 regardless of success; the base default reports -1.
-                    callback(0);
+                    callback(!ioError && result.m_bSuccess == 1 ? 0 : -1);
                 }, 2.0f);
         });
     }
@@ -76,6 +76,7 @@ public class SteamPlatform : Platform
             if (handle == null)
             {
                 Debug.LogError("Couldn't get leaderboard handle in GetLeaderboardEntries: (" + leaderboardId + ")");
+                callback(null);
                 return;
             }
 

@@ -54,8 +54,8 @@ public class TurnSpriteAnimator : MonoBehaviour
         if (tag == null)
             return;
 
-        // Tag ranges are inclusive, so the frame at tag.to is never shown.
-        frameCount = tag.to - tag.from;
+        // Tag ranges are inclusive of both ends.
+        frameCount = tag.to - tag.from + 1;
 
         var actual = frame + tag.from;
 

@@ -133,14 +133,11 @@ namespace DefaultNamespace {
                 }
 
                 Debug.Log($"Starting test with spell {spell}");
-                yield return spell.OnPurchase(Player.Interact);
-                
-                // A new result is made only after the purchase, so damage taken during buying
-                // lands on the previous result.
                 results.Add(currentResult = new DPSTestResult {
                     ShopItem = spell.GetComponent<ShopItem>(),
                     TestStart = Time.time,
                 });
+                yield return spell.OnPurchase(Player.Interact);
 
                 Player.transform.position = transform.position;
                 // Relies on the bought spell being in the first spell slot.

@@ -1,6 +1,7 @@
 // Stand-in for Steamworks.NET: SteamAPI, call handles and CallResult<T>. One local user, no Steam client:
 // every async call's result is queued and handed out by the next SteamAPI.RunCallbacks(). No networking, no
-// callbacks other than call results.
+// callbacks other than call results. HostHoldCallResults is not Steam API: while set, results stay queued
+// (a call that gets no answer).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,9 +18,12 @@ namespace Steamworks
             return true;
         }
 
+        public static bool HostHoldCallResults { get => SteamState.I.holdResults; set => SteamState.I.holdResults = value; }
+
         public static void RunCallbacks()
         {
             var s = SteamState.I;
+            if (s.holdResults) return;
             var due = new List<KeyValuePair<ulong, object>>(s.results);
             foreach (var r in due) {
                 if (!s.listeners.TryGetValue(r.Key, out var deliver)) continue;
@@ -62,6 +66,7 @@ namespace Steamworks
         public static SteamState I { get; private set; } = new SteamState();
 
         public bool initialized;
+        public bool holdResults;
         public string localName = "";
         public const ulong LocalUser = 76561197960265729;
         ulong nextId = 1;

@@ -286,7 +286,7 @@ public class MenusTests : WorldTest
         scene.LevelProgress.StartCoroutine(scene.LevelProgress.Show(0, 1));
         Host.Run(1.5f);
         LevelProgressIconUI current = scene.LevelProgress.IconRoot.GetComponentsInChildren<LevelProgressIconUI>()
-            .Single(i => i.Type == LevelProgressIconType.Encounter && i.LevelIndex == 1);
+            .Single(i => i.Type == LevelProgressIconType.Encounter && i.SectionIndex == 0 && i.LevelIndex == 1);
         Assert.InRange(current.transform.localScale.x, 1.4f, 1.6f);
         Host.Run(2f);
         Assert.Equal(2f, current.transform.localScale.x, 3);

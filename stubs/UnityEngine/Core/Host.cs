@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: the host's part. Keeps the world (every live GameObject), runs the
-// simulated frame loop (Start, FixedUpdate with physics hooks, Update, coroutines, LateUpdate, end of
+// simulated frame loop (Start, FixedUpdate with physics hooks, Update, coroutines, LateUpdate, OnGUI, end of
 // frame destroys), sends messages by name, loads scenes through builders that the host registers, and
 // resets everything between runs. Time never comes from the wall clock.
 using System;
@@ -98,6 +98,7 @@ namespace UnityEngine
             ForEachComponent("Update", Call);
             ResumeCoroutines(Phase.Update);
             ForEachComponent("LateUpdate", Call);
+            ForEachComponent("OnGUI", Call);
             ResumeCoroutines(Phase.EndOfFrame);
 
             foreach (var d in pendingDestroys.Where(d => d.time <= Time.time).ToArray())
@@ -141,7 +142,7 @@ namespace UnityEngine
             foreach (var (c, m) in cached.list)
             {
                 if (c.destroyed || !c.awakened || !c.IsEnabledForMessages || !c.gameObject.activeInHierarchy) continue;
-                if (message == "Start" && c.started) continue;
+                if (message == "Start" ? c.started : !c.started && Find(c.GetType(), "Start") != null) continue;
                 try { action(c, m); }
                 catch (TargetInvocationException e) { LogException(e.InnerException); }
                 catch (Exception e) { LogException(e); }

@@ -1,0 +1,129 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+public class RunTests : WorldTest
+{
+    GameScene scene;
+    Player player => scene.Player;
+
+    void StartRun(int seed)
+    {
+        scene = GameScene.Build();
+        scene.Settings.ShowIntro.Value = false;
+        scene.GameManager.StartCoroutine(scene.RunManager.StartRun(seed, scene.Difficulties[1]));
+        Host.RunUntil(() => player.CanAct, 15f);
+    }
+
+    void Interact(Interactible target)
+    {
+        player.transform.position = target.transform.position + Vector3.back;
+        Host.Run(0.2f);
+        Keyboard.current.HostPress(Key.E);
+        Host.Run(0.1f);
+        Keyboard.current.HostRelease(Key.E);
+        Host.Run(0.5f);
+    }
+
+    void Enter<T>() where T : Level
+    {
+        RunStart.WalkInto(player, RunStart.Exit(scene, o => o.Level is T));
+        Host.RunUntil(() => scene.RunManager.CurrentLevel is T && player.CanAct, 20f);
+    }
+
+    string Offers() => string.Join(",", Object.FindObjectsOfType<ShopItemInteractible>().Select(p => scene.ShopItemManager.Items.First(i => i.Icon == p.GetComponentInChildren<SpriteRenderer>().sprite).name));
+
+    string Route() => string.Join(",", scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>().Select(e => e.Option.Level.name + ":" + string.Join("+", e.Option.Rewards?.Select(r => r.name) ?? new string[0])));
+
+    [Fact]
+    public void TheSameSeedGivesTheSameLevelsRoutesAndOffers()
+    {
+        StartRun(7);
+        string route = Route();
+        Vector3 entrance = scene.LevelStart.position;
+        Enter<ShopLevel>();
+        string offers = Offers();
+        Host.Reset();
+        StartRun(7);
+        Assert.Equal((route, entrance), (Route(), scene.LevelStart.position));
+        Enter<ShopLevel>();
+        Assert.Equal(offers, Offers());
+    }
+
+    [Fact]
+    public void TheShopRefusesWithoutGoldSellsAfterASacrificeAndRerolls()
+    {
+        StartRun(7);
+        Assert.IsType<EntranceLevel>(scene.RunManager.CurrentLevel);
+        Enter<ShopLevel>();
+        ShopItemInteractible[] pedestals = Object.FindObjectsOfType<ShopItemInteractible>();
+        Assert.Equal(3, pedestals.Length);
+        Assert.Equal(OnCanInteractResult.NoNotEnoughCurrency, pedestals[0].CanInteract(player.Interact));
+        float max = player.Health.Max;
+        Interact(Object.FindObjectOfType<SacrificeInteractible>());
+        Assert.Equal((max - 20, 500), (player.Health.Max, player.Currency.Amount));
+        int cost = pedestals[0].CurrentCost;
+        Interact(pedestals[0]);
+        Assert.Equal(500 - cost, player.Currency.Amount);
+        Assert.Equal(OnCanInteractResult.NoAlreadyInteracting, pedestals[0].CanInteract(player.Interact));
+        Interact(Object.FindObjectOfType<RerollInteractible>());
+        Assert.Equal(500 - cost - player.Stats.RerollCost, player.Currency.Amount);
+        Assert.Equal(OnCanInteractResult.YesCanInteract, pedestals[0].CanInteract(player.Interact));
+    }
+
+    [Fact]
+    public void AnEncounterSpendsItsBudgetOnWavesEndsWhenTheyAreDeadAndLeavesItsRewards()
+    {
+        StartRun(3);
+        ExitInteractible exit = RunStart.Exit(scene, o => o.Level is EncounterLevel);
+        ShopItem reward = exit.Option.Rewards.Single();
+        RunStart.WalkInto(player, exit);
+        Host.RunUntil(() => scene.RunManager.CurrentLevel is EncounterLevel && scene.EnemyManager.Enemies.Count > 0, 20f);
+        var encounter = (EncounterLevel)scene.RunManager.CurrentLevel;
+        int cheapest = encounter.SelectedEnemies.Min(e => e.Cost);
+        Assert.All(encounter.Waves, w => Assert.InRange(w.Groups.Sum(g => g.EnemySpawnData.Sum(e => e.Cost)), cheapest, 2 * encounter.MaxBudget));
+        int score = scene.RunManager.Score.Amount;
+        RunStart.Clear(scene, encounter);
+        Assert.True(scene.RunManager.Score.Amount > score);
+        Host.Run(2f);
+        RewardInteractible pedestal = Object.FindObjectOfType<RewardInteractible>();
+        int gold = player.Currency.Amount;
+        Assert.Equal(OnCanInteractResult.YesCanInteract, pedestal.CanInteract(player.Interact));
+        Interact(pedestal);
+        Assert.Equal(OnCanInteractResult.NoAlreadyInteracting, pedestal.CanInteract(player.Interact));
+        Assert.Equal(ShopItemType.Treasure, reward.Type);
+        Assert.Equal(gold + reward.GetComponent<TreasureItem>().Amount, player.Currency.Amount);
+
+        player.Health.Amount = 10;
+        RunStart.WalkInto(player, scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>().First(e => e.Option != null));
+        Host.Run(0.2f);
+        Assert.Equal(10 + player.Stats.HealthBackPerNode, player.Health.Amount);
+    }
+
+    [Fact]
+    public void PricesCapResaleIsThreeQuartersAndDependenciesComeBeforeGold()
+    {
+        StartRun(7);
+        ShopItem blessing = scene.BlessingPrefab<SwoleBlessing>().GetComponent<ShopItem>();
+        ShopItemInteractible pedestal = Object.Instantiate(scene.ShopPedestalPrefab);
+        pedestal.Initialize(blessing);
+        pedestal.PriceMultiplier = 1.5f;
+        Assert.Equal(225, pedestal.CurrentCost);
+        pedestal.PriceMultiplier = 5f;
+        Assert.Equal(500, pedestal.CurrentCost);
+        Assert.Equal(Mathf.FloorToInt(blessing.Cost * 0.75f), blessing.SellCost);
+        blessing.RequireBurn = true;
+        Assert.Equal(OnCanInteractResult.NoMissingDependency, pedestal.CanInteract(player.Interact));
+
+        ShopItem heal = scene.ShopItemManager.Items.First(i => i.Type == ShopItemType.Heal);
+        ShopItem treasure = scene.ShopItemManager.Items.First(i => i.Type == ShopItemType.Treasure);
+        Assert.Equal(OnCanInteractResult.NoMaxHP, heal.CanPurchase(player.Interact, false));
+        Assert.Equal(OnCanInteractResult.YesCanAppearInShop, heal.CanPurchase(player.Interact, true));
+        player.Currency.Modify(player.Currency.MaxValue);
+        Assert.Equal(OnCanInteractResult.NoMaxCurrency, treasure.CanPurchase(player.Interact, false));
+        int slots = player.Blessings.MaxBlessings;
+        player.StartCoroutine(scene.ShopItemManager.Items.First(i => i.Type == ShopItemType.AddBlessingSlots).OnPurchase(player.Interact));
+        Assert.Equal(slots + 1, player.Blessings.MaxBlessings);
+    }
+}
