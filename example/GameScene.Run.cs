@@ -58,6 +58,8 @@ public partial class GameScene
         EntranceBlocker blocker = entrance.AddComponent<EntranceBlocker>();
         blocker.Blocker = Child("Blocker", entrance);
         blocker.CloseSound = Silent("Entrance Closed");
+        GameObject exit = MatcherLibrary.Tiles.First(t => t.Type == PathTileType.Exit).gameObject;
+        exit.GetComponent<ExitInteractible>().ParentAnimator = exit.AddComponent<Animator>();
         LevelGenerator.GetComponent<PathLevelPlaceAtEntrance>().Transforms = new[] { LevelStart, Player.transform };
 
         Item<HealItem>("Heal", ShopItemType.Heal, 50);
@@ -130,6 +132,7 @@ public partial class GameScene
         encounter.WaveEnemyDelay = 0.5f;
         encounter.RewardInteractiblePrefab = RewardPrefab;
         encounter.SpawnRewardEffect = Host.Prefab("Reward Appears").transform;
+        encounter.SpawnRewardEffect.gameObject.AddComponent<DespawnOnExitLevel>();
         section.EncounterLevel = encounter;
 
         ShopLevel shop = LevelObject<ShopLevel>("Shop", section);

@@ -128,6 +128,8 @@ public partial class GameScene
         scene.BuildRun();
         scene.BuildLeaderboards();
         scene.BuildDebug();
+        scene.BuildBosses();
+        scene.BuildVisuals();
         return scene;
     }
 }

@@ -24,8 +24,11 @@ public static class Program
         SpellsStart.Run(scene, seed);
         BlessingsStart.Run(scene, seed);
         EnemiesStart.Run(scene, seed);
+        VisualsStart.Run(scene, seed);
         RunStart.Run(scene, seed);
         LeaderboardsStart.Run(scene, seed);
+        DebugStart.Run(scene, seed);
+        BossesStart.Run(scene, seed);
         // Loads the game scene afresh and reloads it: keep it last.
         MenusStart.Run(scene, seed);
         Host.Quit();

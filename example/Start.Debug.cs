@@ -1,9 +1,10 @@
-// The debug and developer tools from the start, as a developer uses them: the player's sprite frames read
-// from the Aseprite export, the FPS overlay and debug mode switched on from the hidden debug page, each
-// hotkey (the test enemy, a hundred regenerations, the canvas, a reward pedestal on U), a cheat grant from
-// the debug shop and an upgrade from the character screen's debug buttons, the hotkeys blocked with debug
-// mode off, the intro shown on start, the crowd stress test, the title's benchmark, the DPS test scene, and
-// last the scene reload on F1.
+// The debug and developer tools from the start, as a developer uses them, in the game scene loaded afresh:
+// in a level the player's sprite frames read from the Aseprite export, the FPS overlay and debug mode
+// switched on from the hidden debug page, each hotkey (the test enemy, the hundred regenerations (the
+// first five of them), the canvas, a reward pedestal on U), a cheat grant from the debug shop and an upgrade
+// from the character screen's debug buttons, the hotkeys blocked with debug mode off, the intro shown on
+// start, the crowd stress test, the title's benchmark, the DPS test scene, and last the scene reload on F1
+// into the run manager's sandbox.
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -21,14 +22,21 @@ public static class DebugStart
         Host.Run(0.55f);
     }
 
-    /// <summary>Clicks a toggle on the hidden debug page, opened in the options as a developer reaches it.</summary>
+    /// <summary>Opens the debug page in the options, revealed as a developer does from the inspector (the options page away
+    /// from hidden pages), and clicks one of its toggles.</summary>
     public static void DebugPage(GameScene scene, UnityEngine.UI.Toggle toggle)
     {
-        scene.DebugPanel.Activate();
-        Host.Run(0.2f);
+        OpenDebugPage(scene);
         HostUI.Click(toggle.gameObject);
         scene.Options.Hide();
         Host.Run(0.3f);
+    }
+
+    public static void OpenDebugPage(GameScene scene)
+    {
+        scene.DebugPanel.Hidden = false;
+        scene.DebugPanel.Activate();
+        Host.Run(0.2f);
     }
 
     /// <summary>Generates a level and brings the player back in it.</summary>
@@ -52,6 +60,14 @@ public static class DebugStart
 
     public static void Run(GameScene scene, int seed)
     {
+        // The game scene loads afresh with its title; the developer leaves the title for a level.
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Game");
+        Host.Frame();
+        scene = GameScene.Current;
+        Host.Run(1f);
+        Host.RunUntil(() => !scene.CameraFade.IsFading, 5f);
+        scene.Title.Hide();
+        scene.CameraFollow.enabled = true;
         Player player = EnterLevel(scene, seed);
         Settings settings = scene.Settings;
         DebugPanelUI page = scene.DebugPanel;
@@ -68,13 +84,13 @@ public static class DebugStart
         {
             Host.Frame();
             Vector4 cell = sheet.GetVector("_UVOffset");
-            string shown = $"{turn.Frame}:({cell.x},{cell.y})";
-            if (turn.AnimationName == "run_" && (cells.Count == 0 || cells[^1] != shown)) cells.Add(shown);
+            string now = $"{turn.Frame}:({cell.x:0},{cell.y:0})";
+            if (i >= 30 && turn.AnimationName == "run_" && (cells.Count == 0 || cells[^1] != now)) cells.Add(now);
         }
         Keyboard.current.HostRelease(Key.D);
         Host.Run(0.5f);
         Debug.Log($"[debug] Aseprite export: {json.frames.Length} frames, tags {string.Join(" ", json.meta.frameTags.Select(t => $"{t.name}:{t.from}-{t.to}"))}");
-        Debug.Log($"[debug] running right: frame:(sheet cell) {string.Join(" ", cells.Take(9))} ...; standing: {turn.AnimationName} tag of {turn.FrameCount} frames");
+        Debug.Log($"[debug] running right: frame:(sheet cell) {string.Join(" ", cells.Take(8))} ...; standing: {turn.AnimationName} tag of {turn.FrameCount} frames");
 
         DebugPage(scene, page.ShowFPSToggle);
         Host.Run(1f);
@@ -92,15 +108,18 @@ public static class DebugStart
         Debug.Log($"[debug] it strafes and shoots: player health {player.Health.Amount}/{player.Health.Max}");
         enemy.Kill();
 
+        // F3 starts a hundred regenerations, one a frame, over the sections; five are enough to watch here.
         var sections = new System.Collections.Generic.List<string>();
         scene.LevelGenerator.Generated += (g, s) => sections.Add(scene.RunManager.Sections.First(x => x.Environment.gameObject.activeSelf).name);
         Host.EchoLog = false;
-        var sw = System.Diagnostics.Stopwatch.StartNew();
-        Tap(Key.F3);
-        Host.RunUntil(() => Host.Log.Contains("RunRegenTest::Generation Done"), 5f);
+        Keyboard.current.HostPress(Key.F3);
+        Host.Frame();
+        Keyboard.current.HostRelease(Key.F3);
+        Host.RunUntil(() => sections.Count >= 5, 5f);
+        scene.DebugManager.StopAllCoroutines();
+        Host.Run(0.55f);
         Host.EchoLog = true;
-        System.Console.WriteLine($"F3 took {sw.ElapsedMilliseconds} ms");
-        Debug.Log($"[debug] F3: {sections.Count} regenerations, over the sections {string.Join(", ", sections.Take(4))} ...");
+        Debug.Log($"[debug] F3: regenerations over the sections {string.Join(", ", sections)}, logged as {Host.Log.Last(l => l.StartsWith("RunRegenTest"))} (stopped there)");
 
         Canvas canvas = Object.FindObjectOfType<Canvas>();
         Tap(Key.F4);
@@ -116,8 +135,7 @@ public static class DebugStart
         // A cheat grant from the debug shop, and an upgrade from the character screen's debug buttons.
         ShopItem pulseItem = scene.SpellPrefab<PulseProjectileSpell>().GetComponent<ShopItem>();
         DebugShopButtonUI pulse = page.ShopRoot.GetComponentsInChildren<DebugShopButtonUI>()[scene.ShopItemManager.Items.IndexOf(pulseItem)];
-        page.Activate();
-        Host.Run(0.2f);
+        OpenDebugPage(scene);
         HostUI.Click(pulse.Button.gameObject);
         scene.Options.Hide();
         Host.Run(0.3f);
@@ -160,26 +178,40 @@ public static class DebugStart
         scene.PerfTest.gameObject.SetActive(false);
         Host.Run(1f);
 
-        // The title's benchmark, when its object is active: a hundred pooled chasers for ten seconds, at ten frames a second.
+        // With the benchmark object active, the title's start (run again, as the benchmark itself does when done)
+        // runs the benchmark: a hundred pooled chasers for ten seconds (at ten frames and ten physics steps a
+        // second here), then the title shows itself as usual.
         scene.Benchmarking.gameObject.SetActive(true);
-        scene.OpenTitle();
+        scene.Title.StartCoroutine(scene.Title.Start());
+        Time.fixedDeltaTime = 0.1f;
         Host.RunUntil(() => !scene.Benchmarking.gameObject.activeSelf, 20f, 0.1f);
-        Debug.Log($"[debug] benchmark: {Host.Log.Last(l => l.StartsWith("Result:"))} (frames per real second), title back {scene.Title.isActiveAndEnabled}, FPS overlay back to {settings.ShowFPS.Value}");
+        Time.fixedDeltaTime = 0.02f;
+        Debug.Log($"[debug] benchmark: {Host.Log.Last(l => l.StartsWith("Result:"))} (frames per real second), FPS overlay forced on meanwhile and back to {settings.ShowFPS.Value}, title back {scene.Title.isActiveAndEnabled}");
+        Host.Run(1f);
+        Host.RunUntil(() => !scene.CameraFade.IsFading, 5f);
 
         // The DPS test scene: the player, out of its spells, is handed each spell in turn and fires at the dummies.
         foreach (ComposedSpell spell in player.Spells.Spells.Where(s => s != null).ToArray())
             spell.Sell();
-        Host.Run(1f);
-        Host.RunUntil(() => !scene.CameraFade.IsFading, 5f);
         int logged = Host.Log.Count;
         scene.DPSTester.gameObject.SetActive(true);
         Host.RunUntil(() => Host.Log.Skip(logged).Count(l => l.StartsWith("Damage done")) == scene.DPSTester.SpellsToTest.Length, 30f);
         Host.Frame();
         Debug.Log($"[debug] DPS table (spell, damage main/all, DPS main/all): {string.Join("; ", GUI.HostDrawn.Skip(3).Chunk(3).Select(r => string.Join(" ", r)))}; boomerangs left {Object.FindObjectsOfType<BoomerangProjectile>().Length}");
 
-        // Last: F1 with debug mode on reloads the scene.
+        // Last: F1 with debug mode on reloads the scene. In the reloaded scene the run manager is switched off (with
+        // a spell to grant), as a developer does for a sandbox: the title skips the menu, the exits open, the player comes back.
         DebugPage(scene, page.DebugModeToggle);
-        Tap(Key.F1);
-        Debug.Log($"[debug] F1: the scene reloaded {GameScene.Current != scene}, title open {GameScene.Current.Title.gameObject.activeSelf}, debug mode after loading {GameScene.Current.Settings.DebugMode.Value}");
+        Keyboard.current.HostPress(Key.F1);
+        Host.Frame();
+        Keyboard.current.HostRelease(Key.F1);
+        Host.Frame();
+        bool reloaded = GameScene.Current != scene;
+        scene = GameScene.Current;
+        scene.RunManager.Enabled = false;
+        scene.RunManager.ShopItems = new[] { scene.SpellPrefab<RailSpell>().GetComponent<ShopItem>() };
+        Host.Run(4f);
+        Debug.Log($"[debug] F1: the scene reloaded {reloaded}, debug mode after loading {scene.Settings.DebugMode.Value}; sandbox: title shown {scene.Title.gameObject.activeSelf}, player {scene.Player.State} with {string.Join(", ", scene.Player.Spells.Spells.Where(s => s != null).Select(s => s.name))}, "
+            + $"{scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>().Count(e => e.Option != null)} exits open");
     }
 }

@@ -236,7 +236,7 @@ public class ArenaMode : Level
                         }
                         else
                         {
-                            Instantiate(PostDespawnEffect, rii.transform.position + Vector3.up, PostSpawnEffect.rotation);
+                            Instantiate(PostDespawnEffect, rii.transform.position + Vector3.up, PostDespawnEffect.rotation);
                             hasSelectedSpell = true;
 
                             PickedSpellSound.Play(player.transform.position);
@@ -300,6 +300,7 @@ public class ArenaMode : Level
         UIUtils.HorizontalNavigation(Buttons);
 
         var time = 0f;
+        var startTime = Time.time;
         var level = 0;
         var lastMinute = -1;
 
@@ -315,9 +316,9 @@ public class ArenaMode : Level
         while (player.Health.IsAlive && time < Duration)
         {            
             yield return null;
-            // time advances by one frame per pass only, so waits inside this loop do not count
-            // toward the arena clock.
-            time += Time.deltaTime;
+            // Scaled time since the loop began, so the waits inside it count too and the paused
+            // level-ups do not.
+            time = Time.time - startTime;
 
             runResult.Time = time;
 
@@ -396,9 +397,9 @@ public class ArenaMode : Level
 
                 var availableShopItems = Singleton<ShopItemManager>.Instance.GetRandomRewards(3, shopItemPool, si => si.AvailableInSurvival);
 
-                for (int i = 0; i < availableShopItems.Count; i++)
+                for (int i = 0; i < shopItems.Length; i++)
                 {
-                    shopItems[i] = availableShopItems[i];
+                    shopItems[i] = i < availableShopItems.Count ? availableShopItems[i] : null;
                 }
 
                 for (int i = 0; i < shopItems.Length; i++)

@@ -16,6 +16,7 @@ public class Boss2 : Boss
 			shade.StartCoroutine(shade.AI());
 		}
 		yield return Singleton<MusicPlayer>.Instance.Crossfade(Music, 0);
+		Singleton<BossHealthUI>.Instance.Begin(Health, Singleton<LocalizationManager>.Instance.Get("boss_2_name"));
 		while (Health.IsAlive)
 		{
 			yield return null;

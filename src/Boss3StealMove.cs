@@ -24,8 +24,7 @@ internal class Boss3StealMove : Boss3Move {
         var emission = boss.SuckParticles.emission;
         boss.ChargeSound.Play(boss.transform.position);
         animator.SetTrigger("Suck");
-        // Four-second charge; returning true ends the wait early if the boss dies, so the steal is
-        // skipped only in timing, not in the steps below.
+        // Four-second charge; returning true ends the wait early if the boss dies.
         yield return CoroutineUtils.DurationUpdate(4f, t => {
             if (!Health.IsAlive) {
                 return true;
@@ -41,9 +40,6 @@ internal class Boss3StealMove : Boss3Move {
         emission.rateOverTime = 0;
 
         var icon = blessingToDrop.GetComponent<ShopItem>().Icon;
-        // The blessing is removed before the flight animation, so it is lost even if the boss dies
-        // mid-flight.
-        Singleton<RunManager>.Instance.Player.Blessings.Remove(blessingToDrop);
         var spriteRenderer = Object.Instantiate(boss.SuckIcon, Singleton<RunManager>.Instance.Player.transform.position + Vector3.up, Quaternion.identity);
         var particlesSystem = spriteRenderer.GetComponent<ParticleSystem>();
         spriteRenderer.sprite = icon;
@@ -68,10 +64,13 @@ internal class Boss3StealMove : Boss3Move {
         });
         Object.Instantiate(boss.NovaSphere, spriteRenderer.transform.position, boss.NovaSphere.rotation);
         emission2.rateOverDistance = 0;
+        Object.Destroy(spriteRenderer.gameObject, 2);
+        // The blessing is taken, and the boss healed, only once the icon has reached a living boss.
+        if (!Health.IsAlive) yield break;
+        Singleton<RunManager>.Instance.Player.Blessings.Remove(blessingToDrop);
         Singleton<CameraShake>.Instance.Shake(boss.transform.position, 2);
         boss.Heal(1000);
         // The cooldown starts only after the whole move finishes, not when it begins.
         lastUse = Time.time;
-        Object.Destroy(spriteRenderer.gameObject, 2);
     }
 }

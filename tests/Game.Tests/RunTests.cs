@@ -96,9 +96,12 @@ public class RunTests : WorldTest
         Assert.Equal(gold + reward.GetComponent<TreasureItem>().Amount, player.Currency.Amount);
 
         player.Health.Amount = 10;
+        Assert.NotEmpty(Object.FindObjectsOfType<DespawnOnExitLevel>());
         RunStart.WalkInto(player, scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>().First(e => e.Option != null));
         Host.Run(0.2f);
         Assert.Equal(10 + player.Stats.HealthBackPerNode, player.Health.Amount);
+        Host.RunUntil(() => scene.RunManager.CurrentLevel != encounter, 10f);
+        Assert.Empty(Object.FindObjectsOfType<DespawnOnExitLevel>());
     }
 
     [Fact]
@@ -125,5 +128,31 @@ public class RunTests : WorldTest
         int slots = player.Blessings.MaxBlessings;
         player.StartCoroutine(scene.ShopItemManager.Items.First(i => i.Type == ShopItemType.AddBlessingSlots).OnPurchase(player.Interact));
         Assert.Equal(slots + 1, player.Blessings.MaxBlessings);
+    }
+
+    [Fact]
+    public void TheRunShortcutsStopAtTheDifficultyOrPlayOneLevelOrJustTheGenerator()
+    {
+        scene = GameScene.Build();
+        RunManager run = scene.RunManager;
+        float max = player.Health.Max;
+        run.TestMode = true;
+        run.StartCoroutine(run.StartRun(1, scene.Difficulties[2]));
+        Assert.Equal((scene.Difficulties[2], max), (run.Difficulty, player.Health.Max));
+
+        run.TestMode = false;
+        run.Enabled = false;
+        run.ShopItems = new[] { scene.BlessingPrefab<MaxHPBlessing>().GetComponent<ShopItem>() };
+        run.StartCoroutine(run.StartRun(1, scene.Difficulties[1]));
+        Host.RunUntil(() => player.CanAct, 10f);
+        Assert.True(scene.BlessingPrefab<MaxHPBlessing>().IsEquipped);
+        Assert.All(scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>(), e => Assert.NotNull(e.Option));
+
+        Host.Reset();
+        scene = GameScene.Build();
+        scene.RunManager.TestLevel = scene.RunSections[0].EncounterLevel;
+        scene.RunManager.StartCoroutine(scene.RunManager.StartRun(1, scene.Difficulties[1]));
+        Host.RunUntil(() => scene.EnemyManager.Enemies.Count > 0, 20f);
+        Assert.Same(scene.RunSections[0].EncounterLevel, scene.RunManager.CurrentLevel);
     }
 }
