@@ -4,7 +4,6 @@
 // them on, as a test scene would load them) the DPS test area with its dummies, a practice dummy and the
 // crowd stress test. The player's turn-sprite animator reads the Aseprite export in Data/Player.json.
 using System.Linq;
-using TMPro;
 using Unity.AI.Navigation;
 using UnityEngine;
 using UnityEngine.UI;

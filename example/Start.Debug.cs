@@ -197,7 +197,7 @@ public static class DebugStart
         scene.DPSTester.gameObject.SetActive(true);
         Host.RunUntil(() => Host.Log.Skip(logged).Count(l => l.StartsWith("Damage done")) == scene.DPSTester.SpellsToTest.Length, 30f);
         Host.Frame();
-        Debug.Log($"[debug] DPS table (spell, damage main/all, DPS main/all): {string.Join("; ", GUI.HostDrawn.Skip(3).Chunk(3).Select(r => string.Join(" ", r)))}; boomerangs left {Object.FindObjectsOfType<BoomerangProjectile>().Length}");
+        Debug.Log($"[debug] DPS table (spell, damage main/all, DPS main/all): {string.Join("; ", GUI.HostDrawn.SkipWhile(t => t != "DPS (main/all)").Skip(1).Chunk(3).Select(r => string.Join(" ", r)))}; boomerangs left {Object.FindObjectsOfType<BoomerangProjectile>().Length}");
 
         // Last: F1 with debug mode on reloads the scene. In the reloaded scene the run manager is switched off (with
         // a spell to grant), as a developer does for a sandbox: the title skips the menu, the exits open, the player comes back.

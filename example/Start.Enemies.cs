@@ -71,6 +71,25 @@ public static class EnemiesStart
         player.Health.Amount = player.Health.Max;
     }
 
+    /// <summary>A gravity well scaled twice near home and a loose ball 7 units from it.</summary>
+    public static (GameObject well, Vector3 wellAt, GameObject ball) GravityWellAndBall(Vector3 home)
+    {
+        Vector3 wellAt = GroundNear(home, 10f);
+        GameObject well = GameScene.Object("Gravity Well");
+        well.transform.position = wellAt;
+        well.transform.localScale = Vector3.one * 2f;
+        GravityWell gravity = well.AddComponent<GravityWell>();
+        gravity.Strength = 20f;
+        gravity.RadialStrength = AnimationCurve.Linear(0f, 1f, 1f, 0f);
+        gravity.LayerMask = LayerMask.GetMask("Default");
+        well.SetActive(true);
+        GameObject ball = new GameObject("Loose Ball");
+        ball.transform.position = wellAt + (home - wellAt).normalized * 7f + Vector3.up * 0.5f;
+        ball.AddComponent<SphereCollider>().radius = 0.5f;
+        ball.AddComponent<Rigidbody>();
+        return (well, wellAt, ball);
+    }
+
     public static void Run(GameScene scene, int seed)
     {
         Player player = EnterLevel(scene, seed);
@@ -268,19 +287,7 @@ public static class EnemiesStart
         Object.Destroy(boulder);
 
         // A gravity well scaled twice pulls a loose body at 7 units, past its unscaled radius of 5.
-        Vector3 wellAt = GroundNear(home, 10f);
-        GameObject well = GameScene.Object("Gravity Well");
-        well.transform.position = wellAt;
-        well.transform.localScale = Vector3.one * 2f;
-        GravityWell gravity = well.AddComponent<GravityWell>();
-        gravity.Strength = 20f;
-        gravity.RadialStrength = AnimationCurve.Linear(0f, 1f, 1f, 0f);
-        gravity.LayerMask = LayerMask.GetMask("Default");
-        well.SetActive(true);
-        GameObject ball = new GameObject("Loose Ball");
-        ball.transform.position = wellAt + (home - wellAt).normalized * 7f + Vector3.up * 0.5f;
-        ball.AddComponent<SphereCollider>().radius = 0.5f;
-        ball.AddComponent<Rigidbody>();
+        var (well, wellAt, ball) = GravityWellAndBall(home);
         Host.Run(1f);
         Debug.Log($"[enemies] gravity well pulled the ball from 7.0 to {Vector3.Distance(Vector3Utils.FlatY(ball.transform.position), Vector3Utils.FlatY(wellAt)):0.0} units");
         Object.Destroy(well);

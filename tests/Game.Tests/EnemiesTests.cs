@@ -220,19 +220,7 @@ public class EnemiesTests : WorldTest
         Assert.InRange(Object.FindObjectsOfType<GroundEffect>().Length, rolled - 1, rolled);
         Object.Destroy(boulder);
 
-        GameObject well = GameScene.Object("Gravity Well");
-        Vector3 wellAt = EnemiesStart.GroundNear(home, 10f);
-        well.transform.position = wellAt;
-        well.transform.localScale = Vector3.one * 2f;
-        GravityWell gravity = well.AddComponent<GravityWell>();
-        gravity.Strength = 20f;
-        gravity.RadialStrength = AnimationCurve.Linear(0f, 1f, 1f, 0f);
-        gravity.LayerMask = LayerMask.GetMask("Default");
-        well.SetActive(true);
-        GameObject ball = new GameObject("Loose Ball");
-        ball.transform.position = wellAt + (home - wellAt).normalized * 7f + Vector3.up * 0.5f;
-        ball.AddComponent<SphereCollider>().radius = 0.5f;
-        ball.AddComponent<Rigidbody>();
+        var (well, wellAt, ball) = EnemiesStart.GravityWellAndBall(home);
         Host.Run(1f);
         Assert.True(Vector3.Distance(Vector3Utils.FlatY(ball.transform.position), Vector3Utils.FlatY(wellAt)) < 5f);
 

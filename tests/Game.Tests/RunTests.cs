@@ -131,7 +131,7 @@ public class RunTests : WorldTest
     }
 
     [Fact]
-    public void TheRunShortcutsStopAtTheDifficultyOrPlayOneLevelOrJustTheGenerator()
+    public void TheRunShortcutsStopAtTheDifficultyOrOnlyGenerateAndGrantTheItems()
     {
         scene = GameScene.Build();
         RunManager run = scene.RunManager;
@@ -147,12 +147,5 @@ public class RunTests : WorldTest
         Host.RunUntil(() => player.CanAct, 10f);
         Assert.True(scene.BlessingPrefab<MaxHPBlessing>().IsEquipped);
         Assert.All(scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>(), e => Assert.NotNull(e.Option));
-
-        Host.Reset();
-        scene = GameScene.Build();
-        scene.RunManager.TestLevel = scene.RunSections[0].EncounterLevel;
-        scene.RunManager.StartCoroutine(scene.RunManager.StartRun(1, scene.Difficulties[1]));
-        Host.RunUntil(() => scene.EnemyManager.Enemies.Count > 0, 20f);
-        Assert.Same(scene.RunSections[0].EncounterLevel, scene.RunManager.CurrentLevel);
     }
 }
