@@ -105,7 +105,8 @@ public partial class GameScene
         DebugShop.Selectables = new Selectable[0];
     }
 
-    static T TestTarget<T>(string name, Vector3 position, Transform parent, float health) where T : Entity
+    /// <summary>A target: an Entity with a HitBox on the enemies layer that stays where it is put.</summary>
+    public static T TestTarget<T>(string name, Vector3 position, Transform parent, float health) where T : Entity
     {
         GameObject go = Object(name, parent);
         go.layer = LayerMask.NameToLayer("Enemies");

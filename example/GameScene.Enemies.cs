@@ -117,11 +117,6 @@ public partial class GameScene
 
     void BuildEnemies()
     {
-        // The trails effect binds every live bullet through its custom binder; the shake follows the camera.
-        if (EffectsManager.ProjectileTrailsBinder.m_Bindings.Count == 0)
-            EffectsManager.ProjectileTrails.gameObject.AddComponent(typeof(EffectsManager).Assembly.GetType("CustomVFXBinder"));
-        if (UnityEngine.Object.FindObjectOfType<CameraShake>() == null)
-            Part<CameraShake>("Camera Shake", CameraFollow.Camera.transform).Camera = CameraFollow.Camera;
         RunManager.LevelGenerator = LevelGenerator;
 
         GameObject bullets = Object("ProjectileManager");
@@ -133,11 +128,7 @@ public partial class GameScene
 
         GameObject groundEffects = Object("GroundEffectManager");
         VisualEffect groundEffect = groundEffects.AddComponent<VisualEffect>();
-        ExposedProperty map = "AttributeMap", count = "ItemCount";
-        groundEffect.SetTexture(map, null);
-        groundEffect.SetInt(count, 0);
-        VFXPropertyBinder groundBinder = groundEffects.AddComponent<VFXPropertyBinder>();
-        groundEffects.AddComponent(typeof(EffectsManager).Assembly.GetType("CustomVFXBinder"));
+        VFXPropertyBinder groundBinder = BindCustomVFX(groundEffect);
         GroundEffectManager = groundEffects.AddComponent<GroundEffectManager>();
         GroundEffectManager.VisualEffect = groundEffect;
         GroundEffectManager.VFXPropertyBinder = groundBinder;

@@ -162,10 +162,9 @@ public partial class GameScene
         };
         Transform ui = UIManager.transform;
 
-        // Parts of the scene that the title and the run's screens reach through singletons, when no
-        // other part holds them yet: the global events and a section for the title's backdrop level.
+        // The global events that the title and the run's screens reach through a singleton, when no
+        // other part holds them yet.
         if (UnityEngine.Object.FindObjectOfType<GlobalEvents>() == null) new GameObject("GlobalEvents").AddComponent<GlobalEvents>();
-        if (RunManager.Sections == null || RunManager.Sections.Length == 0) RunManager.Sections = new[] { BackdropSection() };
 
         ScreenManager = new GameObject("ScreenManager").AddComponent<ScreenManager>();
         CameraShake = CameraFollow.Camera.gameObject.AddComponent<CameraShake>();
@@ -183,22 +182,6 @@ public partial class GameScene
         RunManager.Outro = Outro;
         RunManager.ResultsPanelUI = ResultsPanel;
         RunManager.ResultsScreenUI = ResultsScreen;
-    }
-
-    Section BackdropSection()
-    {
-        Transform sections = new GameObject("Sections").transform;
-        GameObject go = Object("Title Backdrop", sections);
-        Section section = go.AddComponent<Section>();
-        section.BlitSRF = (Blit)Settings.RimLightSRF;
-        section.ColorGradeSRF = (Blit)Settings.ColorGradeSRF;
-        section.LevelGenerator = LevelGenerator;
-        section.MatcherLibrary = MatcherLibrary;
-        section.Environment = new GameObject("Environment").transform;
-        section.Environment.SetParent(go.transform, false);
-        section.Length = 4;
-        go.SetActive(true);
-        return section;
     }
 
     void BuildTitle(Transform ui)

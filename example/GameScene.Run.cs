@@ -68,7 +68,6 @@ public partial class GameScene
 
         Transform root = new GameObject("Sections").transform;
         RunSections = new[] { Section("Forest", 0, 0, root, sacrifice, reroll), Section("Caves", 1, 4, root, sacrifice, reroll) };
-        foreach (Section old in RunManager.Sections.Where(s => s != null)) UnityEngine.Object.Destroy(old.transform.parent.gameObject);
         RunManager.Sections = RunSections;
         RunManager.LevelGenerator = LevelGenerator;
         RunManager.ShopItems = new ShopItem[0];

@@ -113,14 +113,8 @@ public partial class GameScene
         SoundEffect sound = Silent("Spell Sound");
 
         // The projectile trails effect binds every live projectile through its custom binder.
-        VisualEffect trails = EffectsManager.ProjectileTrails;
-        ExposedProperty map = "AttributeMap", count = "ItemCount";
-        trails.SetTexture(map, null);
-        trails.SetInt(count, 0);
-        trails.gameObject.AddComponent(typeof(EffectsManager).Assembly.GetType("CustomVFXBinder"));
+        BindCustomVFX(EffectsManager.ProjectileTrails);
 
-        if (UnityEngine.Object.FindObjectOfType<CameraShake>() == null)
-            Part<CameraShake>("Camera Shake", CameraFollow.Camera.transform).Camera = CameraFollow.Camera;
         if (UnityEngine.Object.FindObjectOfType<IconManager>() == null)
             Part<IconManager>("IconManager").UpgradeTierBorders = new[] { BlankSprite(), BlankSprite(), BlankSprite() };
 

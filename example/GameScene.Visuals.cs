@@ -26,11 +26,7 @@ public partial class GameScene
     {
         GameObject shadows = Object("GroundShadowManager");
         VisualEffect shadowEffect = shadows.AddComponent<VisualEffect>();
-        ExposedProperty map = "AttributeMap", count = "ItemCount";
-        shadowEffect.SetTexture(map, null);
-        shadowEffect.SetInt(count, 0);
-        VFXPropertyBinder shadowBinder = shadows.AddComponent<VFXPropertyBinder>();
-        shadows.AddComponent(typeof(EffectsManager).Assembly.GetType("CustomVFXBinder"));
+        VFXPropertyBinder shadowBinder = BindCustomVFX(shadowEffect);
         GroundShadowManager = shadows.AddComponent<GroundShadowManager>();
         GroundShadowManager.VisualEffect = shadowEffect;
         GroundShadowManager.VFXPropertyBinder = shadowBinder;

@@ -5,6 +5,8 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
+using UnityEngine.VFX;
+using UnityEngine.VFX.Utility;
 
 public partial class GameScene
 {
@@ -60,6 +62,18 @@ public partial class GameScene
             .OrderBy(f => System.IO.Path.GetFileNameWithoutExtension(f) == "English" ? 0 : 1)
             .Select(f => new TextAsset(System.IO.File.ReadAllText(f)) { name = System.IO.Path.GetFileNameWithoutExtension(f) })
             .ToArray();
+    }
+
+    /// <summary>Gives a VisualEffect the properties a custom-bound effect exposes and the binder that fills them.</summary>
+    public static VFXPropertyBinder BindCustomVFX(VisualEffect effect)
+    {
+        ExposedProperty map = "AttributeMap", count = "ItemCount";
+        effect.SetTexture(map, null);
+        effect.SetInt(count, 0);
+        VFXPropertyBinder binder = effect.GetComponent<VFXPropertyBinder>();
+        if (binder == null) binder = effect.gameObject.AddComponent<VFXPropertyBinder>();
+        effect.gameObject.AddComponent(typeof(EffectsManager).Assembly.GetType("CustomVFXBinder"));
+        return binder;
     }
 
     public static T Asset<T>(string name) where T : ScriptableObject

@@ -98,6 +98,8 @@ public static class BossesStart
         player.transform.position = melee.transform.position + Vector3.back * 6f;
         int swings = RunShade(melee, 8f);
         Debug.Log($"[bosses] the melee shade swung {swings} times (weapon on and off by the host's animation events, damage now {melee.MeleeDamage.DoDamage}); player health {player.Health.Amount}/{player.Health.Max}");
+        // The host keeps the player standing through the rest of the fight, whatever the run's seed left it with.
+        player.Health.AddInvulnerableToken(scene.RunManager);
         foreach (Boss2Shade shade in shades)
         {
             Hit(player, shade.GetComponent<HitBox>(), 200f);

@@ -71,6 +71,23 @@ public static class EnemiesStart
         player.Health.Amount = player.Health.Max;
     }
 
+    /// <summary>A boulder rolling at home from 6 units that hurts what it hits and leaves a burning step every unit.</summary>
+    public static (GameObject boulder, Vector3 lane) RollBoulder(GameScene scene, Vector3 home)
+    {
+        Vector3 lane = GroundNear(home, 6f);
+        GameObject boulder = GameScene.Object("Boulder");
+        boulder.transform.position = lane + Vector3.up * 0.6f;
+        boulder.AddComponent<SphereCollider>().radius = 0.5f;
+        boulder.AddComponent<Rigidbody>().velocity = (home - lane).normalized * 6f;
+        boulder.AddComponent<DamageCollision>().Amount = 12f;
+        StepSpawner steps = boulder.AddComponent<StepSpawner>();
+        steps.Prefab = scene.EnemyPrefab<StriderEnemy>().DamageTrailPrefab;
+        steps.SourceTransform = boulder.transform;
+        steps.Distance = 1f;
+        boulder.SetActive(true);
+        return (boulder, lane);
+    }
+
     /// <summary>A gravity well scaled twice near home and a loose ball 7 units from it.</summary>
     public static (GameObject well, Vector3 wellAt, GameObject ball) GravityWellAndBall(Vector3 home)
     {
@@ -270,17 +287,7 @@ public static class EnemiesStart
         Rest(player);
 
         // A rolling boulder hurts what it hits and leaves a burning step every unit it rolls.
-        Vector3 lane = GroundNear(home, 6f);
-        GameObject boulder = GameScene.Object("Boulder");
-        boulder.transform.position = lane + Vector3.up * 0.6f;
-        boulder.AddComponent<SphereCollider>().radius = 0.5f;
-        boulder.AddComponent<Rigidbody>().velocity = (home - lane).normalized * 6f;
-        boulder.AddComponent<DamageCollision>().Amount = 12f;
-        StepSpawner steps = boulder.AddComponent<StepSpawner>();
-        steps.Prefab = scene.EnemyPrefab<StriderEnemy>().DamageTrailPrefab;
-        steps.SourceTransform = boulder.transform;
-        steps.Distance = 1f;
-        boulder.SetActive(true);
+        var (boulder, lane) = RollBoulder(scene, home);
         Host.Run(1.2f);
         ExposedProperty count = "ItemCount";
         Debug.Log($"[enemies] boulder rolled into the player: {player.Health.Max} -> {Hp(player)} HP, burning steps left: {scene.GroundEffectManager.VisualEffect.GetInt(count)}");

@@ -10,23 +10,7 @@ using UnityEngine.InputSystem.Controls;
 public static class SpellsStart
 {
     /// <summary>A target dummy: an Entity with a HitBox on the enemies layer that stays where it is put.</summary>
-    public static Entity Dummy(Vector3 position, float health = 500f)
-    {
-        GameObject go = GameScene.Object("Target Dummy");
-        go.layer = LayerMask.NameToLayer("Enemies");
-        go.transform.position = position;
-        CapsuleCollider capsule = go.AddComponent<CapsuleCollider>();
-        capsule.radius = 0.5f;
-        capsule.height = 2f;
-        capsule.center = Vector3.up;
-        go.AddComponent<Rigidbody>().isKinematic = true;
-        Health hp = go.AddComponent<Health>();
-        hp.Max = hp.Amount = health;
-        go.AddComponent<HitBox>().Health = hp;
-        Entity entity = go.AddComponent<Entity>();
-        go.SetActive(true);
-        return entity;
-    }
+    public static Entity Dummy(Vector3 position, float health = 500f) => GameScene.TestTarget<Entity>("Target Dummy", position, null, health);
 
     /// <summary>Keeps the aim on a point on the ground, as a player following it with the cursor does.</summary>
     public static void Aim(Vector3 target)

@@ -157,7 +157,7 @@ namespace UnityEngine
             var chain = new List<Type>();
             for (Type b = t; b != null && b != typeof(object); b = b.BaseType) chain.Insert(0, b);
             return chain.SelectMany(b => b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false))
+                .Where(Cloner.IsSerialized)
                 .OrderBy(f => f.MetadataToken));
         }
     }

@@ -202,18 +202,8 @@ public class EnemiesTests : WorldTest
     [Fact]
     public void HazardsHurtOnCollisionLeaveStepsPullWithinTheirScaledRadiusAndStopBullets()
     {
-        Vector3 lane = EnemiesStart.GroundNear(home, 6f);
-        GameObject boulder = GameScene.Object("Boulder");
-        boulder.transform.position = lane + Vector3.up * 0.6f;
-        boulder.AddComponent<SphereCollider>().radius = 0.5f;
-        boulder.AddComponent<Rigidbody>().velocity = (home - lane).normalized * 6f;
-        boulder.AddComponent<DamageCollision>().Amount = 12f;
-        StepSpawner steps = boulder.AddComponent<StepSpawner>();
-        steps.Prefab = scene.EnemyPrefab<StriderEnemy>().DamageTrailPrefab;
-        steps.SourceTransform = boulder.transform;
-        steps.Distance = 1f;
-        boulder.SetActive(true);
         float health = player.Health.Amount;
+        var (boulder, lane) = EnemiesStart.RollBoulder(scene, home);
         Host.Run(1.2f);
         Assert.Equal(health - 12f, player.Health.Amount);
         int rolled = (int)Vector3.Distance(boulder.transform.position, lane + Vector3.up * 0.6f);

@@ -126,23 +126,26 @@ namespace UnityEngine
 
         static void Call(Component c, MethodInfo m) => m.Invoke(c, null);
 
-        static readonly Dictionary<string, (int version, (Component, MethodInfo)[] list)> receivers = new Dictionary<string, (int, (Component, MethodInfo)[])>();
+        static readonly Dictionary<string, (int version, (Component, MethodInfo, bool)[] list)> receivers = new Dictionary<string, (int, (Component, MethodInfo, bool)[])>();
 
-        /// <summary>Calls the message on every live component that has it, in creation order; the list is rebuilt when the world changes.</summary>
+        /// <summary>
+        /// Calls the message on every live component that has it, in creation order; a component with a Start
+        /// gets no other message before it. The list is rebuilt when the world changes.
+        /// </summary>
         static void ForEachComponent(string message, Action<Component, MethodInfo> action)
         {
             if (!receivers.TryGetValue(message, out var cached) || cached.version != worldVersion)
             {
-                var list = new List<(Component, MethodInfo)>();
+                var list = new List<(Component, MethodInfo, bool)>();
                 foreach (GameObject go in objects)
                     foreach (Component c in go.components)
-                        if (Find(c.GetType(), message) is MethodInfo m && m.GetParameters().Length == 0) list.Add((c, m));
+                        if (Find(c.GetType(), message) is MethodInfo m && m.GetParameters().Length == 0) list.Add((c, m, Find(c.GetType(), "Start") != null));
                 receivers[message] = cached = (worldVersion, list.ToArray());
             }
-            foreach (var (c, m) in cached.list)
+            foreach (var (c, m, hasStart) in cached.list)
             {
                 if (c.destroyed || !c.awakened || !c.IsEnabledForMessages || !c.gameObject.activeInHierarchy) continue;
-                if (message == "Start" ? c.started : !c.started && Find(c.GetType(), "Start") != null) continue;
+                if (message == "Start" ? c.started : hasStart && !c.started) continue;
                 try { action(c, m); }
                 catch (TargetInvocationException e) { LogException(e.InnerException); }
                 catch (Exception e) { LogException(e); }
