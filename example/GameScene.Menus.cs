@@ -155,11 +155,7 @@ public partial class GameScene
     void BuildMenus()
     {
         Current = this;
-        Host.SceneBuilder = name =>
-        {
-            if (name == "Logos") BuildLogos();
-            else Build().OpenTitle();
-        };
+        Host.SceneBuilder = LoadScene;
         Transform ui = UIManager.transform;
 
         // The global events that the title and the run's screens reach through a singleton, when no
@@ -574,6 +570,13 @@ public partial class GameScene
         icon.Image = go.AddComponent<Image>();
         icon.TransitionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         return icon;
+    }
+
+    /// <summary>Builds the named scene as its load would: the splash, or the game with its title open.</summary>
+    public static void LoadScene(string name)
+    {
+        if (name == "Logos") BuildLogos();
+        else Build().OpenTitle();
     }
 
     /// <summary>The splash scene: the studio video, then the logo for four seconds, then "Game" loads.</summary>

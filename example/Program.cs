@@ -1,38 +1,27 @@
-// The start: builds the game scene on the engine stand-in, runs the frame loop, does what a player
-// does and prints what the game logs.
-using System;
+// The start: the game as its build runs it on the engine stand-in. The first scene is the logos splash
+// (the host ends its video), which loads the game scene and its title; the frame loop runs for the
+// simulated seconds given on the command line, then the window closes (Application.Quit: the platform
+// shuts down and writes pending settings). Prints what the game logs; exit 1 if the game threw.
+using System.Globalization;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 public static class Program
 {
+    const float VideoSeconds = 3f;
+
     public static int Main(string[] args)
     {
-        int seed = args.Length > 0 && int.TryParse(args[0], out int s) ? s : 1;
-        Console.WriteLine($"Starting with seed {seed}");
-        GameScene scene = GameScene.Build();
-        scene.GameManager.Seed = seed;
-        Host.Run(1f);
-
-        Console.WriteLine($"Music volume read at start: {scene.Settings.MusicVolume.Value}");
-        // As the audio settings slider does.
-        scene.Settings.MusicVolume.Value = scene.Settings.MusicVolume.Value == 0.5f ? 0.8f : 0.5f;
-        Host.Run(2f);
-
-        AudioStart.Run(scene, seed);
-        PlayerStart.Run(scene, seed);
-        LevelsStart.Run(scene, seed);
-        SpellsStart.Run(scene, seed);
-        BlessingsStart.Run(scene, seed);
-        EnemiesStart.Run(scene, seed);
-        VisualsStart.Run(scene, seed);
-        RunStart.Run(scene, seed);
-        LeaderboardsStart.Run(scene, seed);
-        DebugStart.Run(scene, seed);
-        BossesStart.Run(scene, seed);
-        // Loads the game scene afresh and reloads it: keep it last.
-        MenusStart.Run(scene, seed);
-        Host.Quit();
-        Console.WriteLine($"Quit after {Time.frameCount} frames");
+        float seconds = args.Length > 0 && float.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out float s) ? s : 10f;
+        Host.SceneBuilder = GameScene.LoadScene;
+        SceneManager.LoadScene("Logos");
+        Host.Frame();
+        Debug.Log($"[host] scene {SceneManager.GetActiveScene().name}: the video plays");
+        Host.Run(VideoSeconds);
+        Object.FindObjectOfType<LogosUI>().VideoPlayer.HostFinish();
+        Host.Run(seconds);
+        Debug.Log($"[host] scene {SceneManager.GetActiveScene().name}, {Singleton<UIManager>.Instance.CurrentContext?.name} open; the window closes after {Time.frameCount} frames");
+        Application.Quit();
         return Host.Exceptions.Count == 0 ? 0 : 1;
     }
 }

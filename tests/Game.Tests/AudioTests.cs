@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -139,4 +140,12 @@ public class AudioTests : WorldTest
             Assert.Equal(peak, meter.Peak, 0.01f);
         }
     }
+}
+
+/// <summary>Stands where the audio device reads the mixed buffer: keeps the loudest sample of the last block.</summary>
+public class AudioMeter : MonoBehaviour
+{
+    public float Peak;
+
+    void OnAudioFilterRead(float[] data, int channels) => Peak = data.Max(System.Math.Abs);
 }

@@ -18,7 +18,7 @@ public class BossesTests : WorldTest
         scene.Settings.ShowIntro.Value = false;
         scene.GameManager.StartCoroutine(scene.RunManager.StartRun(seed, scene.Difficulties[1]));
         Host.RunUntil(() => player.CanAct, 15f);
-        BossesStart.ToBoss(scene);
+        Play.ToBoss(scene);
     }
 
     void TakeBlessing()
@@ -37,14 +37,14 @@ public class BossesTests : WorldTest
         Boss2Shade[] shades = boss.GetComponentsInChildren<Boss2Shade>();
         Boss2Shade melee = shades.Single(s => s.Mode == Boss2ShadeMode.Melee);
         player.transform.position = melee.transform.position + Vector3.back * 6f;
-        Assert.True(BossesStart.RunShade(melee, 7f) > 0);
+        Assert.True(Play.RunShade(melee, 7f) > 0);
         Assert.Equal(Text("boss_2_name"), scene.BossHealth.NameText.text);
 
-        foreach (Boss2Shade shade in shades) BossesStart.Hit(player, shade.GetComponent<HitBox>(), 200f);
+        foreach (Boss2Shade shade in shades) Play.Hit(player, shade.GetComponent<HitBox>(), 200f);
         Host.Run(1f);
         Assert.Equal(200f, boss.Health.Amount);
         Assert.Equal(1f / 3f, scene.BossHealth.GetComponent<Slider>().value, 1);
-        BossesStart.Hit(player, melee.GetComponent<HitBox>(), 200f);
+        Play.Hit(player, melee.GetComponent<HitBox>(), 200f);
         Host.RunUntil(() => Object.FindObjectsOfType<RewardInteractible>().Length == 3, 20f);
         Assert.Empty(boss.GetComponentsInChildren<Boss2Shade>());
         Assert.Equal((Text("boss_vanquished"), Text("boss_1_name")), (scene.Announce.AboveTitle.text, scene.Announce.MainTitle.text));
@@ -52,7 +52,7 @@ public class BossesTests : WorldTest
         Assert.True(scene.BossHealth.GetComponent<CanvasGroup>().alpha < 0.1f);
 
         Host.RunUntil(() => scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>().Any(e => e.Option != null), 10f);
-        RunStart.WalkInto(player, RunStart.Exit(scene, o => o.Descend));
+        Play.WalkInto(player, Play.Exit(scene, o => o.Descend));
         Host.RunUntil(() => scene.RunManager.CurrentLevel.Section == scene.RunSections[1] && player.CanAct, 30f);
         Assert.IsType<EntranceLevel>(scene.RunManager.CurrentLevel);
     }
@@ -77,22 +77,22 @@ public class BossesTests : WorldTest
         Assert.False(animator.GetBool("Meteors") || animator.GetBool("Suck"));
         Assert.All(Called(), n => Assert.Equal("ShooterEnemy", n));
 
-        BossesStart.Hit(player, hitBox, 800f);
+        Play.Hit(player, hitBox, 800f);
         Host.RunUntil(() => animator.GetBool("Meteors") && Called().Any(n => n != "ShooterEnemy"), 30f);
         Assert.True(animator.GetBool("Meteors"));
         Assert.Contains(Called(), n => n is "SniperEnemy" or "NovaEnemy");
         Assert.False(animator.GetBool("Suck"));
 
         // Below a quarter: the steal takes the blessing and heals the boss by 1000.
-        BossesStart.Hit(player, hitBox, boss.Health.Amount - 300f);
+        Play.Hit(player, hitBox, boss.Health.Amount - 300f);
         Host.RunUntil(() => player.Blessings.Count == 0, 30f);
         Assert.Equal((0, 1300f), (player.Blessings.Count, boss.Health.Amount));
 
         // A boss that dies while charging the next steal takes nothing and stays dead.
         TakeBlessing();
-        BossesStart.Hit(player, hitBox, boss.Health.Amount - 300f);
+        Play.Hit(player, hitBox, boss.Health.Amount - 300f);
         Host.RunUntil(() => boss.SuckParticles.emission.rateOverTime.constant > 0f, 40f);
-        BossesStart.Hit(player, hitBox, 300f);
+        Play.Hit(player, hitBox, 300f);
         Host.RunUntil(() => scene.Outro.GetComponent<Animator>().GetBool("Show"), 30f);
         Assert.Equal((1, 0f), (player.Blessings.Count, boss.Health.Amount));
         Assert.True(Achieved("killed_boss_3_normal"));
@@ -106,14 +106,14 @@ public class BossesTests : WorldTest
     public void ASurvivalRunFromTheTitleLevelsUpSpawnsItsPhasesAndEndsWithTheAchievement()
     {
         scene = GameScene.Build();
-        BossesStart.StartSurvival(scene, 1);
+        Play.StartSurvival(scene, 1);
         ArenaMode arena = scene.Arena;
         Assert.Same(arena, scene.RunManager.CurrentLevel);
         Assert.Equal(("00:45", "0/100"), (arena.TimeLeftText.text, arena.LevelProgressText.text));
         float start = Time.time;
-        BossesStart.Interact(player, Object.FindObjectsOfType<RewardInteractible>()[0]);
+        Play.Interact(player, Object.FindObjectsOfType<RewardInteractible>()[0]);
         player.Health.AddInvulnerableToken(scene.RunManager);
-        var events = BossesStart.Survive(scene, () => arena.CanvasGroup.alpha == 0f, 60f);
+        var events = Play.Survive(scene, () => arena.CanvasGroup.alpha == 0f, 60f);
         // The arena clock counts the waves' staggered spawns too, so the run ends on Duration.
         Assert.InRange(Time.time - start, 45f, 46f);
 
@@ -135,21 +135,21 @@ public class BossesTests : WorldTest
     public void OnHardTheThresholdIsScaledFewerOffersHideTheirButtonsAndDeathEndsWithoutTheAchievement()
     {
         scene = GameScene.Build();
-        BossesStart.StartSurvival(scene, 2);
+        Play.StartSurvival(scene, 2);
         ArenaMode arena = scene.Arena;
         Assert.Equal("0/150", arena.LevelProgressText.text);
-        BossesStart.Interact(player, Object.FindObjectsOfType<RewardInteractible>()[0]);
+        Play.Interact(player, Object.FindObjectsOfType<RewardInteractible>()[0]);
         player.Health.AddInvulnerableToken(scene.RunManager);
-        BossesStart.Survive(scene, () => arena.LevelText.text == "1", 40f);
+        Play.Survive(scene, () => arena.LevelText.text == "1", 40f);
         Assert.EndsWith("/225", arena.LevelProgressText.text);
         Assert.True(arena.Buttons.All(b => b.gameObject.activeSelf));
 
         // Only one item is left for the next level-up: the other two buttons hide.
         foreach (ShopItem item in scene.ShopItemManager.Items) item.AvailableInSurvival = false;
         scene.BlessingPrefab<GoldMagnetBlessing>().GetComponent<ShopItem>().AvailableInSurvival = true;
-        BossesStart.Survive(scene, () => arena.LevelUpCanvasGroupFader.Visible, 40f);
+        Play.Survive(scene, () => arena.LevelUpCanvasGroupFader.Visible, 40f);
         Assert.Equal(new[] { true, false, false }, arena.Buttons.Select(b => b.gameObject.activeSelf));
-        BossesStart.Survive(scene, () => !scene.GameManager.Paused, 5f);
+        Play.Survive(scene, () => !scene.GameManager.Paused, 5f);
 
         player.Health.RemoveInvulnerableToken(scene.RunManager);
         player.Kill();

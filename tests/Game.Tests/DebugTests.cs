@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using Xunit;
-using static DebugStart;
+using static Play;
 
 public class DebugTests : WorldTest
 {

@@ -21,7 +21,7 @@ public class EnemiesTests : WorldTest
         home = player.transform.position;
     }
 
-    T Spawn<T>(float distance) where T : BaseEnemy => (T)scene.EnemyManager.SpawnEnemy(scene.EnemyPrefab<T>(), EnemiesStart.GroundNear(home, distance));
+    T Spawn<T>(float distance) where T : BaseEnemy => (T)scene.EnemyManager.SpawnEnemy(scene.EnemyPrefab<T>(), Play.GroundNear(home, distance));
 
     EnemyPool PoolOf<T>() where T : BaseEnemy => scene.EnemyManager.EnemyPools.First(p => p.Prefab == scene.EnemyPrefab<T>());
 
@@ -71,7 +71,7 @@ public class EnemiesTests : WorldTest
         ChaserEnemy chaser = Spawn<ChaserEnemy>(7f);
         Assert.True(HurtBy(6f) is DamageSphere melee && melee.DamageParent == (IDamageSource)chaser);
         Assert.True(Vector3.Distance(chaser.transform.position, player.transform.position) < 3f);
-        EnemiesStart.Despawn(scene);
+        Play.Despawn(scene);
 
         Host.RunUntil(() => !player.Health.Invulnerable, 2f);
         float before = player.Health.Amount;
@@ -179,7 +179,7 @@ public class EnemiesTests : WorldTest
     [Fact]
     public void TheLegacyEnemyFindsThePlayerChasesIsStunnedAndIsDestroyedForCoins()
     {
-        Enemy legacy = Object.Instantiate(scene.LegacyEnemy, EnemiesStart.GroundNear(home, 9f), Quaternion.identity);
+        Enemy legacy = Object.Instantiate(scene.LegacyEnemy, Play.GroundNear(home, 9f), Quaternion.identity);
         Host.RunUntil(() => legacy.Target != null, 2f);
         Assert.Same(player.transform, legacy.Target);
         legacy.StartCoroutine(legacy.GetComponent<ChaserBehaviour>().Behave(legacy.Target));
@@ -203,14 +203,14 @@ public class EnemiesTests : WorldTest
     public void HazardsHurtOnCollisionLeaveStepsPullWithinTheirScaledRadiusAndStopBullets()
     {
         float health = player.Health.Amount;
-        var (boulder, lane) = EnemiesStart.RollBoulder(scene, home);
+        var (boulder, lane) = Play.RollBoulder(scene, home);
         Host.Run(1.2f);
         Assert.Equal(health - 12f, player.Health.Amount);
         int rolled = (int)Vector3.Distance(boulder.transform.position, lane + Vector3.up * 0.6f);
         Assert.InRange(Object.FindObjectsOfType<GroundEffect>().Length, rolled - 1, rolled);
         Object.Destroy(boulder);
 
-        var (well, wellAt, ball) = EnemiesStart.GravityWellAndBall(home);
+        var (well, wellAt, ball) = Play.GravityWellAndBall(home);
         Host.Run(1f);
         Assert.True(Vector3.Distance(Vector3Utils.FlatY(ball.transform.position), Vector3Utils.FlatY(wellAt)) < 5f);
 

@@ -67,7 +67,7 @@ public class LeaderboardsTests : WorldTest
         RunResults results = PlayAndDie(40);
         ResultsPanelUI panel = scene.ResultsPanel;
         Assert.Equal("normal_easy", results.LeaderboardID);
-        Assert.Equal("Score submitted", MenusStart.Label(panel.SubmitScoreButton));
+        Assert.Equal("Score submitted", Play.Label(panel.SubmitScoreButton));
         HostUI.Click(panel.ToLeaderboardsButton.gameObject);
         Host.Run(0.2f);
         LeaderboardsPanelUI board = scene.ResultsLeaderboardsPanel;
@@ -172,9 +172,9 @@ public class LeaderboardsTests : WorldTest
         SteamAPI.HostHoldCallResults = true;
         HostUI.Click(panel.SubmitScoreButton.gameObject);
         Host.Run(1f);
-        Assert.Equal("Submitting...", MenusStart.Label(panel.SubmitScoreButton));
+        Assert.Equal("Submitting...", Play.Label(panel.SubmitScoreButton));
         Host.Run(1.5f);
-        Assert.Equal("Submit score", MenusStart.Label(panel.SubmitScoreButton));
+        Assert.Equal("Submit score", Play.Label(panel.SubmitScoreButton));
         Assert.True(panel.SubmitScoreButton.interactable);
         Assert.Contains("Could not submit the score", panel.DataText.text);
         Assert.False(panel.ToLeaderboardsButton.gameObject.activeSelf);
@@ -182,7 +182,7 @@ public class LeaderboardsTests : WorldTest
         SteamAPI.HostHoldCallResults = false;
         HostUI.Click(panel.SubmitScoreButton.gameObject);
         Host.Run(0.2f);
-        Assert.Equal("Score submitted", MenusStart.Label(panel.SubmitScoreButton));
+        Assert.Equal("Score submitted", Play.Label(panel.SubmitScoreButton));
         Assert.True(scene.Settings.AutomaticallySubmitScore.Value);
         Assert.True(panel.ToLeaderboardsButton.gameObject.activeSelf);
     }

@@ -7,6 +7,7 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
+using static Play;
 
 public class MenusTests : WorldTest
 {
@@ -32,16 +33,6 @@ public class MenusTests : WorldTest
         scene.Player.StartCoroutine(scene.Player.Respawn(Vector3.zero));
         Host.Run(2.5f);
     }
-
-    static void Hold(Key key, float seconds)
-    {
-        Keyboard.current.HostPress(key);
-        Host.Run(seconds);
-        Keyboard.current.HostRelease(key);
-        Host.Run(0.1f);
-    }
-
-    static string Label(Component c) => MenusStart.Label(c);
 
     /// <summary>As the title's Options button does, then the panel's icon.</summary>
     void OpenOptions(BaseSectionPanelUI panel)
@@ -127,12 +118,12 @@ public class MenusTests : WorldTest
         Assert.Equal(scene.Options, scene.UIManager.CurrentContext);
         Assert.False(scene.InputManager.Actions.Default.enabled);
         Assert.True(scene.GeneralSettings.IsActive);
-        Hold(Key.E, 0.1f);
+        Press(Key.E, 0.1f);
         Assert.True(scene.AudioSettings.IsActive);
-        Hold(Key.Q, 0.1f);
-        Hold(Key.Q, 0.1f);
+        Press(Key.Q, 0.1f);
+        Press(Key.Q, 0.1f);
         Assert.Equal("settings_gameplay", scene.Options.Panels.Single(p => p.IsActive).name);
-        Hold(Key.Escape, 0.1f);
+        Press(Key.Escape, 0.1f);
         Assert.DoesNotContain(scene.Options, scene.UIManager.Contexts);
         Assert.Equal(scene.Title, scene.UIManager.CurrentContext);
     }
@@ -141,7 +132,7 @@ public class MenusTests : WorldTest
     public void PauseStopsTimeResumeRestartsItAndReturnReloadsTheTitle()
     {
         Play();
-        Hold(Key.Escape, 0.1f);
+        Press(Key.Escape, 0.1f);
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal(scene.PauseMenu, scene.UIManager.CurrentContext);
         HostUI.Click(scene.PausePanel.UnpauseButton.gameObject);
@@ -149,7 +140,7 @@ public class MenusTests : WorldTest
         Assert.Equal(1f, Time.timeScale);
         Assert.Empty(scene.UIManager.Contexts);
 
-        Hold(Key.Escape, 0.1f);
+        Press(Key.Escape, 0.1f);
         HostUI.Click(scene.PausePanel.ReturnToMainButton.gameObject);
         GameScene old = scene;
         Host.RunUntil(() => GameScene.Current != old, 3f);
@@ -223,7 +214,7 @@ public class MenusTests : WorldTest
         Assert.Equal("Press a key...", spell3.MKBindingNameText.text);
         Assert.True(spell3.CanvasGroup.interactable);
         Assert.False(Row("Spell 4").CanvasGroup.interactable);
-        Hold(Key.F, 0.2f);
+        Press(Key.F, 0.2f);
         Assert.Contains("keyboard_f", spell3.MKBindingNameText.text);
         Assert.Contains("<Keyboard>/f", scene.Settings.InputBindings.Value);
         Assert.True(Row("Spell 4").CanvasGroup.interactable);
@@ -240,7 +231,7 @@ public class MenusTests : WorldTest
     {
         OpenOptions(scene.ControlSettings);
         HostUI.Click(Row("Spell 4").RebindMKButton.gameObject);
-        Hold(Key.Space, 0.2f);
+        Press(Key.Space, 0.2f);
         Assert.Equal("-", Row("Spell 3").MKBindingNameText.text);
         Assert.Contains("keyboard_space", Row("Spell 4").MKBindingNameText.text);
         Assert.Contains("xbox_rightShoulder", Row("Spell 3").ControllerBindingNameText.text);
@@ -255,7 +246,7 @@ public class MenusTests : WorldTest
         scene.Player.GetComponent<HitBox>().DoDamage(new DamageInfo { Delta = -25f, Type = DamageType.Physical });
         scene.Player.Currency.Modifiable.Modify(50);
         scene.RunManager.Score.Modify(300);
-        scene.Player.Blessings.Add(MenusStart.SpeedBlessing());
+        scene.Player.Blessings.Add(SpeedBlessing());
         Host.Run(2f);
         Assert.Equal("75 / 100", scene.HealthBar.HealthText.text);
         Assert.Equal(4, hearts.Count(h => h.Graphic.enabled));
@@ -267,7 +258,7 @@ public class MenusTests : WorldTest
 
         SpellBarIconUI dash = scene.SpellBar.DragHandler.Targets[2].Item.GetComponent<SpellBarIconUI>();
         Assert.Contains("keyboard_space", dash.ButtonPromptText.text);
-        Hold(Key.Space, 0.1f);
+        Press(Key.Space, 0.1f);
         Host.Run(0.9f);
         Assert.Equal(CastState.Cooldown, scene.Player.Spells.Spells[2].State);
         Assert.NotEqual("", dash.CooldownText.text);
@@ -401,7 +392,7 @@ public class MenusTests : WorldTest
         float y = scene.Credits.Content.localPosition.y;
         Host.Run(1f);
         Assert.InRange(scene.Credits.Content.localPosition.y - y, 90f, 110f);
-        Hold(Key.Tab, 2.5f);
+        Press(Key.Tab, 2.5f);
         Host.Run(1.5f);
         Assert.True(scene.Credits.CanvasGroup.alpha <= 0f);
     }
@@ -478,7 +469,7 @@ public class MenusTests : WorldTest
     public void TheCharacterScreenPausesSwapsTwoSpellsByDragAndSellsOneByHolding()
     {
         Play();
-        Hold(Key.Tab, 0.1f);
+        Press(Key.Tab, 0.1f);
         Assert.Equal(scene.CharacterDetails, scene.UIManager.CurrentContext);
         Assert.Equal(0f, Time.timeScale);
         SpellsAction spells = scene.Player.Spells;
@@ -498,11 +489,11 @@ public class MenusTests : WorldTest
         HostUI.Select(drag.Targets[0].gameObject);
         HostUI.Select(drag.Targets[2].gameObject);
         Assert.NotNull(drag.Targets[2].GetComponentInChildren<SpellInfoUI>());
-        Hold(Key.X, 3.5f);
+        Press(Key.X, 3.5f);
         Assert.Null(spells.Spells[2]);
         Assert.Same(dash, spells.Spells[0]);
         Assert.Equal(gold + price, scene.Player.Currency.Amount);
-        Hold(Key.Tab, 0.1f);
+        Press(Key.Tab, 0.1f);
         Assert.Null(scene.UIManager.CurrentContext);
         Assert.Equal(1f, Time.timeScale);
     }

@@ -16,19 +16,9 @@ public class RunTests : WorldTest
         Host.RunUntil(() => player.CanAct, 15f);
     }
 
-    void Interact(Interactible target)
-    {
-        player.transform.position = target.transform.position + Vector3.back;
-        Host.Run(0.2f);
-        Keyboard.current.HostPress(Key.E);
-        Host.Run(0.1f);
-        Keyboard.current.HostRelease(Key.E);
-        Host.Run(0.5f);
-    }
-
     void Enter<T>() where T : Level
     {
-        RunStart.WalkInto(player, RunStart.Exit(scene, o => o.Level is T));
+        Play.WalkInto(player, Play.Exit(scene, o => o.Level is T));
         Host.RunUntil(() => scene.RunManager.CurrentLevel is T && player.CanAct, 20f);
     }
 
@@ -61,13 +51,13 @@ public class RunTests : WorldTest
         Assert.Equal(3, pedestals.Length);
         Assert.Equal(OnCanInteractResult.NoNotEnoughCurrency, pedestals[0].CanInteract(player.Interact));
         float max = player.Health.Max;
-        Interact(Object.FindObjectOfType<SacrificeInteractible>());
+        Play.Interact(player, Object.FindObjectOfType<SacrificeInteractible>());
         Assert.Equal((max - 20, 500), (player.Health.Max, player.Currency.Amount));
         int cost = pedestals[0].CurrentCost;
-        Interact(pedestals[0]);
+        Play.Interact(player, pedestals[0]);
         Assert.Equal(500 - cost, player.Currency.Amount);
         Assert.Equal(OnCanInteractResult.NoAlreadyInteracting, pedestals[0].CanInteract(player.Interact));
-        Interact(Object.FindObjectOfType<RerollInteractible>());
+        Play.Interact(player, Object.FindObjectOfType<RerollInteractible>());
         Assert.Equal(500 - cost - player.Stats.RerollCost, player.Currency.Amount);
         Assert.Equal(OnCanInteractResult.YesCanInteract, pedestals[0].CanInteract(player.Interact));
     }
@@ -76,28 +66,28 @@ public class RunTests : WorldTest
     public void AnEncounterSpendsItsBudgetOnWavesEndsWhenTheyAreDeadAndLeavesItsRewards()
     {
         StartRun(3);
-        ExitInteractible exit = RunStart.Exit(scene, o => o.Level is EncounterLevel);
+        ExitInteractible exit = Play.Exit(scene, o => o.Level is EncounterLevel);
         ShopItem reward = exit.Option.Rewards.Single();
-        RunStart.WalkInto(player, exit);
+        Play.WalkInto(player, exit);
         Host.RunUntil(() => scene.RunManager.CurrentLevel is EncounterLevel && scene.EnemyManager.Enemies.Count > 0, 20f);
         var encounter = (EncounterLevel)scene.RunManager.CurrentLevel;
         int cheapest = encounter.SelectedEnemies.Min(e => e.Cost);
         Assert.All(encounter.Waves, w => Assert.InRange(w.Groups.Sum(g => g.EnemySpawnData.Sum(e => e.Cost)), cheapest, 2 * encounter.MaxBudget));
         int score = scene.RunManager.Score.Amount;
-        RunStart.Clear(scene, encounter);
+        Play.Clear(scene, encounter);
         Assert.True(scene.RunManager.Score.Amount > score);
         Host.Run(2f);
         RewardInteractible pedestal = Object.FindObjectOfType<RewardInteractible>();
         int gold = player.Currency.Amount;
         Assert.Equal(OnCanInteractResult.YesCanInteract, pedestal.CanInteract(player.Interact));
-        Interact(pedestal);
+        Play.Interact(player, pedestal);
         Assert.Equal(OnCanInteractResult.NoAlreadyInteracting, pedestal.CanInteract(player.Interact));
         Assert.Equal(ShopItemType.Treasure, reward.Type);
         Assert.Equal(gold + reward.GetComponent<TreasureItem>().Amount, player.Currency.Amount);
 
         player.Health.Amount = 10;
         Assert.NotEmpty(Object.FindObjectsOfType<DespawnOnExitLevel>());
-        RunStart.WalkInto(player, scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>().First(e => e.Option != null));
+        Play.WalkInto(player, scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>().First(e => e.Option != null));
         Host.Run(0.2f);
         Assert.Equal(10 + player.Stats.HealthBackPerNode, player.Health.Amount);
         Host.RunUntil(() => scene.RunManager.CurrentLevel != encounter, 10f);

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
-using static SpellsStart;
+using static Play;
 
 public class SpellsTests : WorldTest
 {
