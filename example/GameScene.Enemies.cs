@@ -57,7 +57,7 @@ public partial class GameScene
         return line;
     }
 
-    /// <summary>The parts every pooled enemy prefab carries: body, health, hitbox, flash, sprite frames, swell root and squash.</summary>
+    /// <summary>The parts every pooled enemy prefab carries: body, health, hitbox, flash, mini health bar, sprite frames, swell root and squash.</summary>
     static T NewEnemy<T>(string name, float health, int cost, List<BaseEnemy> prefabs, bool composite = false) where T : BaseEnemy
     {
         GameObject go = Host.Prefab(name);
@@ -69,6 +69,12 @@ public partial class GameScene
         hp.Amount = hp.Max = health;
         go.AddComponent<HitBox>().Health = hp;
         go.AddComponent<FlashSprite>();
+        MiniHealthBarUI bar = EnemyChild("Mini Health Bar", go, Vector3.up * 2.5f).gameObject.AddComponent<MiniHealthBarUI>();
+        bar.Health = hp;
+        bar.Background = EnemyChild("Background", bar.gameObject);
+        bar.Bar = EnemyChild("Bar", bar.Background.gameObject).gameObject.AddComponent<SpriteRenderer>();
+        bar.StatusIconRoot = EnemyChild("Status Icons", bar.gameObject, Vector3.up * 0.25f);
+        bar.DamageText = EnemyChild("Damage", bar.gameObject, Vector3.up * 0.5f).gameObject.AddComponent<TMPro.TextMeshPro>();
 
         Transform swell = EnemyChild("Swell Root", go);
         Transform sprite = EnemyChild("Sprite", swell.gameObject, Vector3.up);

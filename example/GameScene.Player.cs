@@ -85,6 +85,9 @@ public partial class GameScene
         text.Text = floatingText.AddComponent<TMPro.TextMeshPro>();
         text.Icon = floatingText.AddComponent<SpriteRenderer>();
         text.Animator = floatingText.AddComponent<Animator>();
+        AnimationClip floating = new AnimationClip { name = "Floating Text", length = 1f };
+        floating.events = new[] { new AnimationEvent { functionName = "AnimDestroy", time = 1f } };
+        text.Animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { floating } };
         GameObject texts = Object("FloatingTextManager");
         FloatingTextManager = texts.AddComponent<FloatingTextManager>();
         FloatingTextManager.ObjectPool = Pool<FloatingTextUIObjectPool, FloatingTextUI>("Floating Texts", text, texts.transform);
@@ -158,6 +161,7 @@ public partial class GameScene
         capsule.height = 2f;
         capsule.center = Vector3.up;
         Health health = go.AddComponent<Health>();
+        health.Amount = health.Max = 60f;
         go.AddComponent<HitBox>().Health = health;
         go.AddComponent<FlashSprite>();
 

@@ -108,8 +108,10 @@ public class MenusTests : WorldTest
     public void StartFadesTheTitleOutAndBeginsTheRunWithTheIntro()
     {
         OpenTitle();
+        HostUI.Click(scene.Title.DifficultyRoot.GetComponentsInChildren<Button>()[2].gameObject);
         HostUI.Click(scene.Title.StartButton.gameObject);
         Host.Run(1.5f);
+        Assert.Equal(("40 / 40", false), (scene.HealthBar.HealthText.text, scene.Player.Health.Invulnerable));
         Assert.DoesNotContain(scene.Title, scene.UIManager.Contexts);
         Assert.True(scene.CameraFade.IsFadedOut);
         Assert.True(scene.Player.gameObject.activeSelf);
@@ -296,19 +298,10 @@ public class MenusTests : WorldTest
     [Fact]
     public void AMiniHealthBarSumsHitsIntoOneFloatingNumberAndTheTooltipFollowsItsAnchor()
     {
-        GameObject target = GameScene.Object("Target");
-        Health health = target.AddComponent<Health>();
-        HitBox hitBox = target.AddComponent<HitBox>();
-        hitBox.Health = health;
-        GameObject bar = new GameObject("Mini Health Bar");
-        bar.transform.SetParent(target.transform, false);
-        MiniHealthBarUI mini = bar.AddComponent<MiniHealthBarUI>();
-        mini.Health = health;
-        mini.Background = GameScene.Part<Transform>("Background", bar.transform);
-        mini.StatusIconRoot = GameScene.Part<Transform>("Status", bar.transform);
-        mini.Bar = GameScene.Part<SpriteRenderer>("Bar", bar.transform);
-        mini.DamageText = GameScene.Part<TextMeshPro>("Damage", bar.transform);
-        target.SetActive(true);
+        Host.Frame();
+        BaseEnemy target = scene.EnemyManager.SpawnEnemy(scene.EnemyPrefab<TestEnemy>(), Vector3.forward * 8f);
+        HitBox hitBox = target.GetComponent<HitBox>();
+        MiniHealthBarUI mini = target.GetComponentInChildren<MiniHealthBarUI>();
         Host.Frame();
         hitBox.DoDamage(new DamageInfo { Delta = -5f });
         hitBox.DoDamage(new DamageInfo { Delta = -7f });
@@ -316,7 +309,10 @@ public class MenusTests : WorldTest
         Assert.Equal("12", mini.DamageText.text);
         Assert.True(mini.Background.gameObject.activeSelf);
         Host.Run(1.2f);
-        Assert.Contains(Object.FindObjectsOfType<FloatingTextUI>(), t => t.Text.text == "12");
+        FloatingTextUI[] numbers = Object.FindObjectsOfType<FloatingTextUI>().Where(t => t.Text.text == "12").ToArray();
+        Assert.NotEmpty(numbers);
+        Host.Run(1f);
+        Assert.All(numbers, t => Assert.False(t.gameObject.activeSelf));
 
         Transform anchor = target.transform, other = new GameObject("Other").transform;
         Animator animator = scene.TooltipFrame.GetComponent<Animator>();
