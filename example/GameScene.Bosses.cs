@@ -141,6 +141,7 @@ public partial class GameScene
         level.BossPrefab = boss;
         level.RewardInteractiblePrefab = RewardPrefab;
         level.SpawnRewardEffect = Effect("Boss Reward Appears", 0.5f);
+        level.SpawnRewardEffect.gameObject.AddComponent<SoundEffectPlayer>().SoundEffect = Silent("Boss Reward Appears");
         level.LevelSize = new Vector2Int(10, 8);
         level.Layout = new int[80];
         for (int x = 1; x < 9; x++)
@@ -182,6 +183,7 @@ public partial class GameScene
                 EliteCount = 1, Duration = 15f, SpawnEnemyInterval = 5f, EnemyCount = 4, SpawnEliteInterval = 10f },
         };
         arena.PostSpawnEffect = Effect("Arena Reward Appears", 0.5f);
+        arena.PostSpawnEffect.gameObject.AddComponent<SoundEffectPlayer>().SoundEffect = Silent("Arena Reward Appears");
         arena.PostDespawnEffect = Effect("Arena Reward Taken", 0.5f);
         arena.LevelUpSoundEffect = Silent("Level Up");
         arena.UpgradeSelectedEffect = Silent("Upgrade Selected");

@@ -147,6 +147,10 @@ public partial class GameScene
         flame.transform.SetParent(torch.transform, false);
         flame.transform.localPosition = new Vector3(2.5f, 0f, 3f);
         flame.AddComponent<Light>();
+        AudioSource crackle = flame.AddComponent<AudioSource>();
+        crackle.clip = AudioClip.Create("Torch Crackle", 48000 * 2, 1, 48000, false);
+        crackle.loop = true;
+        flame.AddComponent<RandomAudioSource>();
 
         PathLevelTileTransitionMatcher cornerRock = TransitionTemplate("Corner Rock", PathTileType.Ground, PathTileType.Wall, go.transform);
         cornerRock.Diagonal = true;

@@ -121,6 +121,7 @@ public partial class GameScene
         entrance.ShopItemInteractiblePrefab = ShopPedestalPrefab;
         entrance.SacrificeInteractiblePrefab = sacrifice;
         entrance.RewardInteractiblePrefab = RewardPrefab;
+        entrance.Music = Track(name + " Music");
         section.EntranceLevel = entrance;
 
         EncounterLevel encounter = LevelObject<EncounterLevel>("Encounter", section);
@@ -132,6 +133,7 @@ public partial class GameScene
         encounter.RewardInteractiblePrefab = RewardPrefab;
         encounter.SpawnRewardEffect = Host.Prefab("Reward Appears").transform;
         encounter.SpawnRewardEffect.gameObject.AddComponent<DespawnOnExitLevel>();
+        encounter.SpawnRewardEffect.gameObject.AddComponent<SoundEffectPlayer>().SoundEffect = Silent("Reward Appears");
         section.EncounterLevel = encounter;
 
         ShopLevel shop = LevelObject<ShopLevel>("Shop", section);

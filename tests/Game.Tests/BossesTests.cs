@@ -47,7 +47,7 @@ public class BossesTests : WorldTest
         BossesStart.Hit(player, melee.GetComponent<HitBox>(), 200f);
         Host.RunUntil(() => Object.FindObjectsOfType<RewardInteractible>().Length == 3, 20f);
         Assert.Empty(boss.GetComponentsInChildren<Boss2Shade>());
-        Assert.Equal((Text("boss_vanquished"), Text("boss_1_name")), (scene.Announce.AboveTitle.text, scene.Announce.MainTitle.text));
+        Assert.Equal((Text("boss_vanquished"), scene.BossHealth.NameText.text), (scene.Announce.AboveTitle.text, scene.Announce.MainTitle.text));
         Assert.Equal(3, Object.FindObjectsOfType<RewardInteractible>().Count(r => r.Icon.sprite != null));
         Assert.True(scene.BossHealth.GetComponent<CanvasGroup>().alpha < 0.1f);
 

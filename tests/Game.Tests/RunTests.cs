@@ -56,6 +56,8 @@ public class RunTests : WorldTest
     {
         StartRun(7);
         Assert.IsType<EntranceLevel>(scene.RunManager.CurrentLevel);
+        Assert.True(scene.MusicPlayer.CurrentAudioSource.isPlaying || scene.MusicPlayer.NotCurrentAudioSource.isPlaying);
+        Assert.InRange(Object.FindObjectOfType<RandomAudioSource>().GetComponent<AudioSource>().pitch, 0.9f, 1.1f);
         Enter<ShopLevel>();
         ShopItemInteractible[] pedestals = Object.FindObjectsOfType<ShopItemInteractible>();
         Assert.Equal(3, pedestals.Length);
@@ -86,6 +88,8 @@ public class RunTests : WorldTest
         int score = scene.RunManager.Score.Amount;
         RunStart.Clear(scene, encounter);
         Assert.True(scene.RunManager.Score.Amount > score);
+        Host.RunUntil(() => Object.FindObjectsOfType<SoundEffectPoolObject>().Any(s => s.AudioSource.clip.name == "Reward Appears"), 1f);
+        Assert.Contains(Object.FindObjectsOfType<SoundEffectPoolObject>(), s => s.AudioSource.clip.name == "Reward Appears");
         Host.Run(2f);
         RewardInteractible pedestal = Object.FindObjectOfType<RewardInteractible>();
         int gold = player.Currency.Amount;
