@@ -148,4 +148,18 @@ public class RunTests : WorldTest
         Assert.True(scene.BlessingPrefab<MaxHPBlessing>().IsEquipped);
         Assert.All(scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>(), e => Assert.NotNull(e.Option));
     }
+
+    [Fact]
+    public void EveryShopItemHasANameAndADescriptionInEnglishAndGermanAndTheSpellUpgradeNamesItsSpell()
+    {
+        scene = GameScene.Build();
+        foreach (Language language in new[] { Language.English, Language.German })
+        {
+            scene.Settings.Language.Value = language;
+            string[] missing = scene.ShopItemManager.Items.SelectMany(i => new[] { i.LocalizationKey, i.LocalizationKey + "_description" })
+                .Where(key => scene.LocalizationManager.Get(key, true) == "MISSING!").ToArray();
+            Assert.True(missing.Length == 0, language + ": " + string.Join(" ", missing));
+            Assert.Contains("¤0", scene.LocalizationManager.Get("shop_item_Spell_Upgrade", true));
+        }
+    }
 }
