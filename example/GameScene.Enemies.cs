@@ -71,7 +71,9 @@ public partial class GameScene
         go.AddComponent<FlashSprite>();
 
         Transform swell = EnemyChild("Swell Root", go);
-        Transform sprite = EnemyChild("Sprite", swell.gameObject, Vector3.up);
+        GameObject wobble = Child("Wobble", swell.gameObject, true);
+        wobble.AddComponent<WobbleWalk>();
+        Transform sprite = EnemyChild("Sprite", wobble, Vector3.up);
         SpriteRenderer renderer = sprite.gameObject.AddComponent<SpriteRenderer>();
         EnemyAnimator animator = go.AddComponent<EnemyAnimator>();
         animator.SpriteRenderer = renderer;
@@ -212,6 +214,7 @@ public partial class GameScene
         strider.SourceEffect.gameObject.SetActive(false);
         strider.TargetEffect.gameObject.SetActive(false);
         strider.TrackDuration = 3f;
+        StriderLegs(strider.gameObject);
         strider.BeamSound = Silent("Strider Beam");
         strider.BeamWidth = AnimationCurve.Linear(0f, 1f, 1f, 1f);
         DamageSphere trail = HazardPrefab("Beam Trail", 1f, 5f, 3f);

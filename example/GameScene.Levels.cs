@@ -97,6 +97,7 @@ public partial class GameScene
         tuft.AddComponent<SpriteRenderer>();
         tuft.AddComponent<RandomSprite>().Sprites = tufts;
         tuft.AddComponent<RandomTransform>();
+        tuft.AddComponent<CameraStretchSprite>();
 
         PathLevelTileMatcher wall = TileTemplate("Wall", PathTileType.Wall, go.transform);
         MeshFilter cliff = MeshPart("Cliff", wall.transform, wallMaterial);
@@ -125,6 +126,8 @@ public partial class GameScene
         GameObject icon = new GameObject("Option Icon");
         icon.transform.SetParent(exit.transform, false);
         door.OptionIcon = icon.AddComponent<SpriteRenderer>();
+        icon.AddComponent<CameraFacing>().Simple = true;
+        icon.AddComponent<SinousMovement>().Magnitude = new Vector3(0f, 0.25f, 0f);
 
         library.Tiles = new[] { deadEndRock, ground, wall, pool, entrance, exit };
 
@@ -147,6 +150,9 @@ public partial class GameScene
         flame.transform.SetParent(torch.transform, false);
         flame.transform.localPosition = new Vector3(2.5f, 0f, 3f);
         flame.AddComponent<Light>();
+        flame.AddComponent<SpriteRenderer>();
+        flame.AddComponent<CameraFacing>();
+        flame.AddComponent<MemoryDamper>();
 
         PathLevelTileTransitionMatcher cornerRock = TransitionTemplate("Corner Rock", PathTileType.Ground, PathTileType.Wall, go.transform);
         cornerRock.Diagonal = true;

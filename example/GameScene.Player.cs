@@ -134,7 +134,11 @@ public partial class GameScene
         T pickup = go.AddComponent<T>();
         pickup.Renderer = go.AddComponent<SpriteRenderer>();
         pickup.PickupSoundEffect = Silent(name + " Pickup");
-        if (pickup is CurrencyPickup coin) coin.Amount = amount;
+        if (pickup is CurrencyPickup coin)
+        {
+            coin.Amount = amount;
+            go.AddComponent<RotateOverTime>();
+        }
         return pickup;
     }
 

@@ -107,7 +107,7 @@ public partial class GameScene
         section.MatcherLibrary = MatcherLibrary;
         section.BlitSRF = (Blit)Settings.RimLightSRF;
         section.ColorGradeSRF = (Blit)Settings.ColorGradeSRF;
-        section.Environment = Child("Environment", go).transform;
+        section.Environment = Environment(go);
         section.NextSectionIcon = BlankSprite();
         section.ShopLevelTypePriority = new System.Collections.Generic.List<ShopLevelType> { ShopLevelType.Everything, ShopLevelType.Blessing, ShopLevelType.Spell };
 

@@ -139,7 +139,7 @@ public class DebugTests : WorldTest
         Assert.DoesNotContain(GUI.HostDrawn, t => t.Contains(" avg"));
 
         OpenDebugPage(scene);
-        DebugShopButtonUI heal = scene.DebugPanel.ShopRoot.GetComponentsInChildren<DebugShopButtonUI>().Single(b => b.NameText.text.StartsWith("SHOP_ITEM_HEAL "));
+        DebugShopButtonUI heal = scene.DebugPanel.ShopRoot.GetComponentsInChildren<DebugShopButtonUI>().Single(b => b.NameText.text.StartsWith("HEAL "));
         Assert.Contains("NoMaxHP", heal.NameText.text);
         scene.Player.Health.Modify(new DamageInfo { Delta = -30f, Type = DamageType.Physical });
         Host.Frame();
@@ -185,7 +185,7 @@ public class DebugTests : WorldTest
 
         // Each row shows the spell, its damage and its damage per second over the time to its last hit, rounded.
         string[] rows = GUI.HostDrawn.SkipWhile(t => t != "DPS (main/all)").Skip(1).ToArray();
-        Assert.Equal(new[] { "SHOP_ITEM_MAGIC_MISSILE", "SHOP_ITEM_BOOMERANG" }, new[] { rows[0], rows[3] });
+        Assert.Equal(new[] { "MAGIC MISSILE", "BOOMERANG" }, new[] { rows[0], rows[3] });
         var m = System.Text.RegularExpressions.Regex.Match(Host.Log.First(l => l.StartsWith("Damage done")), @"in ([\d.]+)s ([\d.]+)/([\d.]+)");
         float seconds = float.Parse(m.Groups[1].Value), main = float.Parse(m.Groups[2].Value), all = float.Parse(m.Groups[3].Value);
         Assert.InRange(seconds, 0.5f, 1.5f);

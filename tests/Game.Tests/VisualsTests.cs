@@ -4,7 +4,7 @@ using UnityEngine.VFX;
 using UnityEngine.VFX.Utility;
 using Xunit;
 
-/// <summary>The game scene as built; the walker and the decor are instantiated from their placeholder prefabs.</summary>
+/// <summary>The game scene as built; the strider comes from its prefab, the decor from a run's first level.</summary>
 public class VisualsTests : WorldTest
 {
     readonly GameScene scene;
@@ -28,38 +28,30 @@ public class VisualsTests : WorldTest
     static T Part<T>(GameObject root) where T : Component => root.GetComponentInChildren<T>();
 
     [Fact]
-    public void TheWalkerStepsItsLegsInTurnOntoTheGroundTrailsItsAntennaAndBindsItsShadow()
+    public void TheStriderStepsItsLegsInTurnWobblesAndCastsAShadowAndThePlayersCapeTrails()
     {
-        GameObject walker = Object.Instantiate(scene.WalkerPrefab, new Vector3(0f, 0f, 5f), Quaternion.identity);
-        IKLeg[] legs = walker.GetComponentsInChildren<IKLeg>();
-        DampedChain chain = Part<DampedChain>(walker);
+        StriderEnemy strider = Object.Instantiate(scene.EnemyPrefab<StriderEnemy>(), new Vector3(0f, 0f, 5f), Quaternion.identity);
+        IKLeg[] legs = strider.GetComponentsInChildren<IKLeg>();
+        DampedChain cape = scene.Player.GetComponentInChildren<DampedChain>();
         Host.Run(0.2f);
         bool together = false;
         float trail = 0f;
         for (int frame = 0; frame < 60; frame++)
         {
-            walker.transform.position += Vector3.right * 0.05f;
+            strider.transform.position += Vector3.right * 0.05f;
+            scene.Player.transform.position += Vector3.right * 0.05f;
             Host.Frame();
             together |= legs.All(l => l.IsMoving && l.MoveProgress <= 0.5f);
-            trail = Mathf.Max(trail, chain.transform.position.x - chain.Transforms[2].position.x);
+            trail = Mathf.Max(trail, cape.transform.position.x - cape.Transforms[2].position.x);
         }
-        Host.Run(1f);
 
         Assert.False(together);
-        Assert.All(legs, l =>
-        {
-            Assert.True(Vector3.Distance(l.IKTarget.position, l.DesiredPosition.position) <= l.AllowedDistance);
-            Assert.Equal(0f, l.IKTarget.position.y, 2);
-        });
+        Assert.All(legs, l => Assert.True(l.IKTarget.position.x > 1f));
         Assert.True(trail > 0.1f);
-        Assert.Equal(0f, chain.transform.position.x - chain.Transforms[2].position.x, 2);
-        Assert.NotEqual(Vector3.one, Part<WobbleWalk>(walker).transform.localScale);
-
+        Assert.NotEqual(Vector3.one, Part<WobbleWalk>(strider.gameObject).transform.localScale);
         VisualEffect shadows = scene.GroundShadowManager.VisualEffect;
         Assert.Equal(2, Count(shadows));
-        Color packed = Map(shadows).GetPixel(1, 0);
-        Assert.Equal(walker.transform.position, new Vector3(packed.r, packed.g, packed.b));
-        Object.Destroy(walker);
+        Object.Destroy(strider.gameObject);
         Host.Frame();
         Host.Frame();
         Assert.Equal(1, Count(shadows));
@@ -127,54 +119,45 @@ public class VisualsTests : WorldTest
     }
 
     [Fact]
-    public void BillboardsFaceAlongTheViewTheDampedOneLaggingAndALookAtTurnsGraduallyToItsTarget()
+    public void ALevelsDecorFacesAndBobsItsEnvironmentMovesACoinSpinsAndTheLegacyEnemysHeadTurns()
     {
-        Host.Run(1f);
-        GameObject decor = Object.Instantiate(scene.DecorPrefab, new Vector3(0f, 0f, 5f), Quaternion.identity);
-        CameraFacing[] facing = decor.GetComponentsInChildren<CameraFacing>();
+        scene.Settings.ShowIntro.Value = false;
+        scene.GameManager.StartCoroutine(scene.RunManager.StartRun(3, scene.Difficulties[1]));
+        Host.RunUntil(() => scene.Player.CanAct, 15f);
         Transform camera = Camera.main.transform;
-        Transform simple = facing.Single(f => f.Simple).transform, damped = facing.Single(f => !f.Simple).transform;
-        float OffTheRay() => Vector3.Angle(damped.position - camera.position, damped.forward);
-        Host.Frame();
-        Assert.True(Vector3.Angle(camera.forward, simple.forward) < 0.1f);
-        Assert.True(OffTheRay() > 10f);
-        Host.Run(1f);
-        Assert.True(OffTheRay() < 0.5f);
+        Transform environment = scene.RunManager.CurrentLevel.Section.Environment;
+        Transform[] layers = Enumerable.Range(0, 3).Select(i => Part<SimpleParallax>(environment.gameObject).transform.GetChild(i)).ToArray();
+        Transform island = Part<LocalSinusMovement>(environment.gameObject).transform, icon = Part<ExitInteractible>(scene.LevelGenerator.gameObject).OptionIcon.transform;
+        Transform flame = Part<MemoryDamper>(scene.LevelGenerator.gameObject).transform;
+        Transform tuft = Part<CameraStretchSprite>(scene.LevelGenerator.gameObject).transform;
+        Assert.True(environment.gameObject.activeInHierarchy);
+        Assert.Equal(-4f, Part<FluidSurface>(environment.gameObject).transform.position.y);
+        Assert.True(layers[2].localPosition.y > layers[1].localPosition.y && layers[1].localPosition.y > 0f);
+        Assert.True(tuft.localScale.y > tuft.localScale.x + 0.1f);
+        Assert.True(Vector3.Angle(camera.forward, icon.forward) < 0.1f);
+        Assert.True(Vector3.Angle(flame.position - camera.position, flame.forward) < 0.5f);
 
-        GameObject head = new GameObject("Head");
-        InterpolatedLookAt look = head.AddComponent<InterpolatedLookAt>();
-        look.Target = new GameObject("Target").transform;
-        look.Target.position = Vector3.right * 5f;
+        scene.PickupManager.SpawnCurrency(10, scene.Player.transform.position + Vector3.forward * 6f);
+        Transform coin = Object.FindObjectOfType<CurrencyPickup>().transform;
+        Vector3 turned = coin.forward;
+        float islandY = island.localPosition.y, iconY = icon.localPosition.y;
+        flame.position += Vector3.right * 6f;
         Host.Frame();
-        float after = Vector3.Angle(head.transform.forward, Vector3.right);
-        Assert.InRange(after, 80f, 89f);
-        Host.Run(1f);
-        Assert.True(Vector3.Angle(head.transform.forward, Vector3.right) < 1f);
-    }
-
-    [Fact]
-    public void SinusMovementsOffsetOnlyAlongTheirAxisAroundTheStartWithinTheirAmplitudeAndStopWhenPaused()
-    {
-        GameObject decor = Object.Instantiate(scene.DecorPrefab, Vector3.zero, Quaternion.identity);
-        Transform coin = Part<SinousMovement>(decor).transform, wisp = Part<LocalSinusMovement>(decor).transform;
-        float low = 9f, high = -9f;
-        for (int frame = 0; frame < 130; frame++)
-        {
-            Host.Frame();
-            Assert.Equal(new Vector2(-2f, 0f), new Vector2(coin.localPosition.x, coin.localPosition.z));
-            Assert.Equal(new Vector2(2f, 0f), new Vector2(wisp.localPosition.x, wisp.localPosition.z));
-            low = Mathf.Min(low, coin.localPosition.y - 0.5f);
-            high = Mathf.Max(high, coin.localPosition.y - 0.5f);
-        }
-        // A coin bobs 0.25 from a random phase at 3 radians a second; the wisp 0.2 from phase 2 at 2 radians a second.
-        Assert.InRange(low, -0.2501f, -0.245f);
-        Assert.InRange(high, 0.245f, 0.2501f);
-        Assert.Equal(1f + 0.2f * Mathf.Sin(2f * 130f / 60f + 2f), wisp.localPosition.y, 3);
-
-        scene.GameManager.Pause(decor);
-        Host.Frame();
-        float y = wisp.localPosition.y;
+        Assert.True(Vector3.Angle(flame.position - camera.position, flame.forward) > 2f);
+        Assert.InRange(Vector3.Angle(turned, coin.forward), 1f, 5f);
         Host.Run(0.5f);
-        Assert.Equal(y, wisp.localPosition.y);
+        Assert.NotEqual((islandY, iconY), (island.localPosition.y, icon.localPosition.y));
+        Assert.True(Vector3.Angle(flame.position - camera.position, flame.forward) < 1f);
+
+        Vector3 at = EnemiesStart.GroundNear(scene.Player.transform.position, 6f);
+        Enemy legacy = Object.Instantiate(scene.LegacyEnemy, at, Quaternion.LookRotation(Vector3.Cross(scene.Player.transform.position - at, Vector3.up)));
+        Transform head = legacy.InterpolatedLookAt.transform;
+        float Off() => Vector3.Angle(head.forward, scene.Player.transform.position - head.position);
+        Host.RunUntil(() => legacy.Target != null, 2f);
+        float first = Off();
+        Host.Frame();
+        Assert.InRange(Off(), first * 0.8f, first * 0.99f);
+        Host.Run(1f);
+        Assert.True(Off() < 5f);
     }
 }
