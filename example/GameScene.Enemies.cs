@@ -77,7 +77,9 @@ public partial class GameScene
         bar.DamageText = EnemyChild("Damage", bar.gameObject, Vector3.up * 0.5f).gameObject.AddComponent<TMPro.TextMeshPro>();
 
         Transform swell = EnemyChild("Swell Root", go);
-        Transform sprite = EnemyChild("Sprite", swell.gameObject, Vector3.up);
+        GameObject wobble = Child("Wobble", swell.gameObject, true);
+        wobble.AddComponent<WobbleWalk>();
+        Transform sprite = EnemyChild("Sprite", wobble, Vector3.up);
         SpriteRenderer renderer = sprite.gameObject.AddComponent<SpriteRenderer>();
         EnemyAnimator animator = go.AddComponent<EnemyAnimator>();
         animator.SpriteRenderer = renderer;
@@ -218,6 +220,7 @@ public partial class GameScene
         strider.SourceEffect.gameObject.SetActive(false);
         strider.TargetEffect.gameObject.SetActive(false);
         strider.TrackDuration = 3f;
+        StriderLegs(strider.gameObject);
         strider.BeamSound = Silent("Strider Beam");
         strider.BeamWidth = AnimationCurve.Linear(0f, 1f, 1f, 1f);
         DamageSphere trail = HazardPrefab("Beam Trail", 1f, 5f, 3f);
