@@ -69,10 +69,10 @@ public class ComposedSpell : DamageSource, IPurchasable, ISellable {
         Equipped?.Invoke(this);
     }
     public void Unequip(SpellsAction spells, int slot) {
-        this.spells = null;
         Destroy(gameObject);
         // Destroy takes effect at frame end, so listeners still receive a live object.
         Unequipped?.Invoke(this);
+        this.spells = null;
     }
     public void Sell() {
         spells.Unequip(CurrentSlot);

@@ -13,6 +13,8 @@ public class NovaOnKillChilledBlessing : Blessing
 
     public ProjectilePool ProjectilePool;
 
+    private bool targetChilled;
+
     public override int Level
     {
         get
@@ -32,6 +34,7 @@ public class NovaOnKillChilledBlessing : Blessing
         base.Apply(player, first);
         if (first)
         {
+            player.BeforeDamage += OnPlayerBeforeDamage;
             player.DidDamage += OnPlayerDidDamage;
         }
     }
@@ -39,7 +42,18 @@ public class NovaOnKillChilledBlessing : Blessing
     public override void Remove(Player player)
     {
         base.Remove(player);
+        player.BeforeDamage -= OnPlayerBeforeDamage;
         player.DidDamage -= OnPlayerDidDamage;
+    }
+
+    /// <summary>
+    /// A killing hit removes the target's status effects before DidDamage, so the chill is read
+    /// before the hit.
+    /// </summary>
+    private void OnPlayerBeforeDamage(DamageInfo damageInfo)
+    {
+        Entity entity = damageInfo.HitBox.Health.Entity;
+        targetChilled = entity != null && entity.StatusEffects.Any(se => se is ChilledStatusEffect);
     }
 
     /// <summary>
@@ -58,7 +72,7 @@ public class NovaOnKillChilledBlessing : Blessing
             return;
         }
 
-        if (!entity.StatusEffects.Any(se => se is ChilledStatusEffect))
+        if (!targetChilled)
             return;
 
         // A random start angle keeps successive rings from lining up.

@@ -93,7 +93,6 @@ public class NovaSpell : ChargedSpell {
 
 		damageSphere.ChargeIndex = chargeIndex;
 		damageSphere.DamageParent = this;
-		damageSphere.Radius = radius;
 		damageSphere.InitializeSourceSpell(this);
 
 		if(CastSoundEffect != null) CastSoundEffect.Play(Player.transform.position);

@@ -27,6 +27,6 @@ public class Orbital : DamageSource
 
 	private void OnDestroy()
 	{
-		Singleton<EffectsManager>.Instance.RemoveProjectile(CustomVFXBindable);
+		Singleton<EffectsManager>.Instance?.RemoveProjectile(CustomVFXBindable);
 	}
 }

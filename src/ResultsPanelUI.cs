@@ -140,7 +140,8 @@ public class ResultsPanelUI : BaseSectionPanelUI
     }
 
     /// <summary>
-    /// Drives the results screen until its buttons are enabled.
+    /// Drives the results screen. It never finishes (see the final loop), so the caller has to stop
+    /// it.
     /// </summary>
     public IEnumerator Activate(RunResults runResults)
     {
@@ -205,6 +206,11 @@ public class ResultsPanelUI : BaseSectionPanelUI
         if (Singleton<Settings>.Instance.AutomaticallySubmitScore.Value && waitingForGoToLeaderboards <= 0)
         {
             EnableGoToLeaderboards();
+        }
+
+        while (true)
+        {
+            yield return null;
         }
     }
 }

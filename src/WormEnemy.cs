@@ -245,6 +245,8 @@ public class WormEnemy : BaseEnemy
             if (i > 0)
                 segments[i].transform.SetParent(null);
             segments[i].gameObject.SetActive(true);
+            if (i > 0)
+                segments[i].Health.Max = (i == segments.Length - 1 ? TailPrefab : MidPrefab).Health.Max * Singleton<RunManager>.Instance.Difficulty.EnemyHealthMultiplier;
             segments[i].Health.Amount = segments[i].Health.Max;
         }
     }

@@ -127,6 +127,19 @@ public class BlessingsTests : WorldTest
         Assert.Equal(radius, player.Orbitals.Radius.Value);
     }
 
+    // U4
+    [Fact]
+    public void NovaOnKillChilledFiresItsRingWhenTheKillingHitLandsOnAChilledTarget()
+    {
+        Take(scene.BlessingPrefab<NovaOnKillChilledBlessing>());
+        Entity dummy = SpellsStart.Dummy(Vector3.right * 6f, 10f);
+        new ChilledStatusEffect().Apply(dummy);
+        HitBox hitBox = dummy.GetComponent<HitBox>();
+        hitBox.DoDamage(new DamageInfo { Delta = -10f, Source = player.Spells.Spells[0], HitBox = hitBox });
+        Assert.Empty(dummy.StatusEffects);
+        Assert.Equal(4, Object.FindObjectsOfType<Projectile>().Length);
+    }
+
     [Fact]
     public void SwoleWidensSpellsOnlyAtFullHealth()
     {

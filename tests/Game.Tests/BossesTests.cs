@@ -131,8 +131,9 @@ public class BossesTests : WorldTest
         Assert.Equal(("run_results_success", 0.25f), (scene.ResultsPanel.ResultText.Key, scene.GameManager.TimeScale.Value));
     }
 
+    // L5, R5
     [Fact]
-    public void OnHardTheThresholdIsScaledFewerOffersHideTheirButtonsAndDeathEndsWithoutTheAchievement()
+    public void OnHardTheThresholdIsScaledFewerOffersHideTheirButtonsDeathEndsOnTheResultsWithoutTheAchievementAndBackReturnsToTheTitle()
     {
         scene = GameScene.Build();
         BossesStart.StartSurvival(scene, 2);
@@ -157,5 +158,16 @@ public class BossesTests : WorldTest
         Assert.Equal("run_results_fail", scene.ResultsPanel.ResultText.Key);
         Assert.False(Achieved("won_survival_hard"));
         Assert.Equal(0.25f, scene.GameManager.TimeScale.Value);
+
+        // The run stays on the results: no normal run follows the arena.
+        Host.Run(10f);
+        Assert.False(scene.Intro.gameObject.activeSelf);
+        Assert.Same(arena, scene.RunManager.CurrentLevel);
+        GameScene old = scene;
+        UnityEngine.EventSystems.HostUI.Click(scene.ResultsPanel.BackButton.gameObject);
+        Host.RunUntil(() => GameScene.Current != old, 5f);
+        Host.Frame();
+        Host.Run(1f);
+        Assert.Equal(GameScene.Current.Title, GameScene.Current.UIManager.CurrentContext);
     }
 }

@@ -119,6 +119,19 @@ public class EnemiesTests : WorldTest
         Assert.Contains(worm, PoolOf<WormEnemy>().Inactive);
     }
 
+    // E1
+    [Fact]
+    public void OnHardAWormsSegmentsCarryTheDifficultysHealthMultiplier()
+    {
+        scene.LevelGenerator.Generate(1);
+        Host.Frame();
+        scene.RunManager.Difficulty = scene.Difficulties[2];
+        WormEnemy worm = Spawn<WormEnemy>(6f);
+        Host.Run(1f);
+        Hit(worm.GetComponent<SegmentedWorm>().Segments[1], 1f);
+        Assert.Equal((149f, 150f), (worm.Health.Amount, worm.Health.Max));
+    }
+
     [Fact]
     public void ShootRegularSpreadsItsBulletsWithinItsInaccuracy()
     {

@@ -137,10 +137,13 @@ public class MenusTests : WorldTest
         Assert.Equal(scene.Title, scene.UIManager.CurrentContext);
     }
 
+    // M6, U4: with an orbital out as well.
     [Fact]
     public void PauseStopsTimeResumeRestartsItAndReturnReloadsTheTitle()
     {
         Play();
+        scene.Player.StartCoroutine(scene.BlessingPrefab<OrbitalBlessing>().GetComponent<ShopItem>().OnPurchase(scene.Player.Interact));
+        Host.RunUntil(() => scene.Player.Orbitals.AllOrbitals.Count == 1, 4f);
         Hold(Key.Escape, 0.1f);
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal(scene.PauseMenu, scene.UIManager.CurrentContext);
@@ -158,6 +161,7 @@ public class MenusTests : WorldTest
         Host.Run(1f);
         Assert.Equal(scene.Title, scene.UIManager.CurrentContext);
         Assert.True(old.Player == null);
+        Assert.Empty(Host.Exceptions);
     }
 
     [Fact]

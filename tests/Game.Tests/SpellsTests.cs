@@ -64,6 +64,14 @@ public class SpellsTests : WorldTest
         Assert.Equal(OnCanInteractResult.YesCanInteract, Buy(player, scene.SpellPrefab<BloodSacrificeSpell>().ComposedSpell));
         player.Spells.SwapSpells(1, 3);
         Assert.Equal(1, player.HasOrbitals);
+
+        // P9: selling Blood Sacrifice takes its orbitals back and pays.
+        ComposedSpell blood = player.Spells.Spells[3];
+        currency = player.Currency.Amount;
+        int price = blood.ShopItem.SellCost;
+        blood.ShopItem.Sell();
+        Host.Run(0.1f);
+        Assert.Equal((null, 0, currency + price), (player.Spells.Spells[3], player.HasOrbitals, player.Currency.Amount));
     }
 
     // P4
@@ -249,6 +257,21 @@ public class SpellsTests : WorldTest
         Hold(Mouse.current.leftButton, 1f);
         Host.Run(0.1f);
         Assert.True(omni);
+    }
+
+    // P7
+    [Fact]
+    public void ANovaTapHitsOnlyWithinTheRadiusItsPreviewShows()
+    {
+        NovaSpell nova = Equip<NovaSpell>(scene, 1);
+        Entity near = Target(1.5f), far = Dummy(Vector3.right * 2.8f);
+        Mouse.current.rightButton.HostPress();
+        Host.Run(0.3f);
+        float radius = nova.PreviewCharge.localScale.x / 2.25f;
+        Mouse.current.rightButton.HostRelease();
+        Host.Run(0.5f);
+        Assert.InRange(radius, 1.5f, 2.5f);
+        Assert.Equal((25f, 0f), (Lost(near), Lost(far)));
     }
 
     // P8
