@@ -1,6 +1,7 @@
 using System.Linq;
 using Steamworks;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -164,7 +165,7 @@ public class BossesTests : WorldTest
         Assert.False(scene.Intro.gameObject.activeSelf);
         Assert.Same(arena, scene.RunManager.CurrentLevel);
         GameScene old = scene;
-        UnityEngine.EventSystems.HostUI.Click(scene.ResultsPanel.BackButton.gameObject);
+        HostUI.Click(scene.ResultsPanel.BackButton.gameObject);
         Host.RunUntil(() => GameScene.Current != old, 5f);
         Host.Frame();
         Host.Run(1f);
