@@ -143,8 +143,11 @@ public partial class GameScene
     static T SectionPanel<T>(SectionsUI sections, string titleKey) where T : BaseSectionPanelUI
     {
         GameObject go = UIObject(titleKey, sections.transform);
-        go.AddComponent<CanvasGroup>();
-        go.AddComponent<Animator>();
+        CanvasGroup page = go.AddComponent<CanvasGroup>();
+        // The page's controller: hidden (its first state) until "IsActive" shows it.
+        System.Action<bool> show = on => { page.alpha = on ? 1f : 0f; page.interactable = page.blocksRaycasts = on; };
+        show(false);
+        go.AddComponent<Animator>().Controller = (parameter, on) => { if (parameter == "IsActive") show(on); };
         T panel = go.AddComponent<T>();
         panel.ActiveIcon = BlankSprite();
         panel.InactiveIcon = BlankSprite();

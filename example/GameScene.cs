@@ -1,5 +1,5 @@
 // The host's part of the start: builds the objects that the game's scene and prefabs would hold,
-// in the order the scene would enable them. Art and sound are blank placeholders; values that a
+// in the order the scene would enable them, and sets the script execution order. Art and sound are blank placeholders; values that a
 // prefab would hold get plain working numbers.
 using System.Linq;
 using UnityEngine;
@@ -86,6 +86,10 @@ public partial class GameScene
     public static GameScene Build()
     {
         var scene = new GameScene();
+        // The project's script execution order: the enemy pools fill before the title can start the benchmark, and the
+        // screen stack leaves only its top screen interactable after the screens have run.
+        Host.ExecutionOrder[typeof(EnemyManager)] = -100;
+        Host.ExecutionOrder[typeof(UIManager)] = 100;
 
         GameObject platform = Object("PlatformManager");
         scene.PlatformManager = platform.AddComponent<PlatformManager>();

@@ -151,7 +151,6 @@ public class DebugTests : WorldTest
     [Fact]
     public void TheBenchmarkRunsAndPrintsItsResult()
     {
-        Host.Frame();
         scene.Benchmarking.gameObject.SetActive(true);
         scene.OpenTitle();
         Time.fixedDeltaTime = 0.1f;

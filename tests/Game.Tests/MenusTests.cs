@@ -129,6 +129,11 @@ public class MenusTests : WorldTest
         Assert.True(scene.GeneralSettings.IsActive);
         Hold(Key.E, 0.1f);
         Assert.True(scene.AudioSettings.IsActive);
+        Assert.Equal(0f, scene.GeneralSettings.CanvasGroup.alpha);
+        Assert.False(scene.VideoSettings.CanvasGroup.interactable || scene.VideoSettings.CanvasGroup.blocksRaycasts);
+        HostUI.Select(scene.AudioSettings.MusicSlider.gameObject);
+        HostUI.MoveSelection(MoveDirection.Down);
+        Assert.Same(scene.AudioSettings.MusicSlider.gameObject, EventSystem.current.currentSelectedGameObject);
         Hold(Key.Q, 0.1f);
         Hold(Key.Q, 0.1f);
         Assert.Equal("settings_gameplay", scene.Options.Panels.Single(p => p.IsActive).name);
@@ -198,6 +203,7 @@ public class MenusTests : WorldTest
         Assert.False(scene.Settings.QualityDamageNumbers.Value);
         scene.GeneralSettings.LanguageDropdown.value = (int)Language.German;
         Assert.Equal("Gesamtlautstärke", Label(scene.AudioSettings.MasterSlider));
+        scene.GeneralSettings.Activate();
         HostUI.Click(scene.GeneralSettings.ShowIntroToggle.gameObject);
 
         Reload();
@@ -502,6 +508,8 @@ public class MenusTests : WorldTest
         Assert.Null(spells.Spells[2]);
         Assert.Same(dash, spells.Spells[0]);
         Assert.Equal(gold + price, scene.Player.Currency.Amount);
+        HostUI.Drag(drag.Targets[0].gameObject, drag.Targets[1].gameObject);
+        Assert.Same(dash, spells.Spells[1]);
         Hold(Key.Tab, 0.1f);
         Assert.Null(scene.UIManager.CurrentContext);
         Assert.Equal(1f, Time.timeScale);

@@ -35,6 +35,9 @@ namespace UnityEngine
 
         public static SystemLanguage SystemLanguage { get; set; } = SystemLanguage.English;
 
+        /// <summary>The project's script execution order: lower runs first, unlisted types at 0, then creation order.</summary>
+        public static Dictionary<Type, int> ExecutionOrder { get; } = new Dictionary<Type, int>();
+
         public static bool QuitRequested { get; private set; }
 
         /// <summary>Every line the game logged since the last reset.</summary>
@@ -129,7 +132,7 @@ namespace UnityEngine
         static readonly Dictionary<string, (int version, (Component, MethodInfo, bool)[] list)> receivers = new Dictionary<string, (int, (Component, MethodInfo, bool)[])>();
 
         /// <summary>
-        /// Calls the message on every live component that has it, in creation order; a component with a Start
+        /// Calls the message on every live component that has it, in execution order; a component with a Start
         /// gets no other message before it. The list is rebuilt when the world changes.
         /// </summary>
         static void ForEachComponent(string message, Action<Component, MethodInfo> action)
@@ -140,7 +143,7 @@ namespace UnityEngine
                 foreach (GameObject go in objects)
                     foreach (Component c in go.components)
                         if (Find(c.GetType(), message) is MethodInfo m && m.GetParameters().Length == 0) list.Add((c, m, Find(c.GetType(), "Start") != null));
-                receivers[message] = cached = (worldVersion, list.ToArray());
+                receivers[message] = cached = (worldVersion, list.OrderBy(r => ExecutionOrder.TryGetValue(r.Item1.GetType(), out int order) ? order : 0).ToArray());
             }
             foreach (var (c, m, hasStart) in cached.list)
             {

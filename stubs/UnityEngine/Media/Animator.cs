@@ -1,6 +1,7 @@
 // Stand-in for the engine's Animator and AnimationClip. Nothing animates: an Animator keeps the bool and trigger
 // parameters it is given (triggers stay set until Rebind, as no controller consumes them) and the name of the state
-// it was last told to play; an AnimationClip only holds the length that the host gives it.
+// it was last told to play, and calls the host's Controller when a bool is set; an AnimationClip only holds the
+// length that the host gives it.
 using System.Collections.Generic;
 
 namespace UnityEngine {
@@ -10,7 +11,13 @@ namespace UnityEngine {
         /// <summary>The state last passed to Play (null until then and after Rebind).</summary>
         public string CurrentState { get; private set; }
 
-        public void SetBool(string name, bool value) => bools[name] = value;
+        /// <summary>What the object's controller does when a bool is set: the host gives it where a job needs it.</summary>
+        public System.Action<string, bool> Controller { get; set; }
+
+        public void SetBool(string name, bool value) {
+            bools[name] = value;
+            Controller?.Invoke(name, value);
+        }
 
         public bool GetBool(string name) => bools.TryGetValue(name, out var value) && value;
 

@@ -39,7 +39,8 @@ namespace UnityEngine.EventSystems
             return true;
         }
 
-        // Presses the left button over from, moves the pointer to to, and releases it there.
+        // A mouse drag over frames: presses the left button over from, moves the pointer to to in the next frame,
+        // and releases it there in the frame after.
         public static bool Drag(GameObject from, GameObject to)
         {
             var es = EventSystem.current;
@@ -48,8 +49,10 @@ namespace UnityEngine.EventSystems
             if (to != null && !UIEvents.Raycastable(to))
                 to = null;
             var data = Press(es, from, PointerEventData.InputButton.Left, out var pressed);
+            Host.Frame();
             MovePointer(es, to);
             data.position = PositionOf(to, data.position);
+            Host.Frame();
             Release(es, data, pressed, to);
             return true;
         }
