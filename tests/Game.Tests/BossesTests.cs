@@ -11,6 +11,9 @@ public class BossesTests : WorldTest
 
     string Text(string key) => scene.LocalizationManager.Get(key);
 
+    // The fights' draws repeat from a set state.
+    public BossesTests() => Random.InitState(0);
+
     static bool Achieved(string id) => SteamUserStats.GetAchievement(id, out bool achieved) && achieved;
 
     void ToBoss(int seed)

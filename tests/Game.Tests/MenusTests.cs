@@ -114,6 +114,8 @@ public class MenusTests : WorldTest
         Assert.True(scene.CameraFade.IsFadedOut);
         Assert.True(scene.Player.gameObject.activeSelf);
         Assert.True(scene.Intro.gameObject.activeSelf);
+        // The engine's random state differs per process: not the seed a fixed start state gives here.
+        Assert.NotEqual(5203, scene.RunManager.CurrentSeed);
         Host.RunUntil(() => scene.Skip.Enabled, 5f);
         Assert.True(scene.Skip.Enabled);
     }

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine.Random (engine static RNG): a seeded xorshift128 generator, so runs repeat.
-// It starts from seed 0 and goes back to it when the host resets the world. Not Unity's exact number
-// sequence. Only the members the game uses, plus InitState/state for the host and tests.
+// Stand-in for UnityEngine.Random (engine static RNG): a seeded xorshift128 generator. As the engine's, it
+// starts from a different state in each process (and goes back to it when the host resets the world), so
+// draws repeat only after InitState or a saved state. Not Unity's exact number sequence. Only the members
+// the game uses, plus InitState/state for the host and tests.
 using System;
 
 namespace UnityEngine
@@ -14,10 +15,11 @@ namespace UnityEngine
         }
 
         static State s;
+        static readonly int processSeed = new System.Random().Next();
 
         static Random() {
-            InitState(0);
-            Host.Resetting += () => InitState(0);
+            InitState(processSeed);
+            Host.Resetting += () => InitState(processSeed);
         }
 
         public static State state {
