@@ -107,6 +107,8 @@ public class MenusTests : WorldTest
         Assert.True(scene.CameraFade.IsFadedOut);
         Assert.True(scene.Player.gameObject.activeSelf);
         Assert.True(scene.Intro.gameObject.activeSelf);
+        // The engine's random state differs per process: not the seed a fixed start state gives here.
+        Assert.NotEqual(5203, scene.RunManager.CurrentSeed);
         Host.RunUntil(() => scene.Skip.Enabled, 5f);
         Assert.True(scene.Skip.Enabled);
     }
@@ -122,6 +124,11 @@ public class MenusTests : WorldTest
         Assert.True(scene.GeneralSettings.IsActive);
         Press(Key.E, 0.1f);
         Assert.True(scene.AudioSettings.IsActive);
+        Assert.Equal(0f, scene.GeneralSettings.CanvasGroup.alpha);
+        Assert.False(scene.VideoSettings.CanvasGroup.interactable || scene.VideoSettings.CanvasGroup.blocksRaycasts);
+        HostUI.Select(scene.AudioSettings.MusicSlider.gameObject);
+        HostUI.MoveSelection(MoveDirection.Down);
+        Assert.Same(scene.AudioSettings.MusicSlider.gameObject, EventSystem.current.currentSelectedGameObject);
         Press(Key.Q, 0.1f);
         Press(Key.Q, 0.1f);
         Assert.Equal("settings_gameplay", scene.Options.Panels.Single(p => p.IsActive).name);
@@ -195,6 +202,7 @@ public class MenusTests : WorldTest
         Assert.False(scene.Settings.QualityDamageNumbers.Value);
         scene.GeneralSettings.LanguageDropdown.value = (int)Language.German;
         Assert.Equal("Gesamtlautstärke", Label(scene.AudioSettings.MasterSlider));
+        scene.GeneralSettings.Activate();
         HostUI.Click(scene.GeneralSettings.ShowIntroToggle.gameObject);
 
         Reload();
@@ -493,6 +501,8 @@ public class MenusTests : WorldTest
         Assert.Null(spells.Spells[2]);
         Assert.Same(dash, spells.Spells[0]);
         Assert.Equal(gold + price, scene.Player.Currency.Amount);
+        HostUI.Drag(drag.Targets[0].gameObject, drag.Targets[1].gameObject);
+        Assert.Same(dash, spells.Spells[1]);
         Press(Key.Tab, 0.1f);
         Assert.Null(scene.UIManager.CurrentContext);
         Assert.Equal(1f, Time.timeScale);

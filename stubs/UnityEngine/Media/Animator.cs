@@ -1,9 +1,10 @@
 // Stand-in for the engine's Animator, RuntimeAnimatorController, AnimationClip and AnimationEvent. Nothing animates:
 // an Animator keeps the bool and trigger parameters it is given (triggers stay set until Rebind, as no controller
-// consumes them) and the name of the state it was last told to play; an AnimationClip only holds the length and the
-// events that the host gives it. When Play names a clip of the animator's controller, the clip runs on the scaled
-// clock while the animator is active and enabled, and each of its events is sent to the object's scripts as its time
-// passes (checked at each frame end); another Play, Rebind or deactivation stops it. No blending, layers or looping.
+// consumes them) and the name of the state it was last told to play, and calls the host's Controller when a bool is
+// set; an AnimationClip only holds the length and the events that the host gives it. When Play names a clip of the
+// animator's controller, the clip runs on the scaled clock while the animator is active and enabled, and each of its
+// events is sent to the object's scripts as its time passes (checked at each frame end); another Play, Rebind or
+// deactivation stops it. No blending, layers or looping.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -25,7 +26,13 @@ namespace UnityEngine {
         /// <summary>The state last passed to Play (null until then and after Rebind).</summary>
         public string CurrentState { get; private set; }
 
-        public void SetBool(string name, bool value) => bools[name] = value;
+        /// <summary>What the object's controller does when a bool is set: the host gives it where a job needs it.</summary>
+        public System.Action<string, bool> Controller { get; set; }
+
+        public void SetBool(string name, bool value) {
+            bools[name] = value;
+            Controller?.Invoke(name, value);
+        }
 
         public bool GetBool(string name) => bools.TryGetValue(name, out var value) && value;
 
