@@ -81,7 +81,8 @@ public partial class GameScene
     {
         GameObject go = EnemyChild(name, boss, position).gameObject;
         go.layer = EnemiesLayer;
-        go.AddComponent<Rigidbody>().drag = 8f;
+        // The shades push with VelocityChange every fixed step: this drag holds them near walking pace.
+        go.AddComponent<Rigidbody>().drag = 40f;
         go.AddComponent<CapsuleCollider>().center = Vector3.up;
         Health own = go.AddComponent<Health>();
         own.Amount = own.Max = shared.Max;

@@ -131,6 +131,12 @@ public partial class GameScene
     {
         GameObject area = Object("DPS Test");
         area.transform.position = new Vector3(0f, 0.05f, -6f);
+        // The test area stands on its own ground, apart from the levels.
+        GameObject ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
+        ground.transform.SetParent(area.transform, false);
+        BoxCollider box = ground.AddComponent<BoxCollider>();
+        box.size = new Vector3(20f, 1f, 20f);
+        box.center = new Vector3(0f, -0.5f, 0f);
         DPSTester = area.AddComponent<DPSTester>();
         DPSTester.Player = Player;
         DPSTester.Dummies = new[]

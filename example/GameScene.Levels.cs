@@ -1,5 +1,5 @@
 // The level generator as the game scene holds it: the generator with its steps in order, the meshes,
-// roots and navmesh surface under it, and a section's matcher library (templates for ground, walls,
+// roots, navmesh surface and pit trigger under it, and a section's matcher library (templates for ground, walls,
 // pools, the entrance, the exits and a few transitions; plain placeholders) set as Section.Activate sets it.
 using Unity.AI.Navigation;
 using UnityEngine;
@@ -27,6 +27,7 @@ public partial class GameScene
         GroundMeshStep.MeshFilter = MeshPart("Ground Mesh", root.transform, null);
         GroundMeshStep.FoliageMeshFilter = MeshPart("Foliage Mesh", root.transform, null);
         GroundMeshStep.GroundCoverageMeshFilter = MeshPart("Ground Cover Mesh", root.transform, null);
+        GroundMeshStep.GroundCoverageMeshFilter.transform.rotation = Quaternion.Euler(0f, LevelGenerator.Angle, 0f);
         GroundMeshStep.FoliageSourceTexture = new Texture2D(256, 16, TextureFormat.RGBA32, false) { name = "Foliage Autotiles" };
         var leaves = new Color[256 * 16];
         for (int i = 0; i < leaves.Length; i++) leaves[i] = new Color(0.2f, 0.6f, 0.2f, 1f);
@@ -57,13 +58,25 @@ public partial class GameScene
         LevelStart = new GameObject("Level Start").transform;
         root.AddComponent<PathLevelPlaceAtEntrance>().Transforms = new[] { LevelStart };
 
-        root.AddComponent<NavMeshSurface>();
-        root.AddComponent<PathLevelNavMeshStep>();
-
         CombinedTiles = MeshPart("Combined Tiles", root.transform, null);
         var combine = root.AddComponent<CombineMeshesStep>();
         combine.Source = tiles;
         combine.Destination = CombinedTiles.transform;
+
+        // Baked last, over this level's combined tiles.
+        root.AddComponent<NavMeshSurface>();
+        root.AddComponent<PathLevelNavMeshStep>();
+
+        // Below the ground: falling off an edge is pit damage, after which SafeFooting puts the player back.
+        GameObject pit = new GameObject("Pit");
+        pit.transform.SetParent(root.transform, false);
+        BoxCollider pitBox = pit.AddComponent<BoxCollider>();
+        pitBox.isTrigger = true;
+        pitBox.size = new Vector3(1000f, 2f, 1000f);
+        pitBox.center = new Vector3(0f, -4f, 0f);
+        pit.AddComponent<DamageTrigger>().DamageType = DamageType.Pit;
+        // The host's floor stands in for the ground only until a level does.
+        LevelGenerator.Generated += (g, s) => Floor.enabled = false;
 
         // As Section.Activate does.
         LevelGenerator.MatcherLibrary = MatcherLibrary;

@@ -101,7 +101,6 @@ public partial class GameScene
         Section section = go.AddComponent<Section>();
         section.Index = index;
         section.StartDepth = startDepth;
-        section.Length = 4;
         section.IslandCount = 1;
         section.LevelGenerator = LevelGenerator;
         section.MatcherLibrary = MatcherLibrary;

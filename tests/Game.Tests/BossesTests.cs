@@ -27,17 +27,30 @@ public class BossesTests : WorldTest
         Host.Frame();
     }
 
+    /// <summary>Survive puts the invulnerable player beside each target, at times over a pit: the host's floor holds it at the arena's height.</summary>
+    void KeepFloor() => scene.Floor.enabled = true;
+
     [Fact]
     public void ABossLevelSpawnsItsBossWhoseShadesShareItsHealthAndLeavesThreeRewards()
     {
         scene = GameScene.Build();
+        int shops = 0;
+        GlobalEvents.Instance.LevelEntered += l => shops += l is ShopLevel ? 1 : 0;
         ToBoss(3);
+        // The section's default length offers a shop at the first route choice and again three levels on.
+        Assert.Equal(2, shops);
         Boss2 boss = Object.FindObjectOfType<Boss2>();
         Assert.Equal(scene.CameraFollow.Bounds.transform.position.FlatY(), boss.transform.position);
         Boss2Shade[] shades = boss.GetComponentsInChildren<Boss2Shade>();
         Boss2Shade melee = shades.Single(s => s.Mode == Boss2ShadeMode.Melee);
         player.transform.position = melee.transform.position + Vector3.back * 6f;
         Assert.True(BossesStart.RunShade(melee, 7f) > 0);
+        // The shades keep to the arena while they chase, lunge and dodge.
+        float farthest = 0f;
+        player.Health.AddInvulnerableToken(scene.RunManager);
+        Host.RunUntil(() => (farthest = Mathf.Max(farthest, shades.Max(s => Vector3.Distance(s.transform.position, boss.transform.position)))) < 0f, 10f);
+        Assert.InRange(farthest, 1f, scene.CameraFollow.Bounds.transform.localScale.magnitude / 2f);
+        player.Health.RemoveInvulnerableToken(scene.RunManager);
         Assert.Equal(Text("boss_2_name"), scene.BossHealth.NameText.text);
 
         foreach (Boss2Shade shade in shades) BossesStart.Hit(player, shade.GetComponent<HitBox>(), 200f);
@@ -107,6 +120,7 @@ public class BossesTests : WorldTest
     {
         scene = GameScene.Build();
         BossesStart.StartSurvival(scene, 1);
+        KeepFloor();
         ArenaMode arena = scene.Arena;
         Assert.Same(arena, scene.RunManager.CurrentLevel);
         Assert.Equal(("00:45", "0/100"), (arena.TimeLeftText.text, arena.LevelProgressText.text));
@@ -136,6 +150,7 @@ public class BossesTests : WorldTest
     {
         scene = GameScene.Build();
         BossesStart.StartSurvival(scene, 2);
+        KeepFloor();
         ArenaMode arena = scene.Arena;
         Assert.Equal("0/150", arena.LevelProgressText.text);
         BossesStart.Interact(player, Object.FindObjectsOfType<RewardInteractible>()[0]);

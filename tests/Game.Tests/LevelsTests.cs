@@ -107,6 +107,32 @@ public class LevelsTests : WorldTest
     }
 
     [Fact]
+    public void TheGroundCoverLiesOnTheGroundAndTheNavmeshHoldsOnlyTheStandingLevel()
+    {
+        Generate(3);
+        MeshFilter cover = scene.GroundMeshStep.GroundCoverageMeshFilter;
+        Vector3[] quads = cover.sharedMesh.vertices;
+        Assert.All(Enumerable.Range(0, quads.Length / 4), i =>
+            Assert.Equal(PathTileType.Ground, Generator.Get(TileAt(cover.transform.localToWorldMatrix.MultiplyPoint3x4((quads[4 * i] + quads[4 * i + 2]) / 2f)))?.Type));
+
+        // The first level's wall tops, where the second level has no wall, are not walkable in the second.
+        Matrix4x4 matrix = Generator.GetMatrix();
+        var tops = Tiles.Where(t => t.Type == PathTileType.Wall).Select(t => matrix.MultiplyPoint3x4(new Vector3(t.Position.x, t.Height + 3f, t.Position.y))).ToList();
+        Generate(1);
+        tops = tops.Where(p => Generator.Get(TileAt(p)).Type != PathTileType.Wall).ToList();
+        Assert.NotEmpty(tops);
+        Assert.All(tops, p => Assert.False(NavMesh.SamplePosition(p, out _, 0.25f, NavMesh.AllAreas)));
+
+        // Nor is the level once its object is gone.
+        PathTile ground = Tiles.First(t => t.Type == PathTileType.Ground);
+        Vector3 onGround = matrix.MultiplyPoint3x4(new Vector3(ground.Position.x, ground.Height + 1f, ground.Position.y));
+        Assert.True(NavMesh.SamplePosition(onGround, out _, 2f, NavMesh.AllAreas));
+        Object.Destroy(Generator.gameObject);
+        Host.Frame();
+        Assert.False(NavMesh.SamplePosition(onGround, out _, 2f, NavMesh.AllAreas));
+    }
+
+    [Fact]
     public void TheWalkStaysInsideTheBorderAndExitsOpenOnlyWhereAsked()
     {
         foreach (PathLevelGeneratorStep step in Generator.GetComponents<PathLevelGeneratorStep>()) step.Enabled = false;

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
@@ -64,6 +65,34 @@ public class PlayerTests : WorldTest
         player.Health.Modify(new DamageInfo { Delta = -5 });
         Assert.Equal(1, died);
         Assert.False(player.gameObject.activeSelf);
+    }
+
+    [Fact]
+    public void OnALevelThePitsAreOpenAndWalkingOffAnEdgeCostsPitDamageAndPutsThePlayerBack()
+    {
+        PathLevelGenerator generator = scene.LevelGenerator;
+        generator.Generate(1);
+        Host.Frame();
+        Matrix4x4 matrix = generator.GetMatrix();
+        PathTile[] tiles = generator.Tiles.Cast<PathTile>().ToArray();
+        Assert.All(tiles.Where(t => t.Type == PathTileType.Pit), t =>
+            Assert.False(Physics.Raycast(matrix.MultiplyPoint3x4(new Vector3(t.Position.x, 5f, t.Position.y)), Vector3.down, 20f, LayerMask.GetMask("Ground"), QueryTriggerInteraction.Ignore)));
+
+        // A ground tile with a pit on its -y side, which lies down and to the right on screen.
+        PathTile edge = tiles.First(t => t.Type == PathTileType.Ground && generator.Get(t.Position + Vector2Int.down)?.Type == PathTileType.Pit);
+        Vector3 start = matrix.MultiplyPoint3x4(new Vector3(edge.Position.x, edge.Height, edge.Position.y));
+        player.transform.position = start;
+        Host.Run(1.5f);
+        float health = player.Health.Amount;
+        Keyboard.current.HostPress(Key.D);
+        Keyboard.current.HostPress(Key.S);
+        Host.RunUntil(() => player.Health.Amount < health, 3f);
+        Keyboard.current.HostRelease(Key.D);
+        Keyboard.current.HostRelease(Key.S);
+        Host.Run(1f);
+        DamageTrigger pit = generator.GetComponentInChildren<DamageTrigger>();
+        Assert.Equal((DamageType.Pit, health - pit.Amount), (pit.DamageType, player.Health.Amount));
+        Assert.True(Vector3.Distance(start, player.transform.position) < 3f);
     }
 
     [Fact]

@@ -2,7 +2,8 @@
 // Unity.AI.Navigation NavMeshSurface). A surface's BuildNavMesh records the walkable ground as triangles facing up or
 // down within 45 degrees: box tops and mesh triangles of the non-trigger colliders and mesh filters under its object, or
 // of every static non-trigger collider when there are none. SamplePosition finds the nearest such point; CalculatePath
-// gives the straight path between the two sampled ends. No areas, agent sizes, obstacles or links.
+// gives the straight path between the two sampled ends. A surface's data is removed when it is disabled or destroyed and
+// added back when it is enabled again. No areas, agent sizes, obstacles or links.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -78,6 +79,14 @@ namespace Unity.AI.Navigation
 {
     public class NavMeshSurface : MonoBehaviour
     {
+        TriangleSet data;
+
+        void OnEnable() {
+            if (data != null) NavMesh.Surfaces[this] = data;
+        }
+
+        void OnDisable() => RemoveData();
+
         public void BuildNavMesh() {
             var set = new TriangleSet();
             foreach (var c in GetComponentsInChildren<Collider>())
@@ -88,7 +97,8 @@ namespace Unity.AI.Navigation
                 foreach (var c in Host.AllComponents<Collider>())
                     if (Physics.Live(c) && !c.isTrigger && c.attachedRigidbody == null) c.AddWalkable(set);
             set.Build();
-            NavMesh.Surfaces[this] = set;
+            data = set;
+            if (isActiveAndEnabled) NavMesh.Surfaces[this] = set;
         }
 
         public void RemoveData() => NavMesh.Surfaces.Remove(this);
