@@ -306,7 +306,7 @@ public static class Play
 
     /// <summary>
     /// Plays the arena as a player would until done: every half second the player steps up to the nearest
-    /// enemy and kills it, staying for its coins (the experience); a level-up's offer is clicked. Returns
+    /// enemy (where it stands, on the ground) and kills it, staying for its coins (the experience); a level-up's offer is clicked. Returns
     /// what happened, a line per level-up and per newly seen enemy type.
     /// </summary>
     public static List<string> Survive(GameScene scene, System.Func<bool> done, float maxSeconds, int pick = 0)
@@ -341,7 +341,7 @@ public static class Play
                 Entity target = scene.EnemyManager.Enemies.Where(e => e.gameObject.activeInHierarchy && e.Health.IsAlive).OrderBy(e => Vector3.Distance(e.transform.position, player.transform.position)).FirstOrDefault();
                 if (target != null)
                 {
-                    player.transform.position = target.transform.position + Vector3.back;
+                    player.transform.position = target.transform.position;
                     Hit(player, target.GetComponent<HitBox>(), target.Health.Max);
                 }
             }
