@@ -102,7 +102,9 @@ public partial class GameScene
         MeshFilter cliff = MeshPart("Cliff", wall.transform, wallMaterial);
         cliff.gameObject.layer = LayerMask.NameToLayer("Walls");
         cliff.sharedMesh = CliffMesh();
-        cliff.gameObject.AddComponent<MeshCollider>().sharedMesh = cliff.sharedMesh;
+        BoxCollider cliffBox = cliff.gameObject.AddComponent<BoxCollider>();
+        cliffBox.size = new Vector3(6f, 3f, 6f);
+        cliffBox.center = new Vector3(0f, 1.5f, 0f);
 
         PathLevelTileMatcher pool = TileTemplate("Pool", PathTileType.Pool, go.transform);
         pool.gameObject.layer = LayerMask.NameToLayer("Water");

@@ -1,6 +1,6 @@
 // Stand-in for the engine's navigation (UnityEngine.AI NavMesh, NavMeshAgent, NavMeshHit, NavMeshPath and
 // Unity.AI.Navigation NavMeshSurface). A surface's BuildNavMesh records the walkable ground as triangles facing up or
-// down within 45 degrees: box tops and mesh triangles of the non-trigger colliders and mesh filters under its object, or
+// down within 45 degrees: box tops of the non-trigger colliders and triangles of the mesh filters under its object, or
 // of every static non-trigger collider when there are none. SamplePosition finds the nearest such point; CalculatePath
 // gives the straight path between the two sampled ends. No areas, agent sizes, obstacles or links.
 using System;
@@ -49,28 +49,6 @@ namespace UnityEngine.AI
 
     public class NavMeshAgent : Behaviour
     {
-        public float speed = 3.5f;
-
-        Vector3 goal;
-        bool moving;
-
-        static NavMeshAgent() => Host.FrameEnded += MoveAll;
-
-        public Vector3 destination { get => goal; set { goal = value; moving = true; } }
-
-        public bool SetDestination(Vector3 target) {
-            destination = target;
-            return true;
-        }
-
-        static void MoveAll() {
-            foreach (var agent in Host.AllComponents<NavMeshAgent>()) {
-                if (!agent.moving || !agent.isActiveAndEnabled) continue;
-                var t = agent.transform;
-                t.position = Vector3.MoveTowards(t.position, agent.goal, agent.speed * Time.deltaTime);
-                agent.moving = (t.position - agent.goal).magnitude > 1e-4f;
-            }
-        }
     }
 }
 
@@ -83,7 +61,7 @@ namespace Unity.AI.Navigation
             foreach (var c in GetComponentsInChildren<Collider>())
                 if (!c.isTrigger) c.AddWalkable(set);
             foreach (var f in GetComponentsInChildren<MeshFilter>())
-                if (f.GetComponent<MeshCollider>() == null) set.AddMesh(f.sharedMesh, f.transform, true);
+                set.AddMesh(f.sharedMesh, f.transform, true);
             if (set.Count == 0)
                 foreach (var c in Host.AllComponents<Collider>())
                     if (Physics.Live(c) && !c.isTrigger && c.attachedRigidbody == null) c.AddWalkable(set);

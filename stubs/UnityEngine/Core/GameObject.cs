@@ -19,8 +19,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public GameObject gameObject => this;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, Host.CreatingAssets) { }
 
         internal GameObject(string name, bool asset)
@@ -33,18 +31,11 @@ namespace UnityEngine
             if (!isAsset) Host.Register(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
-
         public bool activeSelf => active;
 
         internal void SetActiveSilently(bool value) => active = value;
 
         public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -81,8 +72,6 @@ namespace UnityEngine
         internal void RemoveComponent(Component c) => components.Remove(c);
 
         public T GetComponent<T>() => (T)(object)components.FirstOrDefault(c => c is T && !c.destroyed);
-
-        public Component GetComponent(Type type) => components.FirstOrDefault(c => type.IsInstanceOfType(c) && !c.destroyed);
 
         public bool TryGetComponent<T>(out T component)
         {

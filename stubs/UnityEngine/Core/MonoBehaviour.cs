@@ -25,12 +25,6 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) => routine?.Stop();
 
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (Coroutine c in coroutines.ToArray())
-                if (c.Root == routine) c.Stop();
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in coroutines.ToArray()) c.Stop();
@@ -139,23 +133,8 @@ namespace UnityEngine
         public override bool keepWaiting => Time.unscaledTime < until;
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly System.Func<bool> predicate;
-        public WaitUntil(System.Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly System.Func<bool> predicate;
-        public WaitWhile(System.Func<bool> predicate) => this.predicate = predicate;
-        public override bool keepWaiting => predicate();
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
     }
 }

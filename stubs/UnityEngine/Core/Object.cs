@@ -62,8 +62,6 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>(false).FirstOrDefault();
 
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType<T>(includeInactive).FirstOrDefault();
-
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
 
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
@@ -87,7 +85,5 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
             (T)Cloner.Clone(original, parent, position, rotation, true);
-
-        public static Object Instantiate(Object original) => Cloner.Clone(original, null, null, null, false);
     }
 }

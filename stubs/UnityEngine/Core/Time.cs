@@ -59,10 +59,7 @@ namespace UnityEngine
         public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Write("Warning: " + message);
         public static void LogError(object message) => Write("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogException(Exception exception) => LogError(exception);
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
     }
 
     public static class Application

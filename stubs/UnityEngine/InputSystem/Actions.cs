@@ -33,10 +33,6 @@ namespace UnityEngine.InputSystem
 
     public interface IInputActionCollection2 : IEnumerable<InputAction>
     {
-        InputBinding? bindingMask { get; set; }
-        void Enable();
-        void Disable();
-        InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false);
     }
 
     public sealed class InputAction
@@ -50,7 +46,6 @@ namespace UnityEngine.InputSystem
         public struct CallbackContext
         {
             public InputAction action { get; internal set; }
-            public TValue ReadValue<TValue>() where TValue : struct => action.ReadValue<TValue>();
         }
 
         public string name { get; }

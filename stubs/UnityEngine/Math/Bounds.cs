@@ -17,8 +17,6 @@ namespace UnityEngine
         }
 
         public Vector3 center => m_Center;
-        public Vector3 size => m_Extents * 2f;
-        public Vector3 extents => m_Extents;
     }
 
     public struct Ray

@@ -58,7 +58,5 @@ namespace UnityEngine.VFX {
         public float GetFloat(string name) => values.TryGetValue(name, out object v) && v is float f ? f : 0f;
 
         public Vector3 GetVector3(string name) => values.TryGetValue(name, out object v) && v is Vector3 f ? f : default;
-
-        public Vector4 GetVector4(string name) => values.TryGetValue(name, out object v) && v is Vector4 f ? f : default;
     }
 }

@@ -2,7 +2,7 @@
 // for work that has already run when it was scheduled.
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid, None, Temp, TempJob, Persistent }
+    public enum Allocator { Persistent }
 
     public struct NativeArray<T> where T : struct
     {

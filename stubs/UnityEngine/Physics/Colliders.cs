@@ -1,8 +1,7 @@
-// Stand-in for the engine's colliders (UnityEngine.Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider).
+// Stand-in for the engine's colliders (UnityEngine.Collider, BoxCollider, SphereCollider, CapsuleCollider).
 // Each gives its world-space shape from its transform (position, rotation, lossyScale, no skew) and its own center/size/
-// radius/height/direction: closest point, signed distance, bounds and ray/sphere casts. A shape is a core (point, segment,
-// box or mesh triangles) inflated by a radius. Mesh colliders read Mesh.Vertices/Triangles (or the MeshFilter's mesh);
-// convex meshes and physic materials are not modelled.
+// radius/height/direction: closest point, signed distance, bounds and ray/sphere casts. A shape is a core (point, segment
+// or box) inflated by a radius. Mesh colliders and physic materials are not modelled.
 using System;
 
 namespace UnityEngine
@@ -33,7 +32,6 @@ namespace UnityEngine
         }
 
         internal virtual float Radius => 0;
-        internal virtual bool HasShape => true;
         // Closest point of the solid core.
         internal abstract Vector3 Project(Vector3 p);
         // Closest point on the core's surface, with the outward normal there (p - q points along n unless p is inside).
@@ -225,72 +223,6 @@ namespace UnityEngine
             var v = a[(up + 2) % 3] * h[(up + 2) % 3];
             set.Add(top - u - v, top + u - v, top + u + v, true);
             set.Add(top - u - v, top + u + v, top - u + v, true);
-        }
-    }
-
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh;
-
-        TriangleSet tris;
-        Mesh builtMesh;
-        int builtCount, checkedQuery = -1;
-        Vector3[] builtPose;
-
-        // Checked against the mesh and transform once per query (Physics.Query).
-        internal TriangleSet Tris {
-            get {
-                if (tris != null && checkedQuery == Physics.Query) return tris;
-                checkedQuery = Physics.Query;
-                var mesh = sharedMesh;
-                if (mesh == null) {
-                    var filter = GetComponent<MeshFilter>();
-                    mesh = filter != null ? filter.sharedMesh : null;
-                }
-                int count = mesh == null ? 0 : (mesh.Vertices?.Count ?? 0) + (mesh.Triangles?.Count ?? 0);
-                var t = transform;
-                var pose = new[] { t.position, t.rotation * Vector3.right, t.rotation * Vector3.up, t.lossyScale };
-                if (tris == null || !ReferenceEquals(mesh, builtMesh) || count != builtCount || !PhysicsMath.Same(pose, builtPose)) {
-                    tris = new TriangleSet();
-                    tris.AddMesh(mesh, t, false);
-                    tris.Build();
-                    builtMesh = mesh;
-                    builtCount = count;
-                    builtPose = pose;
-                }
-                return tris;
-            }
-        }
-
-        internal override bool HasShape => Tris.Count > 0;
-
-        internal override bool Within(Vector3 p, float r) => Tris.Closest(p, r, out _, out _);
-
-        internal override Vector3 Project(Vector3 p) => Tris.Closest(p, float.PositiveInfinity, out var q, out _) ? q : p;
-
-        internal override Vector3 Surface(Vector3 p, out Vector3 n) {
-            if (!Tris.Closest(p, float.PositiveInfinity, out var q, out var face)) face = Vector3.up;
-            n = PhysicsMath.Dir(p - q, face);
-            return q;
-        }
-
-        internal override void Aabb(out Vector3 lo, out Vector3 hi) {
-            lo = Tris.min;
-            hi = Tris.max;
-        }
-
-        // A sphere cast is approximated by the ray's hit moved back by the radius.
-        internal override bool Trace(Vector3 o, Vector3 d, float r, float max, out float t, out Vector3 n) {
-            if (!Tris.Raycast(o, d, max + r, out t, out n)) return false;
-            t = MathF.Max(0, t - r);
-            return true;
-        }
-
-        internal override void AddWalkable(TriangleSet set) {
-            var mesh = sharedMesh;
-            var filter = GetComponent<MeshFilter>();
-            if (mesh == null && filter != null) mesh = filter.sharedMesh;
-            set.AddMesh(mesh, transform, true);
         }
     }
 }

@@ -23,13 +23,10 @@ namespace UnityEngine
 
         int mask;
 
-        public int value { get => mask; set => mask = value; }
-
         public static implicit operator int(LayerMask m) => m.mask;
         public static implicit operator LayerMask(int v) => new LayerMask { mask = v };
 
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] : "";
 
         public static int GetMask(params string[] layerNames) {
             int m = 0;
@@ -159,7 +156,7 @@ namespace UnityEngine
         public static RaycastHit[] SphereCastAll(Vector3 origin, float radius, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             CastAll(origin, direction, radius, maxDistance, layerMask, queryTriggerInteraction).ToArray();
 
-        internal static bool Live(Collider c) => c != null && c.enabled && c.gameObject.activeInHierarchy && c.HasShape;
+        internal static bool Live(Collider c) => c != null && c.enabled && c.gameObject.activeInHierarchy;
 
         static bool Pass(Collider c, int mask, QueryTriggerInteraction q) =>
             (mask & (1 << c.gameObject.layer)) != 0 && !(c.isTrigger && q == QueryTriggerInteraction.Ignore) && Live(c);
@@ -194,7 +191,7 @@ namespace UnityEngine
         // Separation of a from b (negative when they overlap) and the normal pointing from b toward a, found by
         // alternating closest points between the two cores.
         static float Contact(Collider a, Collider b, out Vector3 n) {
-            if (a is MeshCollider || a is BoxCollider && !(b is MeshCollider)) {
+            if (a is BoxCollider) {
                 float s = Separation(b, a, out n);
                 n = -n;
                 return s;

@@ -18,8 +18,6 @@ namespace UnityEngine
         static Rigidbody() => Physics.Touch();
 
         public Vector3 velocity { get; set; }
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) {
             if (!isKinematic) pending += Change(force, mode);

@@ -1,6 +1,6 @@
-// Stand-in helper for the engine's physics and navigation (no Unity counterpart): world-space triangles in a uniform
-// XZ grid, for mesh collider rays and closest points and for the walkable ground of the navigation stand-in.
-// Triangles are two-sided. Also the small vector helpers the physics stand-in shares.
+// Stand-in helper for the engine's navigation (no Unity counterpart): world-space triangles in a uniform XZ grid, the
+// walkable ground of the navigation stand-in, with their closest points. Also the small vector helpers the physics
+// stand-in shares.
 using System;
 using System.Collections.Generic;
 
@@ -61,39 +61,6 @@ namespace UnityEngine
         int Cx(float x) => Math.Clamp((int)MathF.Floor((x - min.x) / cell), 0, nx - 1);
         int Cz(float z) => Math.Clamp((int)MathF.Floor((z - min.z) / cell), 0, nz - 1);
 
-        // Nearest hit along the ray (d normalized), walking the grid cells the ray crosses.
-        internal bool Raycast(Vector3 o, Vector3 d, float maxT, out float t, out Vector3 n) {
-            t = maxT;
-            n = Vector3.zero;
-            bool hit = false;
-            if (Count == 0 || !PhysicsMath.RayBox(o, d, min, max, maxT, out float t0, out float t1)) return false;
-            var p = o + d * t0;
-            int ix = Cx(p.x), iz = Cz(p.z), sx = d.x > 0 ? 1 : -1, sz = d.z > 0 ? 1 : -1;
-            float inf = float.PositiveInfinity;
-            float tdx = MathF.Abs(d.x) > 1e-9f ? cell / MathF.Abs(d.x) : inf, tdz = MathF.Abs(d.z) > 1e-9f ? cell / MathF.Abs(d.z) : inf;
-            float tmx = tdx < inf ? (min.x + (ix + (sx > 0 ? 1 : 0)) * cell - o.x) / d.x : inf;
-            float tmz = tdz < inf ? (min.z + (iz + (sz > 0 ? 1 : 0)) * cell - o.z) / d.z : inf;
-            stampId++;
-            while (true) {
-                var list = grid[ix + iz * nx];
-                if (list != null) foreach (int i in list) {
-                    if (stamp[i] == stampId) continue;
-                    stamp[i] = stampId;
-                    if (RayTriangle(o, d, v[3 * i], v[3 * i + 1], v[3 * i + 2], out float ti) && ti <= t) {
-                        t = ti;
-                        n = normals[i];
-                        hit = true;
-                    }
-                }
-                float next = MathF.Min(tmx, tmz);
-                if (hit && t <= next || next > t1) break;
-                if (tmx < tmz) { ix += sx; tmx += tdx; if (ix < 0 || ix >= nx) break; }
-                else { iz += sz; tmz += tdz; if (iz < 0 || iz >= nz) break; }
-            }
-            if (hit && Vector3.Dot(n, d) > 0) n = -n;
-            return hit;
-        }
-
         // Nearest point on the triangles within maxDist, searching a growing square of cells around p.
         internal bool Closest(Vector3 p, float maxDist, out Vector3 q, out Vector3 n) {
             q = n = Vector3.zero;
@@ -117,21 +84,6 @@ namespace UnityEngine
                 if (best <= rad * rad || rad >= maxDist || all || rad > 1e9f) return best <= maxDist * maxDist;
             }
         }
-
-        static bool RayTriangle(Vector3 o, Vector3 d, Vector3 a, Vector3 b, Vector3 c, out float t) {
-            t = 0;
-            Vector3 e1 = b - a, e2 = c - a, pv = PhysicsMath.Cross(d, e2);
-            float det = Vector3.Dot(e1, pv);
-            if (MathF.Abs(det) < 1e-12f) return false;
-            var tv = o - a;
-            float u = Vector3.Dot(tv, pv) / det;
-            if (u < 0 || u > 1) return false;
-            var qv = PhysicsMath.Cross(tv, e1);
-            float w = Vector3.Dot(d, qv) / det;
-            if (w < 0 || u + w > 1) return false;
-            t = Vector3.Dot(e2, qv) / det;
-            return t >= 0;
-        }
     }
 
     internal static class PhysicsMath
@@ -143,12 +95,6 @@ namespace UnityEngine
         internal static Vector3 Min(Vector3 a, Vector3 b) => new Vector3(MathF.Min(a.x, b.x), MathF.Min(a.y, b.y), MathF.Min(a.z, b.z));
         internal static Vector3 Max(Vector3 a, Vector3 b) => new Vector3(MathF.Max(a.x, b.x), MathF.Max(a.y, b.y), MathF.Max(a.z, b.z));
         internal static Vector3 Dir(Vector3 v, Vector3 fallback) { float m = v.magnitude; return m > 1e-6f ? v / m : fallback; }
-
-        internal static bool Same(Vector3[] a, Vector3[] b) {
-            if (b == null) return false;
-            for (int i = 0; i < a.Length; i++) if (a[i].x != b[i].x || a[i].y != b[i].y || a[i].z != b[i].z) return false;
-            return true;
-        }
 
         internal static bool Overlap(Vector3 lo, Vector3 hi, Vector3 lo2, Vector3 hi2, float pad) =>
             lo.x <= hi2.x + pad && lo2.x <= hi.x + pad && lo.y <= hi2.y + pad && lo2.y <= hi.y + pad && lo.z <= hi2.z + pad && lo2.z <= hi.z + pad;

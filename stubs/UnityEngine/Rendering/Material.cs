@@ -33,8 +33,6 @@ namespace UnityEngine
 
         public Texture mainTexture => GetTexture("_MainTex");
 
-        public bool HasProperty(string name) => vectors.ContainsKey(name) || textures.ContainsKey(name);
-
         public void SetColor(string name, Color value) => vectors[name] = new Vector4(value.r, value.g, value.b, value.a);
 
         public Color GetColor(string name)
@@ -57,8 +55,6 @@ namespace UnityEngine
         readonly Dictionary<string, Color> colors = new Dictionary<string, Color>();
 
         public void SetColor(string name, Color value) => colors[name] = value;
-
-        public Color GetColor(string name) => colors.TryGetValue(name, out Color c) ? c : default;
 
         internal void CopyFrom(MaterialPropertyBlock other)
         {

@@ -9,7 +9,7 @@ namespace UnityEngine.Rendering
 {
     public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
 
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum ShadowCastingMode { On = 1, TwoSided = 2, ShadowsOnly = 3 }
 
     public readonly struct GlobalKeyword
     {

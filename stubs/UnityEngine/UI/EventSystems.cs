@@ -25,13 +25,10 @@ namespace UnityEngine.EventSystems
             Host.Resetting += enabledSystems.Clear;
         }
 
-        [SerializeField] GameObject m_FirstSelected;
         GameObject m_CurrentSelected;
         bool selecting;
 
         public static EventSystem current => enabledSystems.Count > 0 ? enabledSystems[enabledSystems.Count - 1] : null;
-
-        public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
 
         public GameObject currentSelectedGameObject => m_CurrentSelected;
 
@@ -46,13 +43,6 @@ namespace UnityEngine.EventSystems
         {
             enabledSystems.Remove(this);
             base.OnDisable();
-        }
-
-        protected override void Start()
-        {
-            base.Start();
-            if (m_CurrentSelected == null && m_FirstSelected != null)
-                SetSelectedGameObject(m_FirstSelected);
         }
 
         public void SetSelectedGameObject(GameObject selected)
@@ -87,7 +77,7 @@ namespace UnityEngine.EventSystems
 
     public class PointerEventData : BaseEventData
     {
-        public enum InputButton { Left, Right, Middle }
+        public enum InputButton { Left, Right }
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 

@@ -19,7 +19,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => calls = Delegate.Combine(calls, call);
-        public void RemoveListener(UnityAction call) => calls = Delegate.RemoveAll(calls, call);
         public void Invoke() => (calls as UnityAction)?.Invoke();
     }
 

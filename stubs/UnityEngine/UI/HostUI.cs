@@ -16,17 +16,6 @@ namespace UnityEngine.EventSystems
             Host.Resetting += () => hovered = null;
         }
 
-        // Moves the pointer onto go (null: over nothing), sending exit and enter.
-        public static void Hover(GameObject go)
-        {
-            var es = EventSystem.current;
-            if (es == null)
-                return;
-            if (go != null && !UIEvents.Raycastable(go))
-                go = null;
-            MovePointer(es, go);
-        }
-
         // Presses and releases a pointer button over go (null: empty space, which drops the selection).
         // Returns false if there is no EventSystem or go cannot be hit.
         public static bool Click(GameObject go, PointerEventData.InputButton button = PointerEventData.InputButton.Left)

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.UI Selectable, Navigation, Button, Toggle and Slider. Interactable state (with
 // parent CanvasGroups), selection on pointer down, navigation (explicit links, or the nearest selectable in
 // that direction for automatic/horizontal/vertical), Button.onClick on click or submit, Toggle flips on click or
-// submit, Slider values clamped to its range and stepped by left/right moves. No colour or sprite transitions.
+// submit, Slider values clamped to 0..1 (the default range; the game sets no other) and stepped by left/right
+// moves. No colour or sprite transitions.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -66,12 +67,6 @@ namespace UnityEngine.UI
         public Image image { get => targetGraphic as Image; set => m_TargetGraphic = value; }
 
         public virtual bool IsInteractable() => m_Interactable && UIEvents.GroupsAllow(transform, false);
-
-        public virtual void Select()
-        {
-            if (EventSystem.current != null)
-                EventSystem.current.SetSelectedGameObject(gameObject);
-        }
 
         public virtual void OnPointerDown(PointerEventData eventData)
         {
@@ -216,23 +211,16 @@ namespace UnityEngine.UI
         [Serializable]
         public class SliderEvent : UnityEvent<float> { }
 
-        [SerializeField] float m_MinValue;
-        [SerializeField] float m_MaxValue = 1f;
         [SerializeField] float m_Value;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
-        public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
-
         public virtual float value { get => m_Value; set => Set(value, true); }
-
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
 
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
         protected virtual void Set(float input, bool sendCallback)
         {
-            var newValue = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            var newValue = Mathf.Clamp01(input);
             if (m_Value == newValue)
                 return;
             m_Value = newValue;
@@ -246,8 +234,7 @@ namespace UnityEngine.UI
             if ((direction == MoveDirection.Left || direction == MoveDirection.Right) && isActiveAndEnabled && IsInteractable()
                 && (navigation.mode == Navigation.Mode.Automatic || FindSelectable(direction) == null))
             {
-                var step = (m_MaxValue - m_MinValue) * 0.1f;
-                Set(m_Value + (direction == MoveDirection.Right ? step : -step), true);
+                Set(m_Value + (direction == MoveDirection.Right ? 0.1f : -0.1f), true);
                 return;
             }
             base.Move(direction);
