@@ -30,6 +30,14 @@ public partial class GameScene
         return clip;
     }
 
+    void BuildMixer()
+    {
+        GameObject mixer = Object("AudioMixerManager");
+        AudioMixerManager = mixer.AddComponent<AudioMixerManager>();
+        AudioMixerManager.AudioMixer = AudioMixer = new AudioMixer { name = "Mixer" };
+        mixer.SetActive(true);
+    }
+
     void BuildAudio()
     {
         GameObject music = Object("MusicPlayer");
@@ -39,10 +47,7 @@ public partial class GameScene
         MusicPlayer.MusicTracks = new[] { 1, 2, 3 }.Select(i => AudioClip.Create("Track " + i, 48000 * 8, 2, 48000, false)).ToArray();
         music.SetActive(true);
 
-        GameObject mixer = Object("AudioMixerManager");
-        AudioMixerManager = mixer.AddComponent<AudioMixerManager>();
-        AudioMixerManager.AudioMixer = AudioMixer = new AudioMixer { name = "Mixer" };
-        mixer.SetActive(true);
+        BuildMixer();
 
         GameObject source = Host.Prefab("Sound Effect Source");
         SoundEffectPoolObject sound = source.AddComponent<SoundEffectPoolObject>();

@@ -582,9 +582,26 @@ public partial class GameScene
         else Build().OpenTitle();
     }
 
-    /// <summary>The splash scene: the studio video, then the logo for four seconds, then "Game" loads.</summary>
+    /// <summary>
+    /// The first scene: the studio video, then the logo for four seconds, then "Game" loads. Beside the logos stands
+    /// the main menu, whose Play button fades out and loads "Game" through the managers that the game scene holds too.
+    /// </summary>
     public static LogosUI BuildLogos()
     {
+        var scene = new GameScene();
+        scene.BuildCore();
+        scene.BuildUI();
+        scene.BuildMixer();
+        GameObject menu = UIRoot("Main Menu", scene.UIManager.transform);
+        MainMenuUI mainMenu = menu.AddComponent<MainMenuUI>();
+        mainMenu.CanvasGroup = menu.AddComponent<CanvasGroup>();
+        mainMenu.PlayButton = UIButton("Play", menu.transform, "title_start", 0f, 0f);
+        mainMenu.Loading = UIObject("Loading", menu.transform, 0f, -100f).transform;
+        mainMenu.EventSystem = scene.UIManager.EventSystem;
+        mainMenu.BlitSRF = Asset<Blit>("Menu Blit");
+        mainMenu.BlitMaterial = new Material(Shader.Find("Menu Blit")) { name = "Menu Blit" };
+        menu.SetActive(true);
+
         GameObject go = Object("Logos");
         LogosUI logos = go.AddComponent<LogosUI>();
         logos.Camera = Part<Camera>("Logo Camera", go.transform);

@@ -39,7 +39,8 @@ public partial class GameScene
         return pool;
     }
 
-    void BuildPlayer()
+    /// <summary>The input manager and the UI root with its event system, screen stack and HUD.</summary>
+    void BuildUI()
     {
         GameObject input = Object("InputManager");
         InputManager = input.AddComponent<InputManager>();
@@ -58,6 +59,11 @@ public partial class GameScene
         UIManager.HUD = hud.AddComponent<CanvasGroupFader>();
         hud.SetActive(true);
         ui.SetActive(true);
+    }
+
+    void BuildPlayer()
+    {
+        BuildUI();
 
         new GameObject("EventManager").AddComponent<EventManager>();
 

@@ -83,26 +83,26 @@ public partial class GameScene
         return asset;
     }
 
-    public static GameScene Build()
+    /// <summary>The managers that every scene of the game holds: the platform, settings, localization, the fade and the game manager.</summary>
+    void BuildCore()
     {
-        var scene = new GameScene();
         // The project's script execution order: the enemy pools fill before the title can start the benchmark, and the
         // screen stack leaves only its top screen interactable after the screens have run.
         Host.ExecutionOrder[typeof(EnemyManager)] = -100;
         Host.ExecutionOrder[typeof(UIManager)] = 100;
 
         GameObject platform = Object("PlatformManager");
-        scene.PlatformManager = platform.AddComponent<PlatformManager>();
-        scene.PlatformManager.SteamPlatform = Asset<SteamPlatform>("SteamPlatform");
+        PlatformManager = platform.AddComponent<PlatformManager>();
+        PlatformManager.SteamPlatform = Asset<SteamPlatform>("SteamPlatform");
         platform.SetActive(true);
 
         GameObject settings = Object("Settings");
-        scene.Settings = settings.AddComponent<Settings>();
-        scene.Settings.SSAOSRF = Asset<Blit>("SSAO");
-        scene.Settings.RimLightSRF = Asset<Blit>("RimLight");
-        scene.Settings.ColorGradeSRF = Asset<Blit>("ColorGrade");
-        scene.Settings.MainLight = new GameObject("Main Light").AddComponent<Light>();
-        Settings defaults = scene.Settings;
+        Settings = settings.AddComponent<Settings>();
+        Settings.SSAOSRF = Asset<Blit>("SSAO");
+        Settings.RimLightSRF = Asset<Blit>("RimLight");
+        Settings.ColorGradeSRF = Asset<Blit>("ColorGrade");
+        Settings.MainLight = new GameObject("Main Light").AddComponent<Light>();
+        Settings defaults = Settings;
         defaults.MasterVolume.Value = defaults.MusicVolume.Value = defaults.SoundEffectsVolume.Value = defaults.ScreenShake.Value = 1f;
         defaults.Resolution.Value = Screen.currentResolution;
         defaults.WindowMode.Value = WindowMode.FullScreen;
@@ -112,28 +112,33 @@ public partial class GameScene
         settings.SetActive(true);
 
         GameObject localization = Object("LocalizationManager");
-        scene.LocalizationManager = localization.AddComponent<LocalizationManager>();
-        scene.LocalizationManager.Sources = LocalizationTables();
+        LocalizationManager = localization.AddComponent<LocalizationManager>();
+        LocalizationManager.Sources = LocalizationTables();
         localization.SetActive(true);
 
         GameObject fade = Object("CameraFade");
-        scene.CameraFade = fade.AddComponent<CameraFade>();
-        scene.CameraFade.Image = fade.AddComponent<Image>();
-        scene.CameraFade.FadeOutAudioClip = fade.AddComponent<AudioSource>();
-        scene.CameraFade.FadeInAudioClip = fade.AddComponent<AudioSource>();
+        CameraFade = fade.AddComponent<CameraFade>();
+        CameraFade.Image = fade.AddComponent<Image>();
+        CameraFade.FadeOutAudioClip = fade.AddComponent<AudioSource>();
+        CameraFade.FadeInAudioClip = fade.AddComponent<AudioSource>();
         fade.SetActive(true);
 
         GameObject game = Object("GameManager");
-        scene.GameManager = game.AddComponent<GameManager>();
-        scene.GameManager.TimeScale.BaseValue = 1f;
-        scene.Difficulties = new[] { Asset<DifficultySetting>("Easy"), Asset<DifficultySetting>("Normal"), Asset<DifficultySetting>("Hard") };
-        scene.Difficulties[0].PlayerHealth = 100;
-        scene.Difficulties[2].PlayerHealth = 40;
-        scene.Difficulties[2].EnemyHealthMultiplier = 1.5f;
-        scene.Difficulties[2].ScoreMultiplier = 2;
-        scene.GameManager.Difficulties = scene.Difficulties;
+        GameManager = game.AddComponent<GameManager>();
+        GameManager.TimeScale.BaseValue = 1f;
+        Difficulties = new[] { Asset<DifficultySetting>("Easy"), Asset<DifficultySetting>("Normal"), Asset<DifficultySetting>("Hard") };
+        Difficulties[0].PlayerHealth = 100;
+        Difficulties[2].PlayerHealth = 40;
+        Difficulties[2].EnemyHealthMultiplier = 1.5f;
+        Difficulties[2].ScoreMultiplier = 2;
+        GameManager.Difficulties = Difficulties;
         game.SetActive(true);
+    }
 
+    public static GameScene Build()
+    {
+        var scene = new GameScene();
+        scene.BuildCore();
         scene.BuildCamera();
         // Each part of the game adds its objects here, in the order the scene enables them.
         scene.BuildPlayer();

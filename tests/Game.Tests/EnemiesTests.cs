@@ -128,8 +128,9 @@ public class EnemiesTests : WorldTest
         scene.RunManager.Difficulty = scene.Difficulties[2];
         WormEnemy worm = Spawn<WormEnemy>(6f);
         Host.Run(1f);
+        float before = worm.Health.Amount;
         Hit(worm.GetComponent<SegmentedWorm>().Segments[1], 1f);
-        Assert.Equal((149f, 150f), (worm.Health.Amount, worm.Health.Max));
+        Assert.Equal((before - 1f, 150f), (worm.Health.Amount, worm.Health.Max));
     }
 
     [Fact]

@@ -75,6 +75,25 @@ public class MenusTests : WorldTest
         Assert.True(Host.QuitRequested);
     }
 
+    // M1
+    [Fact]
+    public void TheMainMenuBesideTheLogosSelectsPlayWhosePressFadesOutAndLoadsTheGame()
+    {
+        SceneManager.LoadScene("Logos");
+        Host.Frame();
+        Host.Frame();
+        MainMenuUI menu = Object.FindObjectOfType<MainMenuUI>();
+        Assert.Same(menu.PlayButton.gameObject, EventSystem.current.currentSelectedGameObject);
+        Assert.False(menu.Loading.gameObject.activeSelf);
+        Assert.Same(menu.BlitMaterial, menu.BlitSRF.settings.blitMaterial);
+        HostUI.Click(menu.PlayButton.gameObject);
+        Assert.False(Singleton<UIManager>.Instance.EventSystem.enabled);
+        Host.RunUntil(() => GameScene.Current != scene, 3f);
+        Assert.Equal("Game", SceneManager.GetActiveScene().name);
+        Assert.Null(Object.FindObjectOfType<LogosUI>());
+        Assert.Empty(Host.Exceptions);
+    }
+
     [Fact]
     public void TheTitleBuildsOneButtonPerDifficultyAndSavesTheChosenOne()
     {

@@ -1,17 +1,16 @@
 // Stand-in for UnityEngine.Random (engine static RNG): a seeded xorshift128 generator. As the engine's, it
 // starts from a different state in each process (and goes back to it when the host resets the world), so
-// draws repeat only after InitState or a saved state. Not Unity's exact number sequence. Only the members
-// the game uses, plus InitState/state for the host and tests.
+// draws repeat only after InitState. Not Unity's exact number sequence. Only the members
+// the game uses, plus InitState for the host and tests.
 using System;
 
 namespace UnityEngine
 {
     public static class Random
     {
-        [Serializable]
-        public struct State
+        struct State
         {
-            [SerializeField] internal uint s0, s1, s2, s3;
+            internal uint s0, s1, s2, s3;
         }
 
         static State s;
@@ -20,11 +19,6 @@ namespace UnityEngine
         static Random() {
             InitState(processSeed);
             Host.Resetting += () => InitState(processSeed);
-        }
-
-        public static State state {
-            get => s;
-            set => s = value;
         }
 
         public static void InitState(int seed) {
