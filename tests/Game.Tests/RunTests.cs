@@ -47,7 +47,9 @@ public class RunTests : WorldTest
         StartRun(7);
         Assert.IsType<EntranceLevel>(scene.RunManager.CurrentLevel);
         Assert.True(scene.MusicPlayer.CurrentAudioSource.isPlaying || scene.MusicPlayer.NotCurrentAudioSource.isPlaying);
-        Assert.InRange(Object.FindObjectOfType<RandomAudioSource>().GetComponent<AudioSource>().pitch, 0.9f, 1.1f);
+        AudioSource crackle = Object.FindObjectOfType<RandomAudioSource>().GetComponent<AudioSource>();
+        Assert.True(crackle.isPlaying);
+        Assert.InRange(crackle.pitch, 0.9f, 1.1f);
         Enter<ShopLevel>();
         ShopItemInteractible[] pedestals = Object.FindObjectsOfType<ShopItemInteractible>();
         Assert.Equal(3, pedestals.Length);

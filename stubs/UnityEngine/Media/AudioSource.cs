@@ -1,7 +1,8 @@
 // Stand-in for the engine's AudioSource. Nothing is heard. A playing source advances its play position with the
 // audio clock (AudioSettings.dspTime, the simulated unscaled time) times its pitch, checked at each frame end, and
 // stops at the clip's end unless it loops; Play() without a clip plays until Stop(), like a source fed by a filter.
-// Deactivating or disabling the source stops it. While a source plays, each frame end sends
+// A source that has a clip when it is enabled plays it (the engine's Play On Awake, on by default). Deactivating or
+// disabling the source stops it. While a source plays, each frame end sends
 // OnAudioFilterRead(float[] data, int channels) to its GameObject with a silent stereo buffer holding that frame's
 // samples. No mixing, spatialisation or mixer routing.
 using System.Collections.Generic;
@@ -29,6 +30,10 @@ namespace UnityEngine {
         double lastDspTime;
 
         public bool isPlaying => playing && isActiveAndEnabled;
+
+        void OnEnable() {
+            if (clip != null) Play();
+        }
 
         public void Play() {
             if (!isActiveAndEnabled) {
