@@ -23,13 +23,7 @@ public partial class GameScene
 
     static readonly int EnemiesLayer = LayerMask.NameToLayer("Enemies");
 
-    static Transform EnemyChild(string name, GameObject parent, Vector3 localPosition = default)
-    {
-        Transform child = new GameObject(name).transform;
-        child.SetParent(parent.transform, false);
-        child.localPosition = localPosition;
-        return child;
-    }
+    static Transform EnemyChild(string name, GameObject parent, Vector3 localPosition = default) => Piece(name, parent.transform, localPosition);
 
     /// <summary>A damage sphere hurting the player; a non-looping particle system destroys it after its lifetime.</summary>
     static DamageSphere HazardPrefab(string name, float radius, float damage, float lifetime)

@@ -51,7 +51,6 @@ public partial class GameScene
     /// <summary>The strider prefab's two legs, stepping in turn, and its ground shadow.</summary>
     static void StriderLegs(GameObject go)
     {
-        Host.CreatingAssets = true;
         var legs = new IKLeg[2];
         var step = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
         for (int i = 0; i < 2; i++)
@@ -70,7 +69,6 @@ public partial class GameScene
         }
 
         go.AddComponent<GroundShadow>().Radius = 0.75f;
-        Host.CreatingAssets = false;
     }
 
     /// <summary>A section's environment: a parallax backdrop, a hovering island and the fluid surface under the level.</summary>

@@ -33,6 +33,13 @@ namespace UnityEngine
 
         public bool activeSelf => active;
 
+        internal void MakeAsset()
+        {
+            isAsset = true;
+            Host.Unregister(this);
+            foreach (Transform child in transform) child.gameObject.MakeAsset();
+        }
+
         internal void SetActiveSilently(bool value) => active = value;
 
         public bool activeInHierarchy => active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);

@@ -68,6 +68,12 @@ namespace UnityEngine
                 localScale = p == null ? scale : Divide(scale, p.lossyScale);
             }
             if (gameObject == null || gameObject.isAsset) return;
+            if (p != null && p.gameObject.isAsset)
+            {
+                // Put under a prefab, the object becomes part of it, as Instantiate's clones under a prefab do.
+                gameObject.MakeAsset();
+                return;
+            }
             if (!wasActive && gameObject.activeInHierarchy) Host.Activate(gameObject);
             else if (wasActive && !gameObject.activeInHierarchy) Host.Deactivate(gameObject);
         }
