@@ -67,13 +67,15 @@ public partial class GameScene
         root.AddComponent<NavMeshSurface>();
         root.AddComponent<PathLevelNavMeshStep>();
 
-        // Below the ground: falling off an edge is pit damage, after which SafeFooting puts the player back.
+        // Below the ground: falling off an edge is pit damage, after which SafeFooting puts the player back. Its top lies
+        // deep enough that a player falling from the ground (gravity and ExtraGravity, 29.8 m/s2) reaches it after a hit's
+        // 1 s of invulnerability, and it is thick enough that no fixed step passes it.
         GameObject pit = new GameObject("Pit");
         pit.transform.SetParent(root.transform, false);
         BoxCollider pitBox = pit.AddComponent<BoxCollider>();
         pitBox.isTrigger = true;
-        pitBox.size = new Vector3(1000f, 2f, 1000f);
-        pitBox.center = new Vector3(0f, -4f, 0f);
+        pitBox.size = new Vector3(1000f, 10f, 1000f);
+        pitBox.center = new Vector3(0f, -30f, 0f);
         pit.AddComponent<DamageTrigger>().DamageType = DamageType.Pit;
         // The host's floor stands in for the ground only until a level does.
         LevelGenerator.Generated += (g, s) => Floor.enabled = false;
@@ -123,6 +125,10 @@ public partial class GameScene
         PathLevelTileMatcher pool = TileTemplate("Pool", PathTileType.Pool, go.transform);
         pool.gameObject.layer = LayerMask.NameToLayer("Water");
         MeshPart("Water", pool.transform, waterMaterial).transform.localPosition = new Vector3(0f, -0.25f, 0f);
+        // Ground under the water, its top at the water's surface.
+        BoxCollider poolBox = pool.gameObject.AddComponent<BoxCollider>();
+        poolBox.size = new Vector3(6f, 1f, 6f);
+        poolBox.center = new Vector3(0f, -0.75f, 0f);
 
         PathLevelTileMatcher entrance = TileTemplate("Entrance", PathTileType.Entrance, go.transform);
         GroundBox(entrance.gameObject);
@@ -258,7 +264,7 @@ public partial class GameScene
         GameObject prefab = Host.Prefab("Spawn Point");
         var point = prefab.AddComponent<SpawnPoint>();
         point.GroundMask = LayerMask.GetMask("Ground");
-        Vector3[] offsets = { Vector3.zero, new Vector3(1f, 0f, 0f), new Vector3(-1f, 0f, 1f), new Vector3(0f, 0f, -1.5f) };
+        Vector3[] offsets = { Vector3.zero, new Vector3(1f, 0f, 0f), new Vector3(-1f, 0f, 1f), new Vector3(0f, 0f, -0.75f) };
         foreach (Vector3 offset in offsets)
         {
             Transform child = Host.Prefab("Position").transform;

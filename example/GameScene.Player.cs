@@ -138,7 +138,8 @@ public partial class GameScene
     {
         GameObject go = Host.Prefab(name);
         go.layer = LayerMask.NameToLayer("Pickups");
-        go.AddComponent<Rigidbody>();
+        // Drag stands for the ground's friction, so a dropped pickup comes to rest.
+        go.AddComponent<Rigidbody>().drag = 4f;
         go.AddComponent<SphereCollider>().radius = 0.25f;
         T pickup = go.AddComponent<T>();
         pickup.Renderer = go.AddComponent<SpriteRenderer>();

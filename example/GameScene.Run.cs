@@ -67,7 +67,7 @@ public partial class GameScene
         Item<AddBlessingSlotsItem>("Blessing Slot", ShopItemType.AddBlessingSlots, 200);
 
         Transform root = new GameObject("Sections").transform;
-        RunSections = new[] { Section("Forest", 0, 0, root, sacrifice, reroll), Section("Caves", 1, 4, root, sacrifice, reroll) };
+        RunSections = new[] { Section("Forest", 0, 0, root, sacrifice, reroll), Section("Caves", 1, 8, root, sacrifice, reroll) };
         RunManager.Sections = RunSections;
         RunManager.LevelGenerator = LevelGenerator;
         RunManager.ShopItems = new ShopItem[0];

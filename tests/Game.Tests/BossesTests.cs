@@ -69,6 +69,7 @@ public class BossesTests : WorldTest
         Play.WalkInto(player, Play.Exit(scene, o => o.Descend));
         Host.RunUntil(() => scene.RunManager.CurrentLevel.Section == scene.RunSections[1] && player.CanAct, 30f);
         Assert.IsType<EntranceLevel>(scene.RunManager.CurrentLevel);
+        Assert.Equal(scene.RunSections[0].Length, scene.RunManager.CurrentLevel.Depth);
     }
 
     [Fact]

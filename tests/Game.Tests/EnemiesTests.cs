@@ -178,6 +178,8 @@ public class EnemiesTests : WorldTest
         Assert.All(Object.FindObjectsOfType<CurrencyPickup>(), c => Assert.True(Vector3.Distance(c.transform.position, died + Vector3.up) < 0.1f));
         Assert.Contains(strider, PoolOf<StriderEnemy>().Inactive);
         Assert.DoesNotContain(strider, scene.EnemyManager.Enemies);
+        Host.Run(2f);
+        Assert.All(Object.FindObjectsOfType<CurrencyPickup>(), c => Assert.True(c.Rigidbody.velocity.magnitude < 0.1f && Vector3.Distance(c.transform.position, died) < 2f));
         strider.Health.Modify(new DamageInfo { Delta = -5f });
         Assert.Equal(4, coins - CoinsLeftInPools());
 

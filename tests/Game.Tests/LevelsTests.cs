@@ -89,13 +89,20 @@ public class LevelsTests : WorldTest
         {
             Assert.Equal(PathTileType.Ground, Generator.Get(TileAt(sp.transform.position)).Type);
             Assert.Empty(Physics.OverlapSphere(sp.transform.position + Vector3.up * 1.35f, 1.25f));
+            Assert.All(sp.Positions, p => Assert.True(Physics.Raycast(p + Vector3.up, Vector3.down, 1.5f, LayerMask.GetMask("Ground"), QueryTriggerInteraction.Ignore)));
         });
 
         Matrix4x4 matrix = Generator.GetMatrix();
         foreach (PathTile tile in ground)
         {
-            Assert.True(NavMesh.SamplePosition(matrix.MultiplyPoint3x4(new Vector3(tile.Position.x, tile.Height + 1f, tile.Position.y)), out NavMeshHit hit, 2f, NavMesh.AllAreas));
+            Assert.True(NavMesh.SamplePosition(matrix.MultiplyPoint3x4(new Vector3(tile.Position.x, tile.Height, tile.Position.y)), out NavMeshHit hit, 3f, NavMesh.AllAreas));
             Assert.InRange(hit.position.y, tile.Height - 0.25f, tile.Height + 0.75f);
+        }
+        // A pool is ground under water: what walks onto it stands at the water's surface.
+        foreach (PathTile pool in Tiles.Where(t => t.Type == PathTileType.Pool))
+        {
+            Assert.True(Physics.Raycast(matrix.MultiplyPoint3x4(new Vector3(pool.Position.x, pool.Height + 2f, pool.Position.y)), Vector3.down, out RaycastHit water, 4f, ~0, QueryTriggerInteraction.Ignore));
+            Assert.Equal(pool.Height - 0.25f, water.point.y, 3);
         }
 
         int walls = Tiles.Count(t => t.Type == PathTileType.Wall), pools = Tiles.Count(t => t.Type == PathTileType.Pool);
@@ -130,6 +137,31 @@ public class LevelsTests : WorldTest
         Object.Destroy(Generator.gameObject);
         Host.Frame();
         Assert.False(NavMesh.SamplePosition(onGround, out _, 2f, NavMesh.AllAreas));
+    }
+
+    static float WayLength(Vector3 from, Vector3 to)
+    {
+        var path = new NavMeshPath();
+        return NavMesh.CalculatePath(from, to, NavMesh.AllAreas, path) ? Enumerable.Range(1, path.corners.Length - 1).Sum(i => Vector3.Distance(path.corners[i - 1], path.corners[i])) : 0f;
+    }
+
+    [Fact]
+    public void AChaserGoesAroundThePitsToThePlayerOnTheGroundAndNoWayLeadsOntoAWall()
+    {
+        Player player = Play.EnterLevel(scene, 1);
+        // The two spawn points whose way over the navmesh is longest beside the straight line between them, over a pit.
+        List<Vector3> points = Generator.SpawnPoints.Select(sp => sp.transform.position).ToList();
+        var (from, to) = points.SelectMany(p => points, (p, q) => (p, q)).Where(w => Vector3.Distance(w.p, w.q) > 6f).OrderByDescending(w => WayLength(w.p, w.q) / Vector3.Distance(w.p, w.q)).First();
+        Assert.Contains(Enumerable.Range(0, 20), i => Generator.Get(TileAt(Vector3.Lerp(from, to, i / 20f)))?.Type == PathTileType.Pit);
+        player.transform.position = to;
+        BaseEnemy chaser = scene.EnemyManager.SpawnEnemy(scene.EnemyPrefab<ChaserEnemy>(), from);
+        float lowest = 0f;
+        Host.RunUntil(() => (lowest = Mathf.Min(lowest, chaser.transform.position.y)) < -1f || Vector3.Distance(chaser.transform.position, to) < 2.5f, 20f);
+        Assert.True(Vector3.Distance(chaser.transform.position, to) < 2.5f);
+        Assert.True(lowest > -0.5f);
+
+        PathTile wall = Tiles.First(t => t.Type == PathTileType.Wall);
+        Assert.False(NavMesh.CalculatePath(to, Generator.GetMatrix().MultiplyPoint3x4(new Vector3(wall.Position.x, wall.Height + 3f, wall.Position.y)), NavMesh.AllAreas, new NavMeshPath()));
     }
 
     [Fact]

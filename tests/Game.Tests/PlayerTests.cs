@@ -68,7 +68,7 @@ public class PlayerTests : WorldTest
     }
 
     [Fact]
-    public void OnALevelThePitsAreOpenAndWalkingOffAnEdgeCostsPitDamageAndPutsThePlayerBack()
+    public void OnALevelThePitsAreOpenAndWalkingOffAnEdgeRightAfterAHitCostsPitDamageAndPutsThePlayerBack()
     {
         PathLevelGenerator generator = scene.LevelGenerator;
         generator.Generate(1);
@@ -83,6 +83,7 @@ public class PlayerTests : WorldTest
         Vector3 start = matrix.MultiplyPoint3x4(new Vector3(edge.Position.x, edge.Height, edge.Position.y));
         player.transform.position = start;
         Host.Run(1.5f);
+        Trap(10, DamageType.Physical);
         float health = player.Health.Amount;
         Keyboard.current.HostPress(Key.D);
         Keyboard.current.HostPress(Key.S);
