@@ -1,6 +1,7 @@
 // The level generator as the game scene holds it: the generator with its steps in order, the meshes,
 // roots, navmesh surface and pit trigger under it, and a section's matcher library (templates for ground, walls,
-// pools, the entrance, the exits and a few transitions; plain placeholders) set as Section.Activate sets it.
+// pools, bridges, the entrance, the exits, stairs and a few transitions; plain placeholders) set as Section.Activate
+// sets it.
 using Unity.AI.Navigation;
 using UnityEngine;
 
@@ -102,7 +103,8 @@ public partial class GameScene
         GroundBox(deadEndRock.gameObject);
         GameObject rock = new GameObject("Rock");
         rock.transform.SetParent(deadEndRock.transform, false);
-        rock.AddComponent<SphereCollider>().radius = 1.5f;
+        // Small enough to leave a way round it to the spawn points at the tile's corners.
+        rock.AddComponent<SphereCollider>().radius = 0.75f;
         rock.AddComponent<RandomTransform>();
 
         PathLevelTileMatcher ground = TileTemplate("Ground", PathTileType.Ground, go.transform);
@@ -150,7 +152,13 @@ public partial class GameScene
         icon.AddComponent<CameraFacing>().Simple = true;
         icon.AddComponent<SinousMovement>().Magnitude = new Vector3(0f, 0.25f, 0f);
 
-        library.Tiles = new[] { deadEndRock, ground, wall, pool, entrance, exit };
+        // A bridge leads over the pit to an island: a walkable strip along its axis, in the tile's own frame.
+        PathLevelTileMatcher bridgeHor = TileTemplate("Bridge Hor", PathTileType.Bridge_Hor, go.transform);
+        GroundBox(bridgeHor.gameObject, new Vector3(6f, 1f, 3f));
+        PathLevelTileMatcher bridgeVer = TileTemplate("Bridge Ver", PathTileType.Bridge_Ver, go.transform);
+        GroundBox(bridgeVer.gameObject, new Vector3(3f, 1f, 6f));
+
+        library.Tiles = new[] { deadEndRock, ground, wall, pool, entrance, exit, bridgeHor, bridgeVer };
 
         PathLevelTileTransitionMatcher edge = TransitionTemplate("Cliff Edge", PathTileType.Ground, PathTileType.Pit, go.transform);
         edge.IgnoreHeightDifference = true;
@@ -191,7 +199,30 @@ public partial class GameScene
         boulder.transform.localPosition = new Vector3(0f, 0f, 3f);
         boulder.AddComponent<SphereCollider>().radius = 1f;
 
-        library.Transitions = new[] { edge, torch, cornerRock };
+        // On the lower of two connected tiles, facing the one a unit higher: a slope from its centre up to their shared
+        // edge, walled on both sides (above the navmesh's step) so that nothing joins it from the side.
+        PathLevelTileTransitionMatcher stairs = TransitionTemplate("Stairs", PathTileType.Ground, PathTileType.Ground, go.transform);
+        stairs.RequireConnection = true;
+        stairs.HeightDifference = 1;
+        GameObject slope = new GameObject("Slope");
+        slope.layer = LayerMask.NameToLayer("Ground");
+        slope.transform.SetParent(stairs.transform, false);
+        slope.transform.localPosition = new Vector3(0f, 0.5f, 1.5f);
+        slope.transform.localRotation = Quaternion.Euler(-Mathf.Atan2(1f, 3f) * Mathf.Rad2Deg, 0f, 0f);
+        BoxCollider slopeBox = slope.AddComponent<BoxCollider>();
+        slopeBox.size = new Vector3(3f, 1f, Mathf.Sqrt(10f));
+        slopeBox.center = new Vector3(0f, -0.5f, 0f);
+        foreach (float side in new[] { -1.75f, 1.75f })
+        {
+            GameObject rail = new GameObject("Stair Wall");
+            rail.layer = LayerMask.NameToLayer("Walls");
+            rail.transform.SetParent(stairs.transform, false);
+            BoxCollider railBox = rail.AddComponent<BoxCollider>();
+            railBox.size = new Vector3(0.5f, 1.5f, 3f);
+            railBox.center = new Vector3(side, 0.75f, 1.5f);
+        }
+
+        library.Transitions = new[] { edge, torch, cornerRock, stairs };
         go.SetActive(true);
         return library;
     }
@@ -214,12 +245,12 @@ public partial class GameScene
         return matcher;
     }
 
-    /// <summary>A tile-sized walkable box whose top is the tile's height.</summary>
-    static void GroundBox(GameObject tile)
+    /// <summary>A walkable box (tile-sized unless given) whose top is the tile's height.</summary>
+    static void GroundBox(GameObject tile, Vector3? size = null)
     {
         tile.layer = LayerMask.NameToLayer("Ground");
         BoxCollider box = tile.AddComponent<BoxCollider>();
-        box.size = new Vector3(6f, 1f, 6f);
+        box.size = size ?? new Vector3(6f, 1f, 6f);
         box.center = new Vector3(0f, -0.5f, 0f);
     }
 

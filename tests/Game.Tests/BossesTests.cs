@@ -77,7 +77,7 @@ public class BossesTests : WorldTest
     {
         scene = GameScene.Build();
         scene.BossLevels[0].BossPrefab = scene.Boss3Prefab;
-        ToBoss(3);
+        ToBoss(1);
         Boss3 boss = Object.FindObjectOfType<Boss3>();
         Animator animator = boss.GetComponent<Animator>();
         HitBox hitBox = boss.GetComponent<HitBox>();

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.AI;
+using UnityEngine.InputSystem;
 using Xunit;
 
 public class LevelsTests : WorldTest
@@ -162,6 +163,52 @@ public class LevelsTests : WorldTest
 
         PathTile wall = Tiles.First(t => t.Type == PathTileType.Wall);
         Assert.False(NavMesh.CalculatePath(to, Generator.GetMatrix().MultiplyPoint3x4(new Vector3(wall.Position.x, wall.Height + 3f, wall.Position.y)), NavMesh.AllAreas, new NavMeshPath()));
+    }
+
+    [Fact]
+    public void APlayerWalksUpAStairWithTheMovementKeysAndAChaserFollowsOverIt()
+    {
+        Player player = Play.EnterLevel(scene, 8);
+        PathLevelTileTransitionMatcher stairs = Generator.GetComponentsInChildren<PathLevelTileTransitionMatcher>().First(m => m.HeightDifference == 1);
+        Vector3 up = stairs.transform.forward, below = stairs.transform.position;
+        PathTile higher = Generator.Get(TileAt(below + up * 6f));
+        Assert.Equal(Generator.Get(TileAt(below)).Height + 1, higher.Height);
+        player.transform.position = below - up;
+        Host.Run(0.5f);
+        Key[] keys = { up.x > 0f ? Key.D : Key.A, up.z > 0f ? Key.W : Key.S };
+        foreach (Key key in keys) Keyboard.current.HostPress(key);
+        Host.Run(0.8f);
+        foreach (Key key in keys) Keyboard.current.HostRelease(key);
+        Host.Run(0.5f);
+        Assert.Equal(higher.Position, TileAt(player.transform.position));
+        Assert.Equal(higher.Height, player.transform.position.y, 1);
+
+        BaseEnemy chaser = scene.EnemyManager.SpawnEnemy(scene.EnemyPrefab<ChaserEnemy>(), below - up * 1.5f);
+        Host.RunUntil(() => Vector3.Distance(chaser.transform.position, player.transform.position) < 2.5f, 10f);
+        Assert.True(Vector3.Distance(chaser.transform.position, player.transform.position) < 2.5f);
+        Assert.True(chaser.transform.position.y > higher.Height - 0.5f);
+    }
+
+    [Fact]
+    public void EveryExitSpawnPointAndIslandPastABridgeIsReachedFromTheLevelStart()
+    {
+        // Seeds whose levels have stairs, dead-end rocks and an island.
+        Generator.IslandCount = 1;
+        int bridges = 0;
+        foreach (int seed in new[] { 7, 21, 33 })
+        {
+            Generate(seed);
+            Matrix4x4 matrix = Generator.GetMatrix();
+            var ends = Generator.GetComponentsInChildren<ExitInteractible>().Select(e => e.transform.position).Concat(Generator.SpawnPoints.SelectMany(sp => sp.Positions)).ToList();
+            foreach (PathTile bridge in Tiles.Where(t => t.Type == PathTileType.Bridge_Hor || t.Type == PathTileType.Bridge_Ver))
+            {
+                Vector2Int axis = bridge.Type == PathTileType.Bridge_Hor ? Vector2Int.right : Vector2Int.up;
+                ends.AddRange(new[] { bridge.Position + axis, bridge.Position + -axis }.Select(p => matrix.MultiplyPoint3x4(new Vector3(p.x, bridge.Height, p.y))));
+                bridges++;
+            }
+            Assert.All(ends, p => Assert.True(NavMesh.CalculatePath(scene.LevelStart.position, p, NavMesh.AllAreas, new NavMeshPath())));
+        }
+        Assert.True(bridges > 0);
     }
 
     [Fact]

@@ -44,7 +44,7 @@ public class RunTests : WorldTest
     [Fact]
     public void TheShopRefusesWithoutGoldSellsAfterASacrificeAndRerolls()
     {
-        StartRun(7);
+        StartRun(8);
         Assert.IsType<EntranceLevel>(scene.RunManager.CurrentLevel);
         Assert.True(scene.MusicPlayer.CurrentAudioSource.isPlaying || scene.MusicPlayer.NotCurrentAudioSource.isPlaying);
         AudioSource crackle = Object.FindObjectOfType<RandomAudioSource>().GetComponent<AudioSource>();
