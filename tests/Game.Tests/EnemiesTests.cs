@@ -3,12 +3,12 @@ using Unity.AI.Navigation;
 using UnityEngine;
 using Xunit;
 
-/// <summary>On the floor with a navmesh baked over it; the worm, which roams between spawn points, gets a generated level.</summary>
+/// <summary>On the floor with a navmesh baked over it; the worm, which roams between spawn points, gets a generated level, where the player stands.</summary>
 public class EnemiesTests : WorldTest
 {
     readonly GameScene scene;
     readonly Player player;
-    readonly Vector3 home;
+    Vector3 home;
 
     public EnemiesTests()
     {
@@ -96,8 +96,7 @@ public class EnemiesTests : WorldTest
     [Fact]
     public void WormSegmentsFollowTheHeadHurtOnContactAndBreakApartIntoCoins()
     {
-        scene.LevelGenerator.Generate(1);
-        Host.Frame();
+        home = Play.EnterLevel(scene, 1).transform.position;
         WormEnemy worm = Spawn<WormEnemy>(6f);
         Host.Run(2f);
         WormSegment[] segments = worm.GetComponent<SegmentedWorm>().Segments;
@@ -123,8 +122,7 @@ public class EnemiesTests : WorldTest
     [Fact]
     public void OnHardAWormsSegmentsCarryTheDifficultysHealthMultiplier()
     {
-        scene.LevelGenerator.Generate(1);
-        Host.Frame();
+        home = Play.EnterLevel(scene, 1).transform.position;
         scene.RunManager.Difficulty = scene.Difficulties[2];
         WormEnemy worm = Spawn<WormEnemy>(6f);
         Host.Run(1f);
