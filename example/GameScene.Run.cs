@@ -48,8 +48,9 @@ public partial class GameScene
         sacrifice.TooltipAnchor = Child("Tooltip Anchor", sacrifice.gameObject).transform;
         RerollInteractible reroll = Pedestal<RerollInteractible>("Reroll Altar");
 
-        // The entrance closes behind the player, which starts an encounter's waves.
-        GameObject entrance = MatcherLibrary.Tiles.First(t => t.Type == PathTileType.Entrance).gameObject;
+        // The entrance closes behind the player, which starts an encounter's waves. Its trigger stands
+        // off the Ground layer, as the exit's does, so casts against the ground pass through it.
+        GameObject entrance = Child("Entrance Door", MatcherLibrary.Tiles.First(t => t.Type == PathTileType.Entrance).gameObject);
         BoxCollider door = entrance.AddComponent<BoxCollider>();
         door.isTrigger = true;
         door.size = new Vector3(4f, 2f, 4f);

@@ -241,7 +241,7 @@ public static class Play
         {
             foreach (BaseEnemy enemy in scene.EnemyManager.Enemies.ToArray().Where(e => e.gameObject.activeSelf && e.Health.IsAlive))
                 Hit(scene.Player, enemy.GetComponent<HitBox>(), enemy.Health.Max);
-            return encounter.Cleared;
+            return encounter.Cleared || !scene.Player.Health.IsAlive;
         }, 120f);
     }
 
@@ -251,15 +251,20 @@ public static class Play
         RunManager run = scene.RunManager;
         while (run.CurrentLevel is not Boss1Level)
         {
-            Level level = run.CurrentLevel;
-            if (level is EncounterLevel encounter)
+            Xunit.Assert.True(scene.Player.Health.IsAlive, "The player died on the way to the boss.");
+            if (run.CurrentLevel is EncounterLevel encounter)
             {
                 Clear(scene, encounter);
                 Host.RunUntil(() => scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>().Any(e => e.Option != null), 10f);
             }
             ExitInteractible[] exits = scene.LevelGenerator.GetComponentsInChildren<ExitInteractible>().Where(e => e.Option != null).ToArray();
+            // One encounter follows another in the same Level object, so the wait is for the next entry.
+            bool entered = false;
+            System.Action<Level> onEntered = l => entered = true;
+            GlobalEvents.Instance.LevelEntered += onEntered;
             WalkInto(scene.Player, exits.FirstOrDefault(e => e.Option.Level is ShopLevel) ?? exits[0]);
-            Host.RunUntil(() => run.CurrentLevel != level && scene.Player.CanAct, 30f);
+            Host.RunUntil(() => entered && scene.Player.CanAct || !scene.Player.Health.IsAlive, 30f);
+            GlobalEvents.Instance.LevelEntered -= onEntered;
         }
         return (Boss1Level)run.CurrentLevel;
     }

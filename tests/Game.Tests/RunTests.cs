@@ -42,6 +42,19 @@ public class RunTests : WorldTest
     }
 
     [Fact]
+    public void AnEnemyBulletHurtsThePlayerStandingOnTheEntranceTile()
+    {
+        StartRun(7);
+        Assert.True(Vector3.Distance(player.transform.position, scene.LevelGenerator.GetComponentInChildren<EntranceBlocker>().transform.position) < 1f);
+        Vector3 target = player.transform.position + Vector3.up;
+        Vector3 from = target + (Play.Exit(scene, o => true).transform.position - target).FlatY().normalized * 6f;
+        float health = player.Health.Amount;
+        FastProjectile bullet = scene.ProjectileManager.Create(from, (target - from).normalized * 15f, 2f, 9f);
+        Host.RunUntil(() => !scene.ProjectileManager.Projectiles.Contains(bullet), 2f);
+        Assert.Equal(health - 9f, player.Health.Amount);
+    }
+
+    [Fact]
     public void TheShopRefusesWithoutGoldSellsAfterASacrificeAndRerolls()
     {
         StartRun(8);
