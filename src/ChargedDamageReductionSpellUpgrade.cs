@@ -14,8 +14,8 @@ public class ChargedDamageReductionSpellUpgrade : StatLevelSpellUpgrade<float>
 
     private void OnBeforePlayerHealthModified(Health health, DamageInfo damageInfo)
     {
-        // Reduces damage only while the spell is not charged, and never changes heals.
-        if (damageInfo.Delta > 0f || Spell.IsCharged)
+        // Reduces damage only while the spell is charged, and never changes heals.
+        if (damageInfo.Delta > 0f || !Spell.IsCharged)
         {
             return;
         }

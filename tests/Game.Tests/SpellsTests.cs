@@ -431,7 +431,14 @@ public class SpellsTests : WorldTest
 
         ChargedDamageReductionSpellUpgrade guard = LevelUp<ChargedDamageReductionSpellUpgrade>(rail);
         player.HitBox.DoDamage(new DamageInfo { Delta = -20, HitBox = player.HitBox });
-        Assert.Equal(player.Health.Max - 15, player.Health.Amount);
+        Assert.Equal(player.Health.Max - 20, player.Health.Amount);
+        Aim(Vector3.back * 10f);
+        Mouse.current.leftButton.HostPress();
+        Host.Run(1.1f);
+        player.HitBox.DoDamage(new DamageInfo { Delta = -20, HitBox = player.HitBox });
+        Mouse.current.leftButton.HostRelease();
+        Host.Run(0.8f);
+        Assert.Equal(player.Health.Max - 35, player.Health.Amount);
 
         LevelUp<DamageMultiplierAfterMissSpellUpgrade>(rail);
         Aim(Vector3.back * 10f);
