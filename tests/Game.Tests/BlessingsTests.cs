@@ -87,6 +87,31 @@ public class BlessingsTests : WorldTest
     }
 
     [Fact]
+    public void HasteOnKillHastesSpellsOnAKillAndNeverOnceSold()
+    {
+        HasteOnKillBlessing haste = scene.BlessingPrefab<HasteOnKillBlessing>();
+        haste.Chance = 1f;
+        haste.MinInterval = 0f;
+        Take(haste);
+        Take(haste);
+        Spell spell = player.Spells.Spells[0].Spell;
+        float fireRate = spell.Stats.FireRate.Value;
+        void Kill()
+        {
+            HitBox hitBox = Play.Dummy(Vector3.right * 6f, 10f).GetComponent<HitBox>();
+            hitBox.DoDamage(new DamageInfo { Delta = -10f, Source = spell, HitBox = hitBox });
+            Host.Frame();
+        }
+        Kill();
+        Assert.Equal(fireRate * haste.Amount, spell.Stats.FireRate.Value);
+        Host.Run(6f);
+        haste.GetComponent<ShopItem>().Sell();
+        Kill();
+        Assert.Equal(fireRate, spell.Stats.FireRate.Value);
+        Assert.Empty(Host.Exceptions);
+    }
+
+    [Fact]
     public void AnExtraLifeCancelsOneLethalHitAndIsUsedUp()
     {
         ExtraLifeBlessing extraLife = scene.BlessingPrefab<ExtraLifeBlessing>();
