@@ -13,6 +13,11 @@ public class ChillOnHitSpellEffect : DamageSource
         GetComponent<ComposedSpell>().DidDamage += OnSpellDidDamage;
     }
 
+    private void OnDisable()
+    {
+        GetComponent<ComposedSpell>().DidDamage -= OnSpellDidDamage;
+    }
+
     private void OnSpellDidDamage(DamageInfo damageInfo)
     {
         Entity entity = damageInfo.HitBox.Health.GetComponent<Entity>();
@@ -25,7 +30,7 @@ public class ChillOnHitSpellEffect : DamageSource
         ChilledStatusEffect chillStatusEffect = entity.StatusEffects.Find(se => se is ChilledStatusEffect) as ChilledStatusEffect;
         if (chillStatusEffect == null)
         {
-            chillStatusEffect = new ChilledStatusEffect();
+            chillStatusEffect = new ChilledStatusEffect { Damp = Damp };
             chillStatusEffect.Apply(entity);
         }
 

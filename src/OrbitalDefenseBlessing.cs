@@ -33,6 +33,10 @@ public class OrbitalDefenseBlessing : Blessing, IStatModifier<float>
 			player.Orbitals.Changed -= OnOrbitalsChanged;
 			player.Orbitals.Changed += OnOrbitalsChanged;
 		}
+		else
+		{
+			player.Stats.DamageReductionStat.UpdateValue();
+		}
 	}
 
 	public override void Remove(Player player)

@@ -61,9 +61,10 @@ public abstract class SpellUpgrade : DamageSource, ISpellInfoStat
     public virtual void LevelUp()
     {
         // Level is clamped to MaxLevel, so extra calls past the cap do nothing.
+        int previousLevel = Level;
         Level = Mathf.Min(Level + 1, MaxLevel);
         // Apply runs only on the first level, so handlers are registered once.
-        if (Level == 1)
+        if (previousLevel == 0 && Level == 1)
         {
             Apply();
         }

@@ -22,6 +22,11 @@ public class SplitOnHitSpellUpgrade : SpellUpgrade
         Spell.DidDamage += OnSpellDidDamage;
     }
 
+    private void OnDisable()
+    {
+        Spell.DidDamage -= OnSpellDidDamage;
+    }
+
     private void OnSpellDidDamage(DamageInfo damageInfo)
     {
         // Skips its own split projectiles, so splits cannot chain, and only fires when the target

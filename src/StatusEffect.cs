@@ -103,7 +103,7 @@ public class StatusEffect : IDamageSource
 
     public void OnStatusEffectApplied(Entity entity, StatusEffect statusEffect)
     {
-        DamageParent?.OnStatusEffectApplied(entity, this);
+        DamageParent?.OnStatusEffectApplied(entity, statusEffect);
         StatusEffectApplied?.Invoke(entity, statusEffect);
     }
 
