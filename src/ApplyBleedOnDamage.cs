@@ -18,9 +18,9 @@ public class ApplyBleedOnDamage : MonoBehaviour
     }
 
     public void OnDidDamage(DamageInfo damageInfo) {
-        // Skips dead targets and damage that comes from a bleed itself, so bleed ticks do not
-        // reapply bleed.
-        if (!damageInfo.HitBox.Health.IsAlive || damageInfo.Source is BleedStatusEffect) {
+        // Skips dead targets, targets that are no Entity and damage that comes from a bleed itself,
+        // so bleed ticks do not reapply bleed.
+        if (!damageInfo.HitBox.Health.IsAlive || damageInfo.Source is BleedStatusEffect || damageInfo.HitBox.Health.Entity == null) {
             return;
         }
 

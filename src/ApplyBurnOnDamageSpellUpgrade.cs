@@ -39,7 +39,7 @@ public class ApplyBurnOnDamageSpellUpgrade : SpellUpgrade
 
         Entity entity = damageInfo.HitBox.Health.Entity;
         // An existing bleed is not refreshed or strengthened.
-        if (!(entity.StatusEffects.Find(se => se is BleedStatusEffect) is BleedStatusEffect))
+        if (entity != null && !(entity.StatusEffects.Find(se => se is BleedStatusEffect) is BleedStatusEffect))
         {
             BleedStatusEffect bleedStatusEffect = new BleedStatusEffect();
             bleedStatusEffect.DamageParent = this;

@@ -11,7 +11,7 @@ public class ApplyColdOnDamage : MonoBehaviour
 
     public void OnDidDamage(DamageInfo damageInfo) {
         // The check is on BleedStatusEffect, so chill is not applied by bleed ticks.
-        if (!damageInfo.HitBox.Health.IsAlive || damageInfo.Source is BleedStatusEffect) {
+        if (!damageInfo.HitBox.Health.IsAlive || damageInfo.Source is BleedStatusEffect || damageInfo.HitBox.Health.Entity == null) {
             return;
         }
 

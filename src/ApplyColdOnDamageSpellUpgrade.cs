@@ -46,7 +46,7 @@ public class ApplyColdOnDamageSpellUpgrade : SpellUpgrade
 
         Entity entity = damageInfo.HitBox.Health.Entity;
         // An existing chill keeps its own Damp.
-        if (!(entity.StatusEffects.Find(se => se is ChilledStatusEffect) is ChilledStatusEffect))
+        if (entity != null && !(entity.StatusEffects.Find(se => se is ChilledStatusEffect) is ChilledStatusEffect))
         {
             ChilledStatusEffect chilledStatusEffect = new ChilledStatusEffect();
             chilledStatusEffect.DamageParent = this;

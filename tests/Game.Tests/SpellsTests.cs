@@ -386,6 +386,10 @@ public class SpellsTests : WorldTest
         Assert.Equal(3f, ((BleedStatusEffect)dummy.StatusEffects.First(e => e is BleedStatusEffect)).Damage);
         Assert.Equal(3f, ((ChilledStatusEffect)dummy.StatusEffects.First(e => e is ChilledStatusEffect)).Damp);
         Assert.InRange(player.Health.Amount, player.Health.Max - 19, player.Health.Max - 17);
+        HitBox tail = Object.Instantiate(scene.EnemyPrefab<WormEnemy>().TailPrefab).GetComponent<HitBox>();
+        float health = player.Health.Amount;
+        tail.DoDamage(new DamageInfo { Delta = -5f, Source = missile, HitBox = tail });
+        Assert.Equal(health + 1f, player.Health.Amount);
 
         LevelUp<MultishotSpellUpgrade>(missile);
         Object.Destroy(dummy.gameObject);
