@@ -91,6 +91,7 @@ public class DamageSphere : DamageSource {
                         lastDamages[hitBox] = Time.time;
                         DamageInfo damageInfo = new DamageInfo {
                             ChargeIndex = ChargeIndex,
+                            Type = DamageType,
                             Source = this,
                             Delta = -Damage,
                             HitBox = hitBox,

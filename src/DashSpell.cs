@@ -156,10 +156,10 @@ public class DashSpell : SimpleSpell {
 
 			Player.Rigidbody.isKinematic = false;
 			// Waits one physics step with the body dynamic again before snapping to the final
-			// position.
+			// position, unless the dash was cut short by a respawn.
 			yield return wait;
 
-			Player.transform.position = lastSafePosition;
+			if(Player.State != EntityState.Spawning) Player.transform.position = lastSafePosition;
 			DashEffect.SendEvent("End");
 
 			foreach(ParticleSystem particle in ParticleSystems) {

@@ -182,6 +182,7 @@ public class Projectile : DamageSource, IPoolObject<Projectile>
         {                     
             DamageInfo damageInfo = new DamageInfo() {
                 ChargeIndex = ChargeIndex,
+                Type = DamageType,
                 Source = this,
                 Delta = -Damage,
                 HitBox = hitbox,
@@ -227,7 +228,7 @@ public class Projectile : DamageSource, IPoolObject<Projectile>
                 {
                     age = 0;
                     Body.velocity = Vector3.zero;
-                    Body.AddForce(bounceForce.normalized * initializedForce, ForceMode.Impulse);                
+                    Body.AddForce(bounceForce.normalized * initializedForce, ForceMode.VelocityChange);                
                     transform.forward = bounceForce.normalized;
                 }
                 

@@ -13,14 +13,18 @@ public class SlowMotionSpell : SimpleSpell, ISpellInfoStat
 
     public SoundEffect CastSoundEffect;
 
+    private MultiplyFloatModifier hasteModifier;
+    private MultiplyFloatModifier timeScaleModifier;
+    private List<ComposedSpell> hasted = new List<ComposedSpell>();
+
     public override IEnumerator Cast(int chargeIndex)
     {
         // One modifier instance is shared by all the stats it is added to, so that the same
         // instance can be removed from each at the end.
-        MultiplyFloatModifier hasteModifier = new MultiplyFloatModifier() { Value = Haste.Value };
-        MultiplyFloatModifier timeScaleModifier = new MultiplyFloatModifier() { Value = TimeScale.Value };
+        hasteModifier = new MultiplyFloatModifier() { Value = Haste.Value };
+        timeScaleModifier = new MultiplyFloatModifier() { Value = TimeScale.Value };
         CastSoundEffect.Play(Player.transform.position);
-        List<ComposedSpell> hasted = new List<ComposedSpell>();
+        hasted = new List<ComposedSpell>();
         foreach (ComposedSpell composed in Spells.Spells)
         {
             // Skips this spell itself and any empty slot.
@@ -66,6 +70,27 @@ public class SlowMotionSpell : SimpleSpell, ISpellInfoStat
         }
 
         Singleton<GameManager>.Instance.TimeScale.RemoveModifier(timeScaleModifier);
+    }
+
+    /// <summary>
+    /// Unequipping mid-effect ends the cast coroutine, so the modifiers are removed here as well.
+    /// </summary>
+    public override void OnUnequipped(ComposedSpell composedSpell)
+    {
+        foreach (ComposedSpell composed in hasted)
+        {
+            if (composed == null)
+            {
+                continue;
+            }
+
+            composed.Spell.Stats.Cooldown.RemoveModifier(hasteModifier);
+            composed.Spell.Stats.FireRate.RemoveModifier(hasteModifier);
+            composed.Spell.Stats.RechargeTime.RemoveModifier(hasteModifier);
+        }
+
+        Singleton<GameManager>.Instance.TimeScale.RemoveModifier(timeScaleModifier);
+        base.OnUnequipped(composedSpell);
     }
 
     public List<StatInfo> GetSpellStatInfos()

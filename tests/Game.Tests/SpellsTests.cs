@@ -116,9 +116,12 @@ public class SpellsTests : WorldTest
     public void ProjectileSpellsFlyAndHit()
     {
         Entity dummy = Target(6f);
+        DamageType type = default;
+        dummy.Health.Modified += (h, d) => type = d.Type;
         Hold(Mouse.current.leftButton, 0.6f);
         Host.Run(0.5f);
         Assert.Equal(30f, Lost(dummy));
+        Assert.Equal(DamageType.Arcane, type);
 
         PulseProjectileSpell pulse = Equip<PulseProjectileSpell>(scene, 0);
         Host.Run(3.5f);
@@ -186,10 +189,13 @@ public class SpellsTests : WorldTest
         Equip<PlaceDamageSourceSpell>(scene, 1);
         dummy.Health.Amount = dummy.Health.Max;
         Aim(dummy.transform.position);
+        DamageType type = default;
+        dummy.Health.Modified += (h, d) => type = d.Type;
         Hold(Mouse.current.rightButton, 0.3f);
         Assert.Equal(0f, Lost(dummy));
         Host.Run(1f);
         Assert.InRange(Lost(dummy), 15f, 25f);
+        Assert.Equal(DamageType.Arcane, type);
         Host.Run(3f);
         Assert.Empty(Object.FindObjectsOfType<EnterStayExitAnimation>());
 
@@ -314,8 +320,13 @@ public class SpellsTests : WorldTest
         Host.Run(3.5f);
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(0.25f, missile.Stats.FireRate.Value);
+        // Sold while it runs, Slow Motion gives back the time scale and the other spells' haste.
+        Equip<SlowMotionSpell>(scene, 3);
+        Hold(Key.Q, 0.1f);
+        Assert.Equal(0.5f, Time.timeScale);
 
         Equip<DamageMultiplierSpell>(scene, 3);
+        Assert.Equal((1f, 0.25f), (Time.timeScale, missile.Stats.FireRate.Value));
         Entity dummy = Target(6f);
         Tap(Key.Q, 0.3f);
         Tap(Mouse.current.leftButton, 0.6f);
@@ -330,6 +341,13 @@ public class SpellsTests : WorldTest
         Host.Run(1.5f);
         Tap(Mouse.current.rightButton, 0.2f);
         Assert.Equal(10f, player.Health.Amount);
+
+        // A dash cut short by the player's unspawning ends where it was cut.
+        player.transform.position = Vector3.zero;
+        Hold(Key.Space, 0.05f);
+        player.StartCoroutine(player.Unspawn());
+        Host.Run(0.4f);
+        Assert.InRange(player.transform.position.x, 0.5f, 3f);
     }
 
     static void Tap(Key key, float after)
