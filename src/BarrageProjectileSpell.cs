@@ -37,6 +37,7 @@ public class BarrageProjectileSpell : Spell
         {
             p.Pool.Despawn(p);
         }
+        projectiles.Clear();
     }
 
     public override IEnumerator LifeCycle()

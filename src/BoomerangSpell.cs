@@ -69,6 +69,7 @@ public class BoomerangSpell : SimpleSpell {
         base.OnUnequipped(composedSpell);
         foreach (var boomerang in currentBoomerangs) {
             boomerang.CustomVFXBindable.Enabled = false;
+            Singleton<EffectsManager>.Instance.RemoveProjectile(boomerang.CustomVFXBindable);
             Destroy(boomerang.gameObject);
         }
     }

@@ -34,6 +34,7 @@ public class GroundEffect : MonoBehaviour, ICustomVFXBindable
 
     private void OnDrawGizmos()
     {
+        t = transform;
         int numSegments = 16;
         // Draws the radius as a 16-segment circle on the XZ plane around the object.
         Vector3 lastPos = Vector3.right * VFXRadius;

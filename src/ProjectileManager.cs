@@ -30,6 +30,7 @@ public class ProjectileManager : Singleton<ProjectileManager> {
   int collisionStride = 2;
 
   void OnDestroy() {
+    collisionJobHandle.Complete();
     if (collisionResults.IsCreated) {
       collisionResults.Dispose();
     }

@@ -56,7 +56,8 @@ public class RailDamage : DamageSource
         DamageParent = parent;
         radiusMultiplier = radius;
         RaycastHit hit = new RaycastHit();
-        // The block ray starts one unit ahead, so a wall within that first unit is missed.
+        // The block ray starts one unit ahead, so a wall within that first unit is missed; its
+        // distances count from there, so the sweep below reaches one unit further.
         bool blocked = Physics.Raycast(transform.position + transform.forward, transform.forward, out hit, maxLength, BlockMask, QueryTriggerInteraction.Ignore);
         float distance = blocked ? hit.distance : maxLength;
         float newDistance = distance;
@@ -71,7 +72,7 @@ public class RailDamage : DamageSource
         
 
         // Hits are sorted nearest first so pierce counts targets in order along the beam.
-        IOrderedEnumerable<RaycastHit> hits = Physics.SphereCastAll(transform.position, Radius * radius, transform.forward, newDistance, DamageMask, QueryTriggerInteraction.Collide).OrderBy(rch => rch.distance);
+        IOrderedEnumerable<RaycastHit> hits = Physics.SphereCastAll(transform.position, Radius * radius, transform.forward, newDistance + 1, DamageMask, QueryTriggerInteraction.Collide).OrderBy(rch => rch.distance);
 
 
         int didHits = 0;
