@@ -96,6 +96,7 @@ public class LeaderboardUI : UIContext
 		if (entries == null)
 		{
 			ErrorText.text = "Error loading leaderboard";
+			ErrorText.gameObject.SetActive(true);
 			ErrorText.enabled = true;
 			EntriesRoot.gameObject.SetActive(false);
 			return;

@@ -23,10 +23,10 @@ public static class SteamPlatform2
     {
         GetLeaderboardHandle(leaderboardId, (handle) =>
         {
-            // On failure the callback is never invoked, so callers must not wait for it.
             if (handle == null)
             {
                 Debug.LogError("Couldn't get leaderboard handle in PostScore: (" + leaderboardId + ")");
+                callback(false);
                 return;
             }
 
@@ -35,9 +35,7 @@ public static class SteamPlatform2
                 (LeaderboardScoreUploaded_t result, bool ioError) =>
             {
                 Debug.Log("ScoreSubmitted " + leaderboardId + ": " + result.m_bSuccess + " : " + ioError);
-                // Reports true even when the upload failed or timed out; only the log shows the
-                // result.
-                callback(true);
+                callback(!ioError && result.m_bSuccess == 1);
             }, 2.0f);
         });
     }
@@ -79,6 +77,7 @@ public static class SteamPlatform2
             if (handle == null)
             {
                 Debug.LogError("Couldn't get leaderboard handle in GetLeaderboardEntries: (" + leaderboardId + ")");
+                callback(null);
                 return;
             }
 
