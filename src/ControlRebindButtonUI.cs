@@ -38,6 +38,12 @@ public class ControlRebindButtonUI : MonoBehaviour
         RebindControllerButton.onClick.AddListener(OnClickRebindControllerButton);
     }
 
+    private void OnDisable()
+    {
+        RebindMKButton.onClick.RemoveListener(OnClickRebindMKButton);
+        RebindControllerButton.onClick.RemoveListener(OnClickRebindControllerButton);
+    }
+
     /// <summary>
     /// The event system is switched off while the operation listens so the pressed key can't also
     /// drive UI navigation. Both the cancel and complete callbacks switch it back on.

@@ -68,8 +68,9 @@ public class SpellInfoUI : MonoBehaviour
 
     public void Initialize(ComposedSpell spell)
     {
-        // Destroys the previous tooltip before registering this one.
-        if (currentTooltip != null)
+        // Destroys the previous tooltip before registering this one; a second call on the same
+        // tooltip refreshes it.
+        if (currentTooltip != null && currentTooltip != this)
         {
             Destroy(currentTooltip.gameObject);
         }

@@ -243,11 +243,14 @@ public class MenusTests : WorldTest
     {
         OpenOptions(scene.ControlSettings);
         ControlRebindButtonUI spell3 = Row("Spell 3");
+        spell3.gameObject.SetActive(false);
+        spell3.gameObject.SetActive(true);
         HostUI.Click(spell3.RebindMKButton.gameObject);
         Assert.Equal("Press a key...", spell3.MKBindingNameText.text);
         Assert.True(spell3.CanvasGroup.interactable);
         Assert.False(Row("Spell 4").CanvasGroup.interactable);
         Press(Key.F, 0.2f);
+        Assert.Single(Host.Log, l => l.StartsWith("Rebind OnCompleted"));
         Assert.Contains("keyboard_f", spell3.MKBindingNameText.text);
         Assert.Contains("<Keyboard>/f", scene.Settings.InputBindings.Value);
         Assert.True(Row("Spell 4").CanvasGroup.interactable);
@@ -515,6 +518,9 @@ public class MenusTests : WorldTest
         int gold = scene.Player.Currency.Amount, price = missile.ShopItem.SellCost;
         HostUI.Select(drag.Targets[0].gameObject);
         HostUI.Select(drag.Targets[2].gameObject);
+        Assert.NotNull(drag.Targets[2].GetComponentInChildren<SpellInfoUI>());
+        drag.Targets[2].Item.GetComponent<SpellBarIconUI>().ShowTooltip();
+        Host.Frame();
         Assert.NotNull(drag.Targets[2].GetComponentInChildren<SpellInfoUI>());
         Press(Key.X, 3.5f);
         Assert.Null(spells.Spells[2]);

@@ -19,6 +19,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => calls = Delegate.Combine(calls, call);
+        public void RemoveListener(UnityAction call) => calls = Delegate.RemoveAll(calls, call);
         public void Invoke() => (calls as UnityAction)?.Invoke();
     }
 
