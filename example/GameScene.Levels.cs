@@ -28,7 +28,6 @@ public partial class GameScene
         GroundMeshStep.MeshFilter = MeshPart("Ground Mesh", root.transform, null);
         GroundMeshStep.FoliageMeshFilter = MeshPart("Foliage Mesh", root.transform, null);
         GroundMeshStep.GroundCoverageMeshFilter = MeshPart("Ground Cover Mesh", root.transform, null);
-        GroundMeshStep.GroundCoverageMeshFilter.transform.rotation = Quaternion.Euler(0f, LevelGenerator.Angle, 0f);
         GroundMeshStep.FoliageSourceTexture = new Texture2D(256, 16, TextureFormat.RGBA32, false) { name = "Foliage Autotiles" };
         var leaves = new Color[256 * 16];
         for (int i = 0; i < leaves.Length; i++) leaves[i] = new Color(0.2f, 0.6f, 0.2f, 1f);

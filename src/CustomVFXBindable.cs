@@ -55,6 +55,10 @@ class CustomVFXBinder : VFXBinderBase
         // them.
         Targets.RemoveAll((target) => target == null ||  target == null || !target.Enabled);
         count = Targets.Count;
+        if (count == 0)
+        {
+            return;
+        }
         int dataCount = 4;
         
         // A new texture is only made when the target count changes, so the width always equals

@@ -479,6 +479,7 @@ public class PathLevelGroundMeshStep : PathLevelGeneratorStep {
             
 
         GroundCoverageMeshFilter.sharedMesh = mesh;
+        GroundCoverageMeshFilter.transform.rotation = Quaternion.Euler(0, generator.Angle, 0);
         GroundCoverageMeshFilter.transform.localScale = Vector3.Scale(generator.Scale, new Vector3(1f / Subdivisions, 1, 1f / Subdivisions));
 
         MeshFilter.GetComponent<MeshRenderer>().sharedMaterial = generator.MatcherLibrary.GroundMaterial;

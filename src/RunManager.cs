@@ -44,6 +44,7 @@ public class RunManager : Singleton<RunManager> {
 
 	float runStartTime;
 	RunResults runResults;
+	System.Action<Health, DamageInfo> onPlayerDied;
 	/// <summary>
 	/// TestMode returns right after storing the difficulty, without activating it.
 	/// </summary>
@@ -130,11 +131,12 @@ public class RunManager : Singleton<RunManager> {
 
 		runStartTime = Time.time;
 
-		// Subscribed per run and never removed, so handlers from earlier runs also fire on a later
-		// death.
-		Player.Health.Died += (Health h, DamageInfo di) => {
+		// The last run's handler is removed first, so a death shows one death screen.
+		Player.Health.Died -= onPlayerDied;
+		onPlayerDied = (Health h, DamageInfo di) => {
 			StartCoroutine(ShowDeathScreen(runResults));
 		};
+		Player.Health.Died += onPlayerDied;
 
 		yield return null;
 

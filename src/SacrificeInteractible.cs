@@ -81,8 +81,8 @@ public class SacrificeInteractible : Interactible
         // The tooltip reopens after half a second with the updated cost check; interacting stays
         // true until then, so repeat use is blocked.
         yield return new WaitForSeconds(0.5f);
-        ShowTooltip(interact);
         interacting = false;
+        ShowTooltip(interact);
     }
 
     public override OnCanInteractResult CanInteract(InteractAction interact)

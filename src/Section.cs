@@ -202,7 +202,7 @@ public class Section : MonoBehaviour
 			EffectsManager.Instance.Clear();
 			ObjectPoolManager.Instance.DespawnAll();
 			GameManager.Instance.CleanUp();
-			GlobalEvents.Instance.OnLevelExited(nextLevel.Level);
+			GlobalEvents.Instance.OnLevelExited(RunManager.Instance.CurrentLevel);
 		}
 	}
 

@@ -31,8 +31,9 @@ public class SoundEffectPoolObject : MonoBehaviour, IPoolObject<SoundEffectPoolO
         // new clip.
         CancelInvoke(nameof(DespawnDelayed));
         // Clip length is at normal pitch, so lower pitch can be cut off and higher pitch holds the
-        // source briefly past the end.
-        Invoke(nameof(DespawnDelayed), clip.length);
+        // source briefly past the end. A looping source plays until it is despawned.
+        if (!AudioSource.loop)
+            Invoke(nameof(DespawnDelayed), clip.length);
     }
 
 

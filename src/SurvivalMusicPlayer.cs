@@ -108,7 +108,7 @@ public class SurvivalMusicPlayer : MonoBehaviour {
             // A pending loop switch happens only when a bar boundary falls inside this buffer. The
             // remainder of beatTime becomes the offset into the new loop, so the downbeat stays
             // aligned.
-            if (beatTime + ((i / 2d) / sampleRate) / 2f >= BeatDuration) {
+            if (beatTime + (i / 2d) / sampleRate >= BeatDuration) {
                 beatTime -= BeatDuration;
                 if (NextLoopIndex != CurrentLoopIndex) {
                     Advance();
@@ -177,7 +177,7 @@ public class SurvivalMusicPlayer : MonoBehaviour {
         xmlDoc.XmlResolver = null;
         xmlDoc.Load(new System.IO.StringReader(xml.text));
 
-        BPM = float.Parse(xmlDoc.SelectSingleNode("//float[@name='BPM']").Attributes["value"].Value);
+        BPM = float.Parse(xmlDoc.SelectSingleNode("//float[@name='BPM']").Attributes["value"].Value, System.Globalization.CultureInfo.InvariantCulture);
 
         var markers = xmlDoc.SelectNodes("//obj[@class='MRangeMarkerEvent']");
         // Marker Start and Length are scaled into sample frames by (60 / BPM) * 100.
@@ -185,8 +185,8 @@ public class SurvivalMusicPlayer : MonoBehaviour {
 
         foreach (XmlNode id in markers) {
             var ID = int.Parse(id.SelectSingleNode("int[@name='ID']").Attributes["value"].Value);
-            int Start = Mathf.FloorToInt(float.Parse(id.SelectSingleNode("float[@name='Start']").Attributes["value"].Value) * loopMultiplier);
-            int Length = Mathf.FloorToInt(float.Parse(id.SelectSingleNode("float[@name='Length']").Attributes["value"].Value) * loopMultiplier);
+            int Start = Mathf.FloorToInt(float.Parse(id.SelectSingleNode("float[@name='Start']").Attributes["value"].Value, System.Globalization.CultureInfo.InvariantCulture) * loopMultiplier);
+            int Length = Mathf.FloorToInt(float.Parse(id.SelectSingleNode("float[@name='Length']").Attributes["value"].Value, System.Globalization.CultureInfo.InvariantCulture) * loopMultiplier);
             int End = Start + Length;
             loops.Add(new AudioLoop { Start = Start, End = End, Length = Length, Channels = clip.channels });
         }

@@ -28,7 +28,8 @@ public class TurnSpriteAnimation : MonoBehaviour
         // UV fraction of one frame: a 32 pixel frame in a 256 pixel texture gives 0.125.
         Vector4 scale = new Vector4(((float)FrameSize.x / textureWidth), ((float)FrameSize.y / textureHeight), 0, 0);
 
-        Vector4 offset = new Vector4(TextureOffset.x * scale.x, TextureOffset.y  * scale.y, 0, 0);
+        // The offset is in frame units, as in Set.
+        Vector4 offset = new Vector4(TextureOffset.x, TextureOffset.y, 0, 0);
         meshRenderer.sharedMaterial.SetVector("_UVScale", scale);
         meshRenderer.sharedMaterial.SetVector("_UVOffset", offset);
 

@@ -83,6 +83,11 @@ public class AudioTests : WorldTest
         Assert.Equal(free - 1, scene.SoundEffectPool.Inactive.Count);
         Host.Run(0.15f);
         Assert.Equal(free, scene.SoundEffectPool.Inactive.Count);
+        hit.Looping = true;
+        played = hit.Play(Vector3.one);
+        Host.Run(0.5f);
+        Assert.True(played.AudioSource.isPlaying);
+        Assert.Equal(free - 1, scene.SoundEffectPool.Inactive.Count);
 
         AudioMixerManager mixer = scene.AudioMixerManager;
         Host.Run(2f);
@@ -119,9 +124,13 @@ public class AudioTests : WorldTest
     {
         GameScene scene = GameScene.Build();
         Assert.Equal(0, scene.SurvivalMusic.GetLoopIndexForTime(1f));
+        // A system that writes decimals with a comma reads the file's dotted numbers alike.
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
         StartSurvival(scene, new TextAsset("<song><float name='BPM' value='190'/>"
             + "<obj class='MRangeMarkerEvent'><int name='ID' value='0'/><float name='Start' value='0'/><float name='Length' value='1920.5'/></obj>"
             + "<obj class='MRangeMarkerEvent'><int name='ID' value='1'/><float name='Start' value='1920.5'/><float name='Length' value='1919.5'/></obj></song>"));
+        System.Globalization.CultureInfo.CurrentCulture = culture;
         Assert.Equal(0, scene.SurvivalMusic.GetLoopIndexForTime(0.6f));
         Assert.Equal(1, scene.SurvivalMusic.GetLoopIndexForTime(0.65f));
         Assert.Equal(1, scene.SurvivalMusic.GetLoopIndexForTime(60f));

@@ -309,5 +309,11 @@ public class DebugRuleTests : WorldTest
         turn.transform.forward = Vector3.right;
         Host.Frame(0.01f);
         Assert.Equal(3f, sheet.GetVector("_UVOffset").x);
+
+        // An offset set by hand is in frames too.
+        sheet.SetTexture("_MainTex", turn.Animation.Texture2D);
+        turn.Animation.FrameSize = new Vector2Int(16, 16);
+        turn.Animation.SetOffset(new Vector2Int(2, 0));
+        Assert.Equal(2f, sheet.GetVector("_UVOffset").x);
     }
 }

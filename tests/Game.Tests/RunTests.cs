@@ -32,7 +32,10 @@ public class RunTests : WorldTest
         StartRun(7);
         string route = Route();
         Vector3 entrance = scene.LevelStart.position;
+        Level first = scene.RunManager.CurrentLevel, exited = null;
+        Singleton<GlobalEvents>.Instance.LevelExited += l => exited = l;
         Enter<ShopLevel>();
+        Assert.Same(first, exited);
         string offers = Offers();
         Host.Reset();
         StartRun(7);

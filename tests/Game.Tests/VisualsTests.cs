@@ -82,6 +82,12 @@ public class VisualsTests : WorldTest
         scene.EffectsManager.RemoveProjectile(b);
         Host.Frame();
         Assert.Equal(0, Count(trails));
+        // Empty again, and emptied by dropping the only (disabled) target: no texture without a pixel is made.
+        Host.Frame();
+        scene.EffectsManager.AddProjectile(a);
+        Host.Frame();
+        Assert.Equal(0, Count(trails));
+        Assert.Empty(Host.Exceptions);
     }
 
     [Fact]
@@ -97,7 +103,7 @@ public class VisualsTests : WorldTest
             Assert.Equal(i, effects.EnemyDeathEffect.LastEventAttribute.GetVector3("position").x);
             Assert.Equal(i + 1, effects.ProjectileHits.EventCount("Hit"));
         }
-        Assert.Equal(2f, effects.ProjectileHits.LastEventAttribute.GetFloat("radius"));
+        Assert.Equal((2f, 1f), (effects.ProjectileHits.LastEventAttribute.GetFloat("radius"), effects.ProjectileHits.LastEventAttribute.GetFloat("lifespan")));
         Host.Run(1f);
         Assert.Equal(3, effects.EnemyDeathEffect.EventCount("Spawn"));
         Assert.Equal(15, effects.ProjectileHits.EventCount("Hit"));

@@ -1,10 +1,16 @@
 // Stand-in for the Unity engine: Texture, Texture2D, Sprite, Graphics and RenderParams. A Texture2D
-// keeps its size and pixels (SetPixels/GetPixels, Graphics.CopyTexture copies pixel blocks); a Sprite
-// its texture and rect. Graphics draw calls are accepted and draw nothing.
+// keeps its size and pixels (SetPixels/GetPixels, Graphics.CopyTexture copies pixel blocks); one
+// without a pixel throws a UnityException on creation, as the engine does; a Sprite its texture and
+// rect. Graphics draw calls are accepted and draw nothing.
 using System;
 
 namespace UnityEngine
 {
+    public class UnityException : SystemException
+    {
+        public UnityException(string message) : base(message) { }
+    }
+
     public enum TextureFormat { RGBA32 = 4, RGBAFloat = 20 }
 
     public enum FilterMode { Point = 0 }
@@ -27,6 +33,8 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
+            if (width < 1 || height < 1)
+                throw new UnityException("Failed to create texture because of invalid parameters.");
             pixelWidth = width;
             pixelHeight = height;
         }
