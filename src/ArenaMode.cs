@@ -443,8 +443,10 @@ public class ArenaMode : Level
                 // pause.
                 yield return new WaitForSecondsRealtime(0.5f);
 
-                // Defaults to the middle button, so at least two Buttons are required.
-                Singleton<UIManager>.Instance.EventSystem.SetSelectedGameObject(Buttons[1].gameObject);
+                // Defaults to the middle button, or to the first when the middle one is hidden, so at
+                // least two Buttons are required.
+                var defaultButton = shopItems[1] != null ? Buttons[1] : Buttons[0];
+                Singleton<UIManager>.Instance.EventSystem.SetSelectedGameObject(defaultButton.gameObject);
 
                 while (selected == null)
                 {
@@ -452,7 +454,7 @@ public class ArenaMode : Level
                     // to move from.
                     if (Singleton<UIManager>.Instance.EventSystem.currentSelectedGameObject == null)
                     {
-                        Singleton<UIManager>.Instance.EventSystem.SetSelectedGameObject(Buttons[1].gameObject);
+                        Singleton<UIManager>.Instance.EventSystem.SetSelectedGameObject(defaultButton.gameObject);
                     }
 
                     for (int i = 0; i < Buttons.Length; i++)

@@ -165,6 +165,9 @@ public class BossesTests : WorldTest
         scene.BlessingPrefab<GoldMagnetBlessing>().GetComponent<ShopItem>().AvailableInSurvival = true;
         Play.Survive(scene, () => arena.LevelUpCanvasGroupFader.Visible, 40f);
         Assert.Equal(new[] { true, false, false }, arena.Buttons.Select(b => b.gameObject.activeSelf));
+        // A player who waits is shown the only offer.
+        Host.Run(1f);
+        Assert.Equal(scene.BlessingPrefab<GoldMagnetBlessing>().GetComponent<ShopItem>().Name, arena.NameText.text);
         Play.Survive(scene, () => !scene.GameManager.Paused, 5f);
 
         player.Health.RemoveInvulnerableToken(scene.RunManager);
