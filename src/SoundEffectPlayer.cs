@@ -25,7 +25,8 @@ public class SoundEffectPlayer : MonoBehaviour
 
     private void OnDestroy()
     {
-        // Only drops the reference; a playing sound keeps going and returns to its pool itself.
+        // Only drops the reference; a playing sound keeps going and returns to its pool itself, a
+        // looping one when its pool is despawned.
         poolObject = null;
     }
 
