@@ -14,6 +14,10 @@ public class DPSVisualizer : MonoBehaviour
         health = GetComponent<Health>();
         health.Modified += OnHealthModified;
     }
+    private void OnDisable()
+    {
+        health.Modified -= OnHealthModified;
+    }
     private void LateUpdate()
     {
         // Timing only starts once damage has been recorded, so each interval begins at the first

@@ -126,6 +126,17 @@ public class DragHandler : MonoBehaviour
             return;
         }
 
+        foreach (var dragTarget in Targets)
+        {
+            if (dragTarget.Item != null)
+            {
+                dragTarget.Item.PreviewTarget = null;
+                dragTarget.Item.CanvasGroup.alpha = 1f;
+                dragTarget.Item.Animate();
+            }
+            dragTarget.UpdateValid(true);
+        }
+
         DragEnded?.Invoke(CurrentlyDragged);
         CurrentlyDragged.OnCancelDrag();
         CurrentlyDragged = null;

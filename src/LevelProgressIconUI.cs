@@ -37,7 +37,7 @@ public class LevelProgressIconUI : MonoBehaviour
 		}
 		else if (cleared)
 		{
-			Image.color = Color.Lerp(ColorUtils.DarkCyan, ColorUtils.Pink, t);
+			Image.color = Color.Lerp(Image.color, ColorUtils.Pink, t);
 			transform.localScale = Vector3.Lerp(transform.localScale, Vector3.one, t);
 		}
 		else

@@ -165,7 +165,7 @@ public class SectionsUI : UIContext
     public void SetHidden(BaseSectionPanelUI panel, bool value)
     {
         panel.SectionButton.gameObject.SetActive(!value);
-        if (panel.IsActive && IsCurrentContext)
+        if (value && panel.IsActive && IsCurrentContext)
         {
             PageLeft();
         }

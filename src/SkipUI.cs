@@ -50,9 +50,9 @@ public class SkipUI : MonoBehaviour
             progress += delta * 0.5f;
             canvasGroup.alpha = Mathf.Min(0.85f, canvasGroup.alpha + delta * 5);
         }
-        else
+        else if (progress <= 1f)
         {
-            // Releasing drains ten times faster than the fill rate.
+            // Releasing drains ten times faster than the fill rate; past 1 the release skips below.
             progress = Mathf.Max(progress - delta * 5, 0);
             canvasGroup.alpha -= delta * 5;
         }

@@ -39,7 +39,7 @@ public class SpellBarIconUI : MonoBehaviour
 
     private DragItem dragItem;
     float lastCouldCast;
-    bool lastCanCast;
+    bool lastCanCast = true;
 
     ChildCountInstantiator<Image> chargeNubs;
     ChildCountInstantiator<Image> chargeDividers;
@@ -108,6 +108,7 @@ public class SpellBarIconUI : MonoBehaviour
         {
             case CastState.Idle:
                 UpdateIdle();
+                UpdateCanCast();
                 break;
             case CastState.DuringCast:
                 UpdateDuringCast();
@@ -154,8 +155,8 @@ public class SpellBarIconUI : MonoBehaviour
 
     void UpdateCanCast()
     {
-        // Uses the inner Spell's state; the composed spell may still be cooling down while this
-        // already reads Idle.
+        // Spell.State is the composed spell's state, so this turns true in the first Idle frame
+        // after a cooldown.
         var canCast = spell.State == CastState.Idle;
         Icon.color = canCast ? Color.white : Color.white * 0.55f;
         if (canCast && !lastCanCast)
@@ -168,6 +169,7 @@ public class SpellBarIconUI : MonoBehaviour
         if (canCast)
         {
             transform.localScale = Vector3.one * PopCurve.Evaluate(TimeUtils.Since(lastCouldCast));
+            CooldownMask.enabled = true;
             // The flash fades out over 0.2 s after the spell becomes castable.
             CooldownMask.color = Color.white * Mathf.Clamp01(1f - TimeUtils.Since(lastCouldCast) * 5f);
             CooldownMask.fillAmount = 1f;

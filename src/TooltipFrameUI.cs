@@ -39,6 +39,10 @@ public class TooltipFrameUI : Singleton<TooltipFrameUI>
     public void Show(Transform attachTo, string text)
     {
         this.attachTo = attachTo;
+        if (content != null)
+        {
+            DestroyImmediate(content.gameObject);
+        }
         content = null;
         Text.text = text;
         Text.gameObject.SetActive(true);

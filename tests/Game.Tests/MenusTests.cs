@@ -345,6 +345,13 @@ public class MenusTests : WorldTest
         Assert.True(animator.GetBool("Visible"));
         scene.TooltipFrame.Hide(anchor);
         Assert.False(animator.GetBool("Visible"));
+
+        // Text shown after custom content replaces it: the content goes with it.
+        Transform content = new GameObject("Content").transform;
+        scene.TooltipFrame.Show(anchor, content);
+        scene.TooltipFrame.Show(anchor, "Heal");
+        Assert.True(content.gameObject == null);
+        Assert.True(scene.TooltipFrame.Text.gameObject.activeSelf);
     }
 
     [Fact]
