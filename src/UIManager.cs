@@ -136,7 +136,7 @@ public class UIManager : Singleton<UIManager>
     
     public bool IsPointerOverUIObject()
     {
-        return EventSystem.currentSelectedGameObject != null;
+        return EventSystem.IsPointerOverGameObject();
     }
 
 }

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.EventSystems: UIBehaviour, EventSystem (current = last enabled one; the selected
-// object with OnDeselect/OnSelect sent to the handler components), event data and handler interfaces.
+// object with OnDeselect/OnSelect sent to the handler components; whether the pointer is over an object it could
+// hit), event data and handler interfaces.
 // There is no raycasting or input processing of its own: the host acts as the player through HostUI.
 using System;
 using System.Collections.Generic;
@@ -31,6 +32,9 @@ namespace UnityEngine.EventSystems
         public static EventSystem current => enabledSystems.Count > 0 ? enabledSystems[enabledSystems.Count - 1] : null;
 
         public GameObject currentSelectedGameObject => m_CurrentSelected;
+
+        // Whether the pointer rests on an object a pointer could hit (the host moves it through HostUI).
+        public bool IsPointerOverGameObject() => HostUI.Hovered != null && UIEvents.Raycastable(HostUI.Hovered);
 
         protected override void OnEnable()
         {

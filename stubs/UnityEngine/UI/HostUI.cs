@@ -10,6 +10,7 @@ namespace UnityEngine.EventSystems
     public static class HostUI
     {
         static GameObject hovered;
+        internal static GameObject Hovered => hovered;
 
         static HostUI()
         {
