@@ -15,6 +15,7 @@ public enum InputMode
 public class InputManager : Singleton<InputManager>
 {
     private PlayerInputActions actions;
+    private Coroutine lockout;
     public InputMode InputMode;
 
     public const string KeyboardAndMouse = "Keyboard And Mouse";
@@ -60,6 +61,7 @@ public class InputManager : Singleton<InputManager>
     {
         Debug.Log("InputManager::OnDisable");
         if (actions != null) actions.Dispose();
+        actions = null;
     }
 
     void OnEnable()
@@ -157,7 +159,9 @@ public class InputManager : Singleton<InputManager>
 
     public void LockoutInput(float t = 1f)
     {
-        StartCoroutine(LockoutInputCoroutine(t));
+        // A new lockout replaces a running one, so the earlier one cannot re-enable input early.
+        if (lockout != null) StopCoroutine(lockout);
+        lockout = StartCoroutine(LockoutInputCoroutine(t));
     }
 
     System.Collections.IEnumerator LockoutInputCoroutine(float t)

@@ -48,9 +48,10 @@ public class Pickup : MonoBehaviour, IPoolObject<Pickup>
 	{
 		age = 0f;
 		DieOfOldAge = true;
-		// Resets the pooled state so that a reused pickup does not carry its old velocity or age.
+		// Resets the pooled state so that a reused pickup does not carry its old velocity, age or blink.
 		Rigidbody.velocity = Vector3.zero;
 		Rigidbody.isKinematic = false;
+		Renderer.enabled = true;
 	}
 
 	public void Despawn()

@@ -28,6 +28,8 @@ public class Player : Entity
 
 	private bool hasEquippedDefault;
 
+	private bool subscribed;
+
 	public Rigidbody Rigidbody { get; private set; }
 
 	public PlayerControls Controls { get; private set; }
@@ -80,6 +82,13 @@ public class Player : Entity
 		Spells = GetComponent<SpellsAction>();
 		Pickup = GetComponent<PickupAction>();
 		flashSprites = GetComponentsInChildren<FlashSprite>();
+		// Subscribed on the first enable only, so re-enabling after death or unspawn does not add
+		// the handlers again.
+		if (subscribed)
+		{
+			return;
+		}
+		subscribed = true;
 		base.Health.Modified += OnHealthModified;
 		// Damage reduction is applied in BeforeModified, so later handlers see the reduced delta.
 		base.Health.BeforeModified += OnBeforeHealthModified;
@@ -265,8 +274,8 @@ public class Player : Entity
 		base.gameObject.SetActive(value: true);
 		Rigidbody.velocity = Vector3.zero;
 		// Slides in from 8 units back along both the x and z axes.
-		Vector3 startPosition = base.transform.position + new Vector3(-8f, 0f, -8f);
-		Vector3 endPosition = base.transform.position;
+		Vector3 startPosition = position + new Vector3(-8f, 0f, -8f);
+		Vector3 endPosition = position;
 		float cameraAcceleration = Singleton<CameraFollow>.Instance.Acceleration;
 		// Camera following starts at zero and ramps back to its saved acceleration over the 2 s
 		// spawn.

@@ -65,6 +65,17 @@ public class PlayerTests : WorldTest
         player.Health.Modify(new DamageInfo { Delta = -5 });
         Assert.Equal(1, died);
         Assert.False(player.gameObject.activeSelf);
+
+        // Brought back at another spot, the player stands there and its handlers run once per hit.
+        Vector3 spot = safe + new Vector3(6f, 0f, 6f);
+        player.Health.Amount = player.Health.Max;
+        scene.RunManager.StartCoroutine(player.Respawn(spot));
+        Host.Run(2.5f);
+        Assert.True(Vector3.Distance(Vector3Utils.FlatY(spot), Vector3Utils.FlatY(player.transform.position)) < 0.5f);
+        int changed = 0;
+        player.SomethingChanged += () => changed++;
+        player.Health.Modify(new DamageInfo { Delta = -5 });
+        Assert.Equal((1, player.Health.Max - 5), (changed, player.Health.Amount));
     }
 
     [Fact]
@@ -106,6 +117,13 @@ public class PlayerTests : WorldTest
         Host.Run(3f);
         Assert.Equal(50, player.Currency.Amount);
         Assert.Equal(player.Health.Max - 5, player.Health.Amount);
+
+        // A pickup taken back to its pool while blinking shows again when spawned anew.
+        Pickup heart = scene.PickupManager.HealthPickupPool.Spawn(player.transform.position + Vector3.left * 20f, Quaternion.identity);
+        Host.RunUntil(() => !heart.Renderer.enabled, 5f);
+        heart.Pool.Despawn(heart);
+        Assert.Same(heart, scene.PickupManager.HealthPickupPool.Spawn(player.transform.position + Vector3.left * 20f, Quaternion.identity));
+        Assert.True(heart.Renderer.enabled);
     }
 
     [Fact]
@@ -180,5 +198,11 @@ public class PlayerTests : WorldTest
         Keyboard.current.HostPress(Key.F);
         Host.Run(0.1f);
         Assert.True(again.InputManager.Actions.Default.Interact.IsPressed());
+
+        // Disabled and enabled again, the manager hands out live actions with the saved bindings.
+        again.InputManager.enabled = false;
+        again.InputManager.enabled = true;
+        Host.Run(0.1f);
+        Assert.True(again.InputManager.Actions.UI.enabled && again.InputManager.Actions.Default.Interact.IsPressed());
     }
 }
