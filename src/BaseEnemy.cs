@@ -399,7 +399,7 @@ public class BaseEnemy : Entity, IPoolObject<BaseEnemy>
         {
             // The outer shots land at plus and minus coneAngle, e.g. 3 shots at 30 give -30, 0 and
             // 30 degrees.
-            var angle = (i / (coneCount / 2f)) * coneAngle;
+            var angle = (i / Mathf.Max(side, 1f)) * coneAngle;
             var rotation = Quaternion.LookRotation(direction, Vector3.up) * Quaternion.Euler(0f, angle, 0f);
             ShootRegular(transform.position + rotation * Vector3.forward, 0f, speed);
         }

@@ -33,7 +33,7 @@ public class DampedChain : MonoBehaviour
                 Transform = Transforms[i],
                 Parent = i == 0 ? null : segments[i-1],
                 Position = Transforms[i].position,
-                LocalPosition = i == 0 ? Vector3.zero : Transforms[i].position - Transforms[i-1].position,
+                LocalPosition = i == 0 ? Vector3.zero : Quaternion.Inverse(Transforms[i-1].rotation) * (Transforms[i].position - Transforms[i-1].position),
                 Rotation = Transforms[i].rotation,
                 LocalRotation = Transforms[i].localRotation,
                 

@@ -39,6 +39,7 @@ public class MeteorWizardEnemy : BaseEnemy
         Squash.DoSquash();
         FlashSprite.Flash();
         yield return new WaitForSeconds(0.25f);
+        if (Target == null) yield break;
 
         SpriteRenderer.enabled = false;
 
@@ -116,13 +117,13 @@ public class MeteorWizardEnemy : BaseEnemy
     {
         EnemyAnimator.IsAttacking = true;
         yield return new WaitForSeconds(MeteorCastTime);
-        Singleton<RunManager>.Instance.StartCoroutine(Meteor(Target.transform.position));
+        if (Target != null) Singleton<RunManager>.Instance.StartCoroutine(Meteor(Target.transform.position));
 
         for (int i = 0; i < MeteorCount; i++)
         {
             if (Target == null)
             {
-                yield break;
+                break;
             }
 
             var offset = MeteorRadius;

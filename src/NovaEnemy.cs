@@ -61,6 +61,8 @@ public class NovaEnemy : BaseEnemy
 
                     yield return wSalvo;
                 }
+
+                lastShot = Time.time;
             }
         }
     }

@@ -56,6 +56,7 @@ public class SkullBatEnemy : BaseEnemy
                         MoveTowards(transform.position + transform.right * flip * 5f, Acceleration);
                         return !Health.IsAlive;
                     });
+                    if (!Health.IsAlive) yield break;
 
                     ShootSound.Play(transform.position);
                     ShootRegular(Target.position, 0f);

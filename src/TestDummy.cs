@@ -18,6 +18,11 @@ public class TestDummy : Entity
         Health.Modified += OnHealthModified;
     }
 
+    private void OnDisable()
+    {
+        Health.Modified -= OnHealthModified;
+    }
+
     public override void Update()
     {
         base.Update();

@@ -141,6 +141,12 @@ public class EnemiesTests : WorldTest
         Assert.All(straight, a => Assert.True(a < 0.1f));
         Assert.All(spread, a => Assert.True(a <= 25.1f));
         Assert.True(spread.Max() > 5f);
+
+        // Three shots in a cone of 30 degrees fly at 30 to either side and straight.
+        int shot = scene.ProjectileManager.Projectiles.Count;
+        enemy.ShootRegularCone(toPlayer.normalized, 3, 30f);
+        float[] cone = scene.ProjectileManager.Projectiles.Skip(shot).Select(p => Mathf.Round(Vector3.Angle(toPlayer, p.Forward))).OrderBy(a => a).ToArray();
+        Assert.Equal(new[] { 0f, 30f, 30f }, cone);
     }
 
     [Fact]

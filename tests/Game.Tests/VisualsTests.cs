@@ -48,6 +48,18 @@ public class VisualsTests : WorldTest
         Assert.False(together);
         Assert.All(legs, l => Assert.True(l.IKTarget.position.x > 1f));
         Assert.True(trail > 0.1f);
+
+        // A chain built on a turned root keeps its bones where they hang.
+        Transform root = new GameObject("Chain").transform;
+        root.rotation = Quaternion.Euler(0f, 90f, 0f);
+        Transform[] bones = { new GameObject("Bone 0").transform, new GameObject("Bone 1").transform };
+        bones[0].SetParent(root, false);
+        bones[1].SetParent(root, false);
+        bones[1].localPosition = new Vector3(0f, -0.3f, -0.1f);
+        Vector3 rest = bones[1].position;
+        root.gameObject.AddComponent<DampedChain>().Transforms = bones;
+        Host.Run(0.5f);
+        Assert.True(Vector3.Distance(rest, bones[1].position) < 0.01f);
         Assert.NotEqual(Vector3.one, Part<WobbleWalk>(strider.gameObject).transform.localScale);
         VisualEffect shadows = scene.GroundShadowManager.VisualEffect;
         Assert.Equal(2, Count(shadows));
