@@ -37,7 +37,7 @@ public class ShootBehaviour : EnemyBehaviour
         var side = Mathf.FloorToInt(SpreadCount / 2f);
         for (var i=-side; i<=side; ++i)
         {
-            var angle = (i / (SpreadCount / 2f)) * SpreadCone;
+            var angle = (i / Mathf.Max(side, 1f)) * SpreadCone;
             var rotation = Quaternion.Euler(0, angle, 0);
             var projectile = Singleton<ProjectileManager>.Instance.Create(
                 transform.position + SourceOffset * direction + Vector3.up, rotation * direction * ShotForce, 1f, 10f);

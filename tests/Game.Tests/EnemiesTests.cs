@@ -147,6 +147,14 @@ public class EnemiesTests : WorldTest
         enemy.ShootRegularCone(toPlayer.normalized, 3, 30f);
         float[] cone = scene.ProjectileManager.Projectiles.Skip(shot).Select(p => Mathf.Round(Vector3.Angle(toPlayer, p.Forward))).OrderBy(a => a).ToArray();
         Assert.Equal(new[] { 0f, 30f, 30f }, cone);
+
+        // The legacy enemy's volley of three spreads to its full 35 degrees on either side.
+        Enemy legacy = Object.Instantiate(scene.LegacyEnemy, Play.GroundNear(home, 6f), Quaternion.identity);
+        Host.RunUntil(() => legacy.Target != null && scene.ProjectileManager.Projectiles.Count == 0, 5f);
+        legacy.StartCoroutine(legacy.GetComponent<ShootBehaviour>().Behave());
+        Host.RunUntil(() => scene.ProjectileManager.Projectiles.Count > 0, 2f);
+        Vector3[] volley = scene.ProjectileManager.Projectiles.Select(p => p.Forward).ToArray();
+        Assert.Equal(70f, Mathf.Round(volley.Max(a => volley.Max(b => Vector3.Angle(a, b)))));
     }
 
     [Fact]
