@@ -150,6 +150,8 @@ public class MeteorWizardEnemy : BaseEnemy
 
     public override IEnumerator AI()
     {
+        // Shown again, as a life that ended mid-teleport left the sprite hidden.
+        SpriteRenderer.enabled = true;
         while (Health.IsAlive && Target != null)
         {
             yield return Teleport();

@@ -202,6 +202,14 @@ public class EnemiesTests : WorldTest
         coins = CoinsLeftInPools();
         Hit(hard, 500f);
         Assert.Equal(4, coins - CoinsLeftInPools());
+
+        // A meteor wizard killed while hidden in its teleport comes back from its pool visible.
+        MeteorWizardEnemy wizard = Spawn<MeteorWizardEnemy>(9f);
+        Host.RunUntil(() => !wizard.SpriteRenderer.enabled, 2f);
+        Hit(wizard, 500f);
+        Assert.Same(wizard, Spawn<MeteorWizardEnemy>(9f));
+        Host.Frame();
+        Assert.True(wizard.SpriteRenderer.enabled);
     }
 
     [Fact]
