@@ -141,6 +141,20 @@ public class EnemiesTests : WorldTest
         Assert.All(straight, a => Assert.True(a < 0.1f));
         Assert.All(spread, a => Assert.True(a <= 25.1f));
         Assert.True(spread.Max() > 5f);
+
+        // Three shots in a cone of 30 degrees fly at 30 to either side and straight.
+        int shot = scene.ProjectileManager.Projectiles.Count;
+        enemy.ShootRegularCone(toPlayer.normalized, 3, 30f);
+        float[] cone = scene.ProjectileManager.Projectiles.Skip(shot).Select(p => Mathf.Round(Vector3.Angle(toPlayer, p.Forward))).OrderBy(a => a).ToArray();
+        Assert.Equal(new[] { 0f, 30f, 30f }, cone);
+
+        // The legacy enemy's volley of three spreads to its full 35 degrees on either side.
+        Enemy legacy = Object.Instantiate(scene.LegacyEnemy, Play.GroundNear(home, 6f), Quaternion.identity);
+        Host.RunUntil(() => legacy.Target != null && scene.ProjectileManager.Projectiles.Count == 0, 5f);
+        legacy.StartCoroutine(legacy.GetComponent<ShootBehaviour>().Behave());
+        Host.RunUntil(() => scene.ProjectileManager.Projectiles.Count > 0, 2f);
+        Vector3[] volley = scene.ProjectileManager.Projectiles.Select(p => p.Forward).ToArray();
+        Assert.Equal(70f, Mathf.Round(volley.Max(a => volley.Max(b => Vector3.Angle(a, b)))));
     }
 
     [Fact]
@@ -188,6 +202,14 @@ public class EnemiesTests : WorldTest
         coins = CoinsLeftInPools();
         Hit(hard, 500f);
         Assert.Equal(4, coins - CoinsLeftInPools());
+
+        // A meteor wizard killed while hidden in its teleport comes back from its pool visible.
+        MeteorWizardEnemy wizard = Spawn<MeteorWizardEnemy>(9f);
+        Host.RunUntil(() => !wizard.SpriteRenderer.enabled, 2f);
+        Hit(wizard, 500f);
+        Assert.Same(wizard, Spawn<MeteorWizardEnemy>(9f));
+        Host.Frame();
+        Assert.True(wizard.SpriteRenderer.enabled);
     }
 
     [Fact]
