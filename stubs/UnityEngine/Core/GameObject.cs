@@ -125,6 +125,7 @@ namespace UnityEngine
             foreach (Transform child in transform.Children().ToArray()) child.gameObject.DestroyNow();
             foreach (Component c in components.ToArray()) c.DestroyNow();
             transform.SetParent(null);
+            transform.destroyed = true;
             base.DestroyNow();
             Host.Unregister(this);
         }
