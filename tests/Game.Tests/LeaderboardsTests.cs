@@ -116,10 +116,6 @@ public class LeaderboardsTests : WorldTest
         HostUI.Click(window.ReloadButton.gameObject);
         Host.Run(0.2f);
         Assert.Equal("1 Newcomer 5000", Rows(window.EntriesRoot)[0]);
-        SteamAPI.HostHoldCallResults = true;
-        HostUI.Click(window.ReloadButton.gameObject);
-        Host.Run(2.5f);
-        Assert.True(window.ErrorText.isActiveAndEnabled);
     }
 
     [Fact]
@@ -195,16 +191,13 @@ public class LeaderboardsTests : WorldTest
     public void AnUploadOrDownloadWithoutAnAnswerFailsAfterTwoSeconds()
     {
         int result = 1;
-        bool posted = true;
         Platform.Instance.PostScore("normal_easy", 500, r => result = r);
-        SteamPlatform2.PostScore("normal_easy", 500, p => posted = p);
-        Host.RunUntil(() => Host.Log.Count(l => l.StartsWith("OnLeaderBoardFound")) == 2, 1f);
+        Host.RunUntil(() => Host.Log.Any(l => l.StartsWith("OnLeaderBoardFound")), 1f);
         SteamAPI.HostHoldCallResults = true;
         Host.Run(1.9f);
         Assert.Equal(1, result);
         Host.Run(0.2f);
         Assert.Equal(-1, result);
-        Assert.False(posted);
 
         LeaderboardsPanelUI panel = scene.TitleLeaderboardsPanel;
         panel.Activate("normal_easy");

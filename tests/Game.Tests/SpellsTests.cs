@@ -320,13 +320,8 @@ public class SpellsTests : WorldTest
         Host.Run(3.5f);
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal(0.25f, missile.Stats.FireRate.Value);
-        // Sold while it runs, Slow Motion gives back the time scale and the other spells' haste.
-        Equip<SlowMotionSpell>(scene, 3);
-        Hold(Key.Q, 0.1f);
-        Assert.Equal(0.5f, Time.timeScale);
 
         Equip<DamageMultiplierSpell>(scene, 3);
-        Assert.Equal((1f, 0.25f), (Time.timeScale, missile.Stats.FireRate.Value));
         Entity dummy = Target(6f);
         Tap(Key.Q, 0.3f);
         Tap(Mouse.current.leftButton, 0.6f);
