@@ -141,14 +141,14 @@ public class BarrageProjectileSpell : Spell
             {
                 var projectile = projectiles[j];
                 var angle = -totalAngle / 2f + j * Angle;
-                var _rotation = Player.Aim.ProjectileSource.rotation * Quaternion.Euler(0f, angle, 0f);
-                var ppp = Player.transform.position + Vector3.up + Player.Aim.ProjectileSource.forward * (j % 2 == 0 ? 1f : 1.2f);
+                var rotation = Player.Aim.ProjectileSource.rotation * Quaternion.Euler(0f, angle, 0f);
+                var targetPosition = Player.transform.position + Vector3.up + Player.Aim.ProjectileSource.forward * (j % 2 == 0 ? 1f : 1.2f);
 
-                ppp += Vector3.Scale(
+                targetPosition += Vector3.Scale(
                     Quaternion.AngleAxis(angle, Player.Aim.AimDirection) * Player.Aim.ProjectileSource.up * Stats.Radius.Value,
                     new Vector3(1f, 1f, 1f));
 
-                projectile.transform.position = Vector3.Lerp(projectile.transform.position, ppp, Time.deltaTime * 20f);
+                projectile.transform.position = Vector3.Lerp(projectile.transform.position, targetPosition, Time.deltaTime * 20f);
                 // Each projectile points at a spot 40 units along the aim.
                 var forward = Player.transform.position + Player.Aim.AimDirection * 40f - projectile.transform.position;
                 projectile.transform.rotation = Quaternion.Slerp(projectile.transform.rotation, Quaternion.LookRotation(forward.normalized), Time.deltaTime * 20f);

@@ -62,14 +62,14 @@ public class BeamSpell : Spell
             // runs only while there is no target.
             if (targetHitBox == null)
             {
-                var rch = Physics.SphereCastAll(Player.Aim.ProjectileSource.position, Stats.Radius.Value, Player.Aim.AimDirection, Stats.Range.Value, TargetMask, QueryTriggerInteraction.Ignore)
+                var nearestHit = Physics.SphereCastAll(Player.Aim.ProjectileSource.position, Stats.Radius.Value, Player.Aim.AimDirection, Stats.Range.Value, TargetMask, QueryTriggerInteraction.Ignore)
                     .Select(rch => (rch, rch.collider.GetComponent<HitBox>()))
                     .Where(hit => hit.Item2 != null)
                     .OrderBy(hit => hit.rch.distance)
                     .FirstOrDefault();
 
-                targetHitBox = rch.Item2;
-                rigidbody = rch.rch.rigidbody;
+                targetHitBox = nearestHit.Item2;
+                rigidbody = nearestHit.rch.rigidbody;
             }
 
             var playerProjectileSourcePosition = Player.Aim.ProjectileSource.position;

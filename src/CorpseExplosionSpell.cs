@@ -12,9 +12,9 @@ public class CorpseExplosionSpell : SimpleSpell {
         foreach (var hit in hits) {
             var dsPrefab = DamageSourcePrefab;
             Object.Instantiate(dsPrefab, hit.transform.position, dsPrefab.transform.rotation).DamageParent = this;
-            var co = hit.GetComponent<Corpse>();
-            Object.Destroy(co.Health.gameObject);
-            co.Pool.Despawn(co);
+            var corpse = hit.GetComponent<Corpse>();
+            Object.Destroy(corpse.Health.gameObject);
+            corpse.Pool.Despawn(corpse);
             // Explosions are staggered 0.05 s apart instead of all landing on one frame.
             yield return new WaitForSeconds(0.05f);
         }

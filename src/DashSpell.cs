@@ -137,15 +137,15 @@ public class DashSpell : SimpleSpell {
 			// back one physics step after IsDashing is cleared.
 			Player.gameObject.layer = LayerMask.NameToLayer("PlayerDash");
 			if(CastSoundEffect != null) CastSoundEffect.Play(Player.transform.position);
-			float t = Time.time;
+			float dashStart = Time.time;
 
 			// Kinematic so physics forces don't fight the position being set directly each step.
 			Player.Rigidbody.isKinematic = true;
 
 			// Ends early if the player starts respawning, so the dash does not pull them back
 			// across the map.
-			while(TimeUtils.Since(t) <= duration && Player.State != EntityState.Spawning) {
-				var progress = TimeUtils.Since(t) / duration;
+			while(TimeUtils.Since(dashStart) <= duration && Player.State != EntityState.Spawning) {
+				var progress = TimeUtils.Since(dashStart) / duration;
 				ComposedSpell.CurrentStateProgress = progress;
 				Player.transform.position = Vector3.Lerp(startPosition, lastSafePosition, progress);
 

@@ -36,10 +36,10 @@ public class FireBackwardsSpellUpgrade : SpellUpgrade
         }
 
         // Mirrors the aim source offset behind the player horizontally while keeping its height.
-        var vector = Spell.Player.Aim.ProjectileSource.transform.position - Spell.Player.transform.position;
-        var height = vector.y;
-        vector.y = 0;
-        railSpell.FireRail(Spell.Player.transform.position + Vector3.up * height - vector, -Spell.Player.Aim.AimDirection, rail.ChargeIndex, strengthMultiplier);
+        var sourceOffset = Spell.Player.Aim.ProjectileSource.transform.position - Spell.Player.transform.position;
+        var height = sourceOffset.y;
+        sourceOffset.y = 0;
+        railSpell.FireRail(Spell.Player.transform.position + Vector3.up * height - sourceOffset, -Spell.Player.Aim.AimDirection, rail.ChargeIndex, strengthMultiplier);
     }
 
     private void OnFiredProjectile(Projectile projectile)

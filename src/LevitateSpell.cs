@@ -12,7 +12,7 @@ public class LevitateSpell : SimpleSpell {
 		var wait = new WaitForFixedUpdate();
 		float start = Time.time;
 
-		float ground = Player.transform.position.y + Lift;
+		float targetHeight = Player.transform.position.y + Lift;
 
 		// The player can't be hurt while levitating. This token is removed only after the loop
 		// ends, either by timeout or by death.
@@ -28,7 +28,7 @@ public class LevitateSpell : SimpleSpell {
 		while(Player.Health.IsAlive && TimeUtils.Since(start) < Stats.Duration.Value) {
 			// Over a gap deeper than the 4 unit probe, the last height found is kept.
 			if(Physics.Raycast(Player.transform.position + Vector3.up, Vector3.down, out var hit, 4f, Player.Movement.GroundMask, QueryTriggerInteraction.Ignore)) {
-				ground = hit.point.y + Lift;
+				targetHeight = hit.point.y + Lift;
 			}
 
 			yield return wait;
@@ -36,7 +36,7 @@ public class LevitateSpell : SimpleSpell {
 			ComposedSpell.CurrentStateProgress = TimeUtils.Since(start) / Stats.Duration.Value;
 			// Eases toward the target height, moving about 15 times the step time of the gap each
 			// physics step, so height changes are smoothed.
-			Player.transform.position = Vector3.Lerp(Player.transform.position, new Vector3(Player.transform.position.x, ground, Player.transform.position.z), Time.fixedDeltaTime * 15f);
+			Player.transform.position = Vector3.Lerp(Player.transform.position, new Vector3(Player.transform.position.x, targetHeight, Player.transform.position.z), Time.fixedDeltaTime * 15f);
 		}
 
 		Player.Health.RemoveInvulnerableToken(this);

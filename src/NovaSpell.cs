@@ -26,11 +26,11 @@ public class NovaSpell : ChargedSpell {
 	/// Even-indexed projectiles fly at full Force and odd-indexed ones at 80%, which gives the ring
 	/// two bands.
 	/// </summary>
-	private void LaunchProjectile(float angle, int i) {
+	private void LaunchProjectile(float angle, int index) {
 		var spawnPosition = Player.transform.position + Vector3.up;
 
 		var projectile = ProjectilePool.Spawn(spawnPosition, Quaternion.AngleAxis(angle, Vector3.up));
-		projectile.Initialize(this, Force * ((i % 2 == 0) ? 1f : 0.8f), projectile.Lifespan * Stats.Range.Value);
+		projectile.Initialize(this, Force * ((index % 2 == 0) ? 1f : 0.8f), projectile.Lifespan * Stats.Range.Value);
 
 		projectile.Bounce = Stats.Bounce.Value;
 		projectile.Pierce = Stats.Pierce.Value;

@@ -33,15 +33,15 @@ public class PlaceDamageSourceSpell : SimpleSpell {
 		// the charge is given back.
 		if(Physics.Raycast(ray.origin, ray.direction, out var hit, 5f, GroundMask, QueryTriggerInteraction.Ignore)) {
 			var position = hit.point;
-			var damage = DamageSourcePrefabs;
-			var rotation = damage.transform.rotation;
+			var prefab = DamageSourcePrefabs;
+			var rotation = prefab.transform.rotation;
 
 			if(UseForward) {
 				// Adds the aim heading on top of the prefab's own rotation.
 				rotation *= Quaternion.LookRotation(Player.Aim.AimDirection, Vector3.up);
 			}
 
-			var instantiatedDamageSource = Instantiate(damage, position, rotation);
+			var instantiatedDamageSource = Instantiate(prefab, position, rotation);
 			instantiatedDamageSource.InitializeSourceSpell(this);
 			instantiatedDamageSource.transform.localScale = Vector3.one * Stats.Radius.Value;
 

@@ -33,33 +33,33 @@ public class SlashSpell : ChargedSpell
 
         // The prefab's own scale is multiplied by the Range stat, so Range 1.5 turns a scale of 2
         // into 3.
-        Vector3 s = SlashPrefab.transform.localScale;
-        s *= Stats.Range.Value;
+        Vector3 scale = SlashPrefab.transform.localScale;
+        scale *= Stats.Range.Value;
 
         // Parented to the player so the slash moves with the forward lunge.
-        DamageSource ds = Instantiate(SlashPrefab, Player.transform.position + Vector3.up * 0.5f, Player.Aim.ProjectileSource.rotation, Player.transform);
-        ds.transform.localScale = s;
-        ds.InitializeSourceSpell(this);
+        DamageSource slash = Instantiate(SlashPrefab, Player.transform.position + Vector3.up * 0.5f, Player.Aim.ProjectileSource.rotation, Player.transform);
+        slash.transform.localScale = scale;
+        slash.InitializeSourceSpell(this);
         // Charges is the remaining count, so this ChargeIndex is one above it.
-        ds.ChargeIndex = Charges + 1;
-        ds.DamageParent = this;
-        Slashed?.Invoke(ds);
+        slash.ChargeIndex = Charges + 1;
+        slash.DamageParent = this;
+        Slashed?.Invoke(slash);
 
         // Odd-numbered slashes are mirrored and tilted the other way, so swings alternate left and
         // right.
         bool flip = slashSequence % 2 == 1;
-        ds.transform.RotateAround(ds.transform.position, ds.transform.forward, flip ? -15f : 15f);
+        slash.transform.RotateAround(slash.transform.position, slash.transform.forward, flip ? -15f : 15f);
 
         Player.PlayerAnimator.Swipe(slashSequence);
 
         if (flip)
         {
             // Negating X mirrors the slash to match the flipped tilt.
-            ds.transform.localScale = Vector3.Scale(ds.transform.localScale, new Vector3(-1f, 1f, 1f));
+            slash.transform.localScale = Vector3.Scale(slash.transform.localScale, new Vector3(-1f, 1f, 1f));
         }
 
         // Targets with no Rigidbody still take damage but get no knockback, hit effect or shake.
-        ds.DidDamage += (damageInfo) =>
+        slash.DidDamage += (damageInfo) =>
         {
             Rigidbody rb = damageInfo.HitBox.Health.GetComponent<Rigidbody>();
             if (rb == null)
@@ -139,13 +139,13 @@ public class SlashSpell : ChargedSpell
         // does not trigger it.
         if (chargeDuration > Stats.ChargeDuration.Value)
         {
-            DamageSource destructor = Instantiate(OmniSlashPrefab, Player.transform.position, Quaternion.identity, Player.transform);
-            destructor.transform.localScale *= Stats.Range.Value;
-            destructor.InitializeSourceSpell(this);
+            DamageSource omniSlash = Instantiate(OmniSlashPrefab, Player.transform.position, Quaternion.identity, Player.transform);
+            omniSlash.transform.localScale *= Stats.Range.Value;
+            omniSlash.InitializeSourceSpell(this);
             OmniSoundEffect.Play(Player.transform.position);
             Player.MakeInvulnerable(0.25f);
             IsCharged = false;
-            OmniSlashed?.Invoke(destructor);
+            OmniSlashed?.Invoke(omniSlash);
         }
 
         yield return null;

@@ -38,10 +38,10 @@ public class SplitOnHitSpellUpgrade : SpellUpgrade
 
         var position = damageInfo.Source.transform.position;
         var direction = damageInfo.Source.transform.forward;
-        var rotation = Quaternion.Euler(0, Angle, 0) * direction;
-        FireProjectile(position, rotation, direction);
+        var splitDirection = Quaternion.Euler(0, Angle, 0) * direction;
+        FireProjectile(position, splitDirection, direction);
         // Second direction mirrors the first across the source's right axis for a symmetric pair.
-        FireProjectile(position, Vector3.Reflect(rotation, damageInfo.Source.transform.right), direction);
+        FireProjectile(position, Vector3.Reflect(splitDirection, damageInfo.Source.transform.right), direction);
     }
 
     private void FireProjectile(Vector3 position, Vector3 direction, Vector3 forward)
