@@ -129,7 +129,7 @@ public class BeamSpell : Spell
 
             for (var j = 0; j < Segments; j++)
             {
-                var t = (float)j / (float)Segments;
+                var t = (float)j / Segments;
 
                 var angle = Quaternion.LookRotation(direction.normalized);
 

@@ -60,7 +60,7 @@ public class BerzerkSpell : SimpleSpell, ISpellInfoStat {
         RunManager.Instance.Player.Stats.MovementSpeedStat.RemoveModifier(movementModifier);
         base.OnUnequipped(composedSpell);
     }
-    public System.Collections.Generic.List<StatInfo> GetSpellStatInfos() {
+    public List<StatInfo> GetSpellStatInfos() {
         List<StatInfo> statInfos = new List<StatInfo>();
         statInfos.Add(SpellStats.GetStatInfo<float>("statinfo_haste_multiplier", HasteMultiplier));
         return statInfos;

@@ -60,8 +60,8 @@ public class ComposedSpell : DamageSource, IPurchasable, ISellable {
         cs.Equip(spells, slot);
         yield return null;
     }
-    public event System.Action<ComposedSpell> Equipped;
-    public event System.Action<ComposedSpell> Unequipped;
+    public event Action<ComposedSpell> Equipped;
+    public event Action<ComposedSpell> Unequipped;
     public void Equip(SpellsAction spells, int slot) {
         this.spells = spells;
         DamageParent = spells;
