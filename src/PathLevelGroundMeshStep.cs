@@ -262,17 +262,17 @@ public class PathLevelGroundMeshStep : PathLevelGeneratorStep {
             return current.AutoTile == 15 && other.AutoTile == 15 && current.Type == other.Type && lookup[x + ox, y + oy] == false;
         }
 
-        // resolution is assigned before GTP is first called in the coverage section, so it is
-        // never read while unassigned. The +4 undoes the 4 tile margin used by the foliage texture
-        // offset.
-        Vector2Int GTP(int x, int y) {
+        // resolution is assigned before HeightMapToTile is first called in the coverage section, so
+        // it is never read while unassigned. The +4 undoes the 4 tile margin used by the foliage
+        // texture offset.
+        Vector2Int HeightMapToTile(int x, int y) {
             int ix = Mathf.FloorToInt(x / (resolution * 1.0f));
             int iy = Mathf.FloorToInt(y / (resolution * 1.0f));
             return new Vector2Int(ix + 4, iy + 4);
         }
 
-        GroundTile GGTHMP(int x, int y) {
-            Vector2Int ip = GTP(x, y);
+        GroundTile GroundTileAtHeightMap(int x, int y) {
+            Vector2Int ip = HeightMapToTile(x, y);
             if (ip.x < 0 || ip.x >= groundTiles.GetLength(0) || ip.y < 0 || ip.y >= groundTiles.GetLength(1)) {
                 return null;
             }
@@ -297,12 +297,12 @@ public class PathLevelGroundMeshStep : PathLevelGeneratorStep {
                         // The merged block is lowered by up to 2/16 and all four tiles share the
                         // height. The quad itself is placed at the pre-lowering height because
                         // tile is the same object as groundTiles[x, y] and Height was already read
-                        // into c.
-                        float c = tile.Height + rng.Range(-2, 0) / 16f;
-                        groundTiles[x, y].Height = c;
-                        groundTiles[x + 1, y].Height = c;
-                        groundTiles[x, y + 1].Height = c;
-                        groundTiles[x + 1, y + 1].Height = c;
+                        // into blockHeight.
+                        float blockHeight = tile.Height + rng.Range(-2, 0) / 16f;
+                        groundTiles[x, y].Height = blockHeight;
+                        groundTiles[x + 1, y].Height = blockHeight;
+                        groundTiles[x, y + 1].Height = blockHeight;
+                        groundTiles[x + 1, y + 1].Height = blockHeight;
                         // The quad is centred half a tile over so that its size of 2 covers the 2
                         // by 2 block.
                         builder.AddSimpleQuad(new Vector3(x + 0.5f, tile.Height, y + 0.5f) + offset, Quaternion.LookRotation(Vector3.up, Vector3.forward), 2, topleftuv, bottomrightuv);
@@ -398,7 +398,7 @@ public class PathLevelGroundMeshStep : PathLevelGeneratorStep {
 
         //Create the ground coverage mesh.
         resolution = 2;
-        int kr = Subdivisions * resolution;
+        int samplesPerTile = Subdivisions * resolution;
         float[,] heightMap = new float[groundTiles.GetLength(0) * resolution, groundTiles.GetLength(1) * resolution];
         Mesh mesh = new Mesh();
         // 32-bit indices are needed because the vertex count can pass the 65535 limit of 16-bit
@@ -411,7 +411,7 @@ public class PathLevelGroundMeshStep : PathLevelGeneratorStep {
         for (int y = 0; y < heightMap.GetLength(1)-1; y++) {
             for (int x = 0; x < heightMap.GetLength(0)-1; x++) {
                 //Get ground tile from global pos
-                GroundTile tile = GGTHMP(x, y);
+                GroundTile tile = GroundTileAtHeightMap(x, y);
                 if (tile == null) {
                     heightMap[x, y] = 0;
                 } else {
@@ -420,7 +420,7 @@ public class PathLevelGroundMeshStep : PathLevelGeneratorStep {
                     float height = tile.Height + tile.Foliage * 0.5f;
                     //now check for each surrounding tile if we're the largest height.
                     foreach (var dir in Vector2IntUtils.Directions8) {
-                        GroundTile otherTile = GGTHMP(x + dir.x, y + dir.y);
+                        GroundTile otherTile = GroundTileAtHeightMap(x + dir.x, y + dir.y);
                         if (otherTile != null) {
                             float otherHeight = otherTile.Height + otherTile.Foliage * 0.5f;
                             if (otherHeight > height) {
@@ -434,12 +434,12 @@ public class PathLevelGroundMeshStep : PathLevelGeneratorStep {
             }
         }
 
-        // The loops stop kr samples short of the end because GTP adds the 4 tile offset, and this
-        // bounds the lookups near the far edge.
-        for (int y = 0; y < heightMap.GetLength(1)-kr; y++) {
-            for (int x = 0; x < heightMap.GetLength(0)-kr; x++) {
+        // The loops stop samplesPerTile samples short of the end because HeightMapToTile adds the
+        // 4 tile offset, and this bounds the lookups near the far edge.
+        for (int y = 0; y < heightMap.GetLength(1)-samplesPerTile; y++) {
+            for (int x = 0; x < heightMap.GetLength(0)-samplesPerTile; x++) {
                 //Get ground tile from global pos
-                GroundTile tile = GGTHMP(x, y);
+                GroundTile tile = GroundTileAtHeightMap(x, y);
                 if (tile != null && tile.Foliage >= generator.MatcherLibrary.FoliageThreshold) {
                     int i = res.Count;
                     var p0 = new Vector3(x, heightMap[x, y  ], y);

@@ -46,8 +46,8 @@ public class PathLevelSpawnPointPlacer : PathLevelGeneratorStep {
               // A point is kept only if a 1.25 radius sphere raised 1.35 above it touches no
               // collider, so props placed earlier block spawns.
               if (Physics.OverlapSphere(pos + Vector3.up * 1.35f, 1.25f).Length == 0) {
-                SpawnPoint t = Instantiate(SpawnPointPrefab, pos, Quaternion.identity, Root);
-                generator.SpawnPoints.Add(t);
+                SpawnPoint spawnPoint = Instantiate(SpawnPointPrefab, pos, Quaternion.identity, Root);
+                generator.SpawnPoints.Add(spawnPoint);
               }
             }
           }

@@ -43,7 +43,7 @@ public class PathLevelTileTransitionMatcher : MonoBehaviour {
     // random number.
     if (Enabled && Diagonal == isDiagonal && random.Float() < Chance) {
       // With ToAnyType empty, only ToType is matched; a null neighbour matches neither and fails.
-      if (from?.Type == FromType && ((ToAnyType.Length != 0 && ToAnyType.Any(tat => tat == to?.Type)) || to?.Type == ToType)) {
+      if (from?.Type == FromType && ((ToAnyType.Length != 0 && ToAnyType.Any(type => type == to?.Type)) || to?.Type == ToType)) {
         // RequireConnection must equal the connection state, so false demands no connection rather
         // than ignoring it.
         if (RequireConnection == from.GetConnection(direction) &&

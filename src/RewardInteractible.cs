@@ -101,8 +101,8 @@ public class RewardInteractible : Interactible
         Icon.sprite = shopItem.Icon;
         // Yes shows the pickup prompt; any No shows the result's enum name in snake case as a key,
         // e.g. NoMissingDependency -> "on_interact_result_no_missing_dependency", tinted pink.
-        var bad = lastInteractResult.IsYes() ? (Singleton<LocalizationManager>.Instance.Get("pickup_shop_item_prompt", false) ?? "") : $"<color=#{ColorUtility.ToHtmlStringRGB(ColorUtils.Pink)}>{Singleton<LocalizationManager>.Instance.Get("on_interact_result_"+StringUtils.ToSnakeCase(lastInteractResult.ToString()), false)}</color>";
-        var prompt = $"{bad}\n<size=200%><b><color=#{ColorUtility.ToHtmlStringRGB(ColorUtils.Cyan)}>{shopItem.Name}</color></b></size>\n{shopItem.Description}";
+        var promptLine = lastInteractResult.IsYes() ? (Singleton<LocalizationManager>.Instance.Get("pickup_shop_item_prompt", false) ?? "") : $"<color=#{ColorUtility.ToHtmlStringRGB(ColorUtils.Pink)}>{Singleton<LocalizationManager>.Instance.Get("on_interact_result_"+StringUtils.ToSnakeCase(lastInteractResult.ToString()), false)}</color>";
+        var prompt = $"{promptLine}\n<size=200%><b><color=#{ColorUtility.ToHtmlStringRGB(ColorUtils.Cyan)}>{shopItem.Name}</color></b></size>\n{shopItem.Description}";
         DescriptionText.text = prompt;
     }
 
@@ -182,7 +182,7 @@ public class RewardInteractible : Interactible
         if (shopItem != null && result.IsYes())
         {
             // Kept in a local because Clear nulls the field before the purchase coroutine runs.
-            var tmp = shopItem;
+            var purchasedItem = shopItem;
             // Cleared before purchasing so a second interact sees a null item and is refused.
             Clear();
 
@@ -191,7 +191,7 @@ public class RewardInteractible : Interactible
             // Blocks CanInteract while OnPurchase yields; if that coroutine is stopped, the flag
             // stays set.
             interacting = true;
-            yield return tmp.OnPurchase(interact);
+            yield return purchasedItem.OnPurchase(interact);
             interacting = false;
 
             Singleton<EffectsManager>.Instance.RewardPicked(transform.position);

@@ -181,7 +181,7 @@ public class ShopItemInteractible : Interactible
         Debug.Log($"CanPurchase {result}");
         if (shopItem != null && result.IsYes())
         {
-            var tmp = shopItem;
+            var purchasedItem = shopItem;
             // Read before Clear, since CurrentCost becomes 9999 once shopItem is null.
             var cost = -CurrentCost;
             Clear();
@@ -192,7 +192,7 @@ public class ShopItemInteractible : Interactible
             // Currency is taken before OnPurchase runs and is not returned if the purchase effects
             // fail.
             interact.Player.Currency.Modify(cost);
-            yield return tmp.OnPurchase(interact);
+            yield return purchasedItem.OnPurchase(interact);
             interacting = false;
 
             Singleton<EffectsManager>.Instance.RewardPicked(transform.position);

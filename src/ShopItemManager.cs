@@ -229,11 +229,11 @@ public class ShopItemManager : Singleton<ShopItemManager>
         {
             if (item.Type == ShopItemType.SpellUpgrade)
             {
-                var upgradableSpell = item.GetComponent<SpellUpgradeReward>();
+                var upgradeReward = item.GetComponent<SpellUpgradeReward>();
 
-                Debug.Log("SPELL UPGRADE " + upgradableSpell.Spell.ComposedSpell.ShopItem.Name);
+                Debug.Log("SPELL UPGRADE " + upgradeReward.Spell.ComposedSpell.ShopItem.Name);
 
-                foreach (var upgrade in upgradableSpell.SpellUpgrades)
+                foreach (var upgrade in upgradeReward.SpellUpgrades)
                 {
                     Debug.Log("UPGRADE: " + upgrade.Name);
                 }

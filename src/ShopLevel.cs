@@ -42,21 +42,21 @@ public class ShopLevel : Level
 		// an earlier visit.
 		shopItemInteractibles.Clear();
 
-		List<Vector3> campExtraPositions = GetSpawnPointsByDistance(player.transform.position, 8f);
+		List<Vector3> spawnPositions = GetSpawnPointsByDistance(player.transform.position, 8f);
 		List<Interactible> interactibles = new List<Interactible>();
 		List<ShopItem> items = GetRandomItems();
 		
 		foreach (ShopItem randomItem in items)
 		{
-			ShopItemInteractible shopInteractible = Instantiate(ShopItemInteractiblePrefab, campExtraPositions.PutFirstLast(), ShopItemInteractiblePrefab.transform.rotation);
+			ShopItemInteractible shopInteractible = Instantiate(ShopItemInteractiblePrefab, spawnPositions.PutFirstLast(), ShopItemInteractiblePrefab.transform.rotation);
 			shopInteractible.Initialize(randomItem);
 			shopInteractible.PriceMultiplier = PriceMultiplier;
 			
 			interactibles.Add(shopInteractible);
 			shopItemInteractibles.Add(shopInteractible);
 		}
-		interactibles.Add(Instantiate(SacrificeInteractiblePrefab, campExtraPositions.PutFirstLast(), SacrificeInteractiblePrefab.transform.rotation));
-		RerollInteractible reroll = Instantiate(RerollInteractiblePrefab, campExtraPositions.PutFirstLast(), RerollInteractiblePrefab.transform.rotation);
+		interactibles.Add(Instantiate(SacrificeInteractiblePrefab, spawnPositions.PutFirstLast(), SacrificeInteractiblePrefab.transform.rotation));
+		RerollInteractible reroll = Instantiate(RerollInteractiblePrefab, spawnPositions.PutFirstLast(), RerollInteractiblePrefab.transform.rotation);
 		reroll.Shop = this;
 		interactibles.Add(reroll);
 
@@ -129,9 +129,9 @@ public class ShopLevel : Level
 		// replaces the first item, so the count stays the same.
 		if (RunManager.Instance.Player.Health.Amount <= RunManager.Instance.Player.Health.Max - 40f)
 		{
-			ShopItem rewardRarity = random.Item(ShopItemManager.Instance.Items, null, si => si.Type == ShopItemType.Heal);
+			ShopItem healItem = random.Item(ShopItemManager.Instance.Items, null, si => si.Type == ShopItemType.Heal);
 			items.RemoveAt(0);
-			items.Add(rewardRarity);
+			items.Add(healItem);
 		}
 		
 		return items;

@@ -11,13 +11,13 @@ public class SimpleParallax : MonoBehaviour
 
     private void Update()
     {
-        float val = Value + Mathf.Sin(Time.time * SineFrequency) * SineAmplitude;
+        float offset = Value + Mathf.Sin(Time.time * SineFrequency) * SineAmplitude;
         for (int i = 0; i < transform.childCount; i++)
         {
             // Child index maps to 0 up to just under 1 on the curve; the last child never samples
             // t = 1.
             float t = (float)i / (float)transform.childCount;
-            transform.GetChild(i).localPosition = new Vector3(0f, Parallax * val * ParallaxCurve.Evaluate(t), 0f);
+            transform.GetChild(i).localPosition = new Vector3(0f, Parallax * offset * ParallaxCurve.Evaluate(t), 0f);
         }
     }
 }

@@ -134,11 +134,11 @@ public class SurvivalMusicPlayer : MonoBehaviour {
 
             // Equal-power pan. At Crossfade 0 both gains are √0.5 ≈ 0.707; at -1 only the main
             // loop plays, and at +1 only the crossfade layer plays.
-            float l = Mathf.Clamp01(Mathf.Sqrt(0.5f * (1f - Crossfade))) * volume;
-            float cfl = Mathf.Clamp01(Mathf.Sqrt(0.5f * (1f + Crossfade))) * volume;
+            float loopGain = Mathf.Clamp01(Mathf.Sqrt(0.5f * (1f - Crossfade))) * volume;
+            float crossfadeGain = Mathf.Clamp01(Mathf.Sqrt(0.5f * (1f + Crossfade))) * volume;
 
-            data[i] = (sampleLeft * l) + crossfadeSampleLeft * cfl;
-            data[i + 1] = (sampleRight * l) + crossfadeSampleRight * cfl;
+            data[i] = (sampleLeft * loopGain) + crossfadeSampleLeft * crossfadeGain;
+            data[i + 1] = (sampleRight * loopGain) + crossfadeSampleRight * crossfadeGain;
         }
 
         currentBufferStart = j / 2;
@@ -183,10 +183,10 @@ public class SurvivalMusicPlayer : MonoBehaviour {
         // Marker Start and Length are scaled into sample frames by (60 / BPM) * 100.
         float loopMultiplier = ((60f / BPM) * 100f);
 
-        foreach (XmlNode id in markers) {
-            var ID = int.Parse(id.SelectSingleNode("int[@name='ID']").Attributes["value"].Value);
-            int Start = Mathf.FloorToInt(float.Parse(id.SelectSingleNode("float[@name='Start']").Attributes["value"].Value, System.Globalization.CultureInfo.InvariantCulture) * loopMultiplier);
-            int Length = Mathf.FloorToInt(float.Parse(id.SelectSingleNode("float[@name='Length']").Attributes["value"].Value, System.Globalization.CultureInfo.InvariantCulture) * loopMultiplier);
+        foreach (XmlNode marker in markers) {
+            var ID = int.Parse(marker.SelectSingleNode("int[@name='ID']").Attributes["value"].Value);
+            int Start = Mathf.FloorToInt(float.Parse(marker.SelectSingleNode("float[@name='Start']").Attributes["value"].Value, System.Globalization.CultureInfo.InvariantCulture) * loopMultiplier);
+            int Length = Mathf.FloorToInt(float.Parse(marker.SelectSingleNode("float[@name='Length']").Attributes["value"].Value, System.Globalization.CultureInfo.InvariantCulture) * loopMultiplier);
             int End = Start + Length;
             loops.Add(new AudioLoop { Start = Start, End = End, Length = Length, Channels = clip.channels });
         }
@@ -211,8 +211,8 @@ public class SurvivalMusicPlayer : MonoBehaviour {
             return 0;
         }
         double sampleIndex = time * sampleRate;
-        double barDuration = (time % BeatDuration) * sampleRate;
-        sampleIndex += barDuration;
+        double barOffset = (time % BeatDuration) * sampleRate;
+        sampleIndex += barOffset;
         int index = loops.FindIndex(l => sampleIndex >= l.Start && sampleIndex < l.End);
         if (index < 0) {
             return loops.Count - 1;
