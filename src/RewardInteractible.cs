@@ -58,7 +58,7 @@ public class RewardInteractible : Interactible
         // upper int bound).
         foreach (var randomizable in shopItem.GetComponents<IRandomizable>())
         {
-            randomizable.Randomize(UnityEngine.Random.Range(0, 9999));
+            randomizable.Randomize(Random.Range(0, 9999));
         }
 
         Icon.sprite = shopItem.Icon;

@@ -78,7 +78,7 @@ public class ShopItemInteractible : Interactible
 
         foreach (var randomizable in shopItem.GetComponents<IRandomizable>())
         {
-            randomizable.Randomize(UnityEngine.Random.Range(0, 9999));
+            randomizable.Randomize(Random.Range(0, 9999));
         }
 
         Icon.transform.localScale = Vector3.one * 0.75f;

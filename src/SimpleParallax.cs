@@ -16,7 +16,7 @@ public class SimpleParallax : MonoBehaviour
         {
             // Child index maps to 0 up to just under 1 on the curve; the last child never samples
             // t = 1.
-            float t = (float)i / (float)transform.childCount;
+            float t = (float)i / transform.childCount;
             transform.GetChild(i).localPosition = new Vector3(0f, Parallax * offset * ParallaxCurve.Evaluate(t), 0f);
         }
     }

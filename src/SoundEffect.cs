@@ -25,7 +25,7 @@ public class SoundEffect : ScriptableObject
         if (Singleton<ObjectPoolManager>.Instance == null || Singleton<ObjectPoolManager>.Instance.SoundEffectSource == null || Singleton<ObjectPoolManager>.Instance.SoundEffectSource.Inactive.Count == 0)
             return null;
 
-        if (Variations == null || Variations == null || Variations.Length == 0)
+        if (Variations == null || Variations.Length == 0)
             return null;
         var clip = Variations[Random.Range(0 , Variations.Length)];
         if (clip == null)
