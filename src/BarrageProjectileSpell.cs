@@ -163,7 +163,6 @@ public class BarrageProjectileSpell : Spell
     public override IEnumerator Test(float duration)
     {
         var start = Time.time;
-        var interval = Time.time;
 
         while (TimeUtils.Since(start) < duration)
         {

@@ -95,9 +95,7 @@ public class DashSpell : SimpleSpell {
 
 		var direction = Player.Movement.LastMove.normalized;
 		var duration = Duration;
-		var speed = Speed;
 		var distance = Stats.Range.Value;
-		var start = Time.time;
 		var startPosition = Player.transform.position;
 
 		var lastSafePosition = startPosition;
