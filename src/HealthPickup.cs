@@ -21,14 +21,14 @@ public class HealthPickup : Pickup, IDamageSource
 
 	public override void DoPickup(PickupAction action)
 	{
-		HitBox component = action.GetComponent<HitBox>();
+		HitBox hitBox = action.GetComponent<HitBox>();
 		DamageInfo damage = new DamageInfo
 		{
 			Delta = Amount,
 			Source = this,
-			HitBox = component
+			HitBox = hitBox
 		};
-		component.DoDamage(damage);
+		hitBox.DoDamage(damage);
 		base.DoPickup(action);
 	}
 

@@ -14,14 +14,14 @@ public class HealthScreenEffect : MonoBehaviour
     private float baseIntensity = 0.02f;
     private ChromaticAberration chromaticAberration;
 
-    private float last = -1000f;
+    private float lastHit = -1000f;
 
     private void OnEnable()
     {
         Health.Modified += OnHealthModified;
         // Starts far in the past so the hit curve begins at its resting end rather than as a fresh
         // hit.
-        last = -1000f;
+        lastHit = -1000f;
 
         foreach (var component in VolumeProfile.components)
         {
@@ -43,7 +43,7 @@ public class HealthScreenEffect : MonoBehaviour
         if (chromaticAberration == null)
             return;
 
-        float t = TimeUtils.Since(last);
+        float t = TimeUtils.Since(lastHit);
         // At 20 health or less a constant 0.125 is added, and the overlay gets 4.5 times that.
         float low = Health.Amount <= 20f ? 0.125f : 0f;
         // Slow motion adds to the effect: timeScale 0.5 adds 0.25.
@@ -58,6 +58,6 @@ public class HealthScreenEffect : MonoBehaviour
         // Only damage, a negative delta, restarts the hit curve.
         if (damageInfo.Delta >= 0f)
             return;
-        last = Time.time;
+        lastHit = Time.time;
     }
 }

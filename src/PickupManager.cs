@@ -33,9 +33,9 @@ public class PickupManager : Singleton<PickupManager>
         }
         // Coin count is hp divided by the difficulty health multiplier, then by Divisor, rounded
         // up: 100 hp at multiplier 1 and Divisor 20 gives 5; 0 hp gives none.
-        int i = Mathf.CeilToInt(hp / Singleton<RunManager>.Instance.Difficulty.EnemyHealthMultiplier / this.Divisor);
+        int coinCount = Mathf.CeilToInt(hp / Singleton<RunManager>.Instance.Difficulty.EnemyHealthMultiplier / this.Divisor);
         int spawnedBig = 0;
-        for (int j = 0; j < i; j++)
+        for (int j = 0; j < coinCount; j++)
         {
             // At most one big coin per drop.
             bool big = UnityEngine.Random.value < BigCurrencyChance && spawnedBig == 0;
@@ -47,7 +47,7 @@ public class PickupManager : Singleton<PickupManager>
         // The big sound replaces the normal one whenever a big coin dropped.
         if (spawnedBig > 0)
             CurrencyDropBigSoundEffect.Play(position, 1f, 1f);
-        else if (i > 0)
+        else if (coinCount > 0)
             CurrencyDropSoundEffect.Play(position, 1f, 1f);
     }
 }

@@ -148,9 +148,9 @@ public class Player : Entity
 		Flash();
 		while (TimeUtils.Since(start) < duration)
 		{
-			float num = TimeUtils.Since(start);
+			float elapsed = TimeUtils.Since(start);
 			// Blinks the sprite: visible for 0.03 s out of every 0.05 s.
-			BodySprite.enabled = num % 0.05f < 0.03f;
+			BodySprite.enabled = elapsed % 0.05f < 0.03f;
 			yield return null;
 		}
 		// Left visible, so a blink phase cannot leave the player hidden.
@@ -220,20 +220,20 @@ public class Player : Entity
 	{
 		// A rise in the maximum heals by the same amount: going from a maximum of 100 to 120 heals
 		// 20.
-		float num = maxHealthStat.Value - base.Health.Max;
-		float num2 = maxHealthStat.Value - base.Health.Amount;
+		float maxIncrease = maxHealthStat.Value - base.Health.Max;
+		float headroom = maxHealthStat.Value - base.Health.Amount;
 		base.Health.Max = maxHealthStat.Value;
-		if (num > 0f)
+		if (maxIncrease > 0f)
 		{
-			Heal(num);
+			Heal(maxIncrease);
 		}
 		// If health is above the new maximum, the excess is removed as a damage event.
-		if (num2 < 0f)
+		if (headroom < 0f)
 		{
 			DamageInfo damageInfo = new DamageInfo
 			{
 				Source = this,
-				Delta = num2,
+				Delta = headroom,
 				HitBox = HitBox
 			};
 			base.Health.Modify(damageInfo);

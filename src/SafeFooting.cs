@@ -48,9 +48,9 @@ public class SafeFooting : MonoBehaviour
                 // otherwise the player is near an edge and the spot is not recorded.
                 for (var j = 0; j < 8; j++)
                 {
-                    var a = (j / 8f) * 360f;
+                    var angle = (j / 8f) * 360f;
 
-                    if (!Physics.Raycast(transform.position + Vector3.up + Quaternion.Euler(0f, a, 0f) * Vector3.forward, Vector3.down, 2f, GroundingMask, QueryTriggerInteraction.Ignore))
+                    if (!Physics.Raycast(transform.position + Vector3.up + Quaternion.Euler(0f, angle, 0f) * Vector3.forward, Vector3.down, 2f, GroundingMask, QueryTriggerInteraction.Ignore))
                     {
                         return;
                     }
