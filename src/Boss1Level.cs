@@ -50,10 +50,10 @@ public class Boss1Level : Level {
       for (int x = 1; x < LevelSize.x - 1; x++) {
         if (tiles[x, y].Type == PathTileType.Ground) {
           foreach (Vector2Int d in Vector2IntUtils.Directions4) {
-            PathTileType st = tiles[x + d.x, y + d.y].Type;
+            PathTileType neighbourType = tiles[x + d.x, y + d.y].Type;
             // Ground links to every neighbour that is not a wall and not of type value zero, and
             // both tiles record the link.
-            if (st != PathTileType.Wall && st != 0) {
+            if (neighbourType != PathTileType.Wall && neighbourType != 0) {
               tiles[x, y].SetConnection(d);
               tiles[x + d.x, y + d.y].SetConnection(-d);
             }

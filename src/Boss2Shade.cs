@@ -344,14 +344,14 @@ public class Boss2Shade : Entity
         }
     }
     
-    private IEnumerator SpiralProjectiles(int count, float speed = 1, float force = 1, float interval = 1, int count2 = 50)
+    private IEnumerator SpiralProjectiles(int count, float speed = 1, float force = 1, float interval = 1, int steps = 50)
     {
         Debug.Log($"SpiralProjectiles {count}");
         var wfp = new WaitForSeconds(0.05f * interval);
         // Streams are spaced evenly around the circle: count 3 gives 120 degrees apart.
-        var a = 360f / count;
+        var streamSpacing = 360f / count;
         yield return new WaitForSeconds(0.75f);
-        for (int i = 0; i < count2; i++)
+        for (int i = 0; i < steps; i++)
         {
             if (IsDead) { break; }
             for (int k = 0; k < count; k++)
@@ -359,7 +359,7 @@ public class Boss2Shade : Entity
                 // With speed 1 the pattern turns 1.8 degrees per step, so the default 50 steps
                 // sweep 90 degrees in about 2.5 seconds.
                 var offsetAngle = ((i) / 100f) * 360 * (0.5f) * speed;
-                var q = Quaternion.Euler(0, offsetAngle + (k * a), 0);
+                var q = Quaternion.Euler(0, offsetAngle + (k * streamSpacing), 0);
                 Singleton<ProjectileManager>.Instance.Create(
                     transform.position + (Vector3.up) + (q * Vector3.right * 3),
                     q * Vector3.right * 40f * force, 2, 20);

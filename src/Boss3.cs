@@ -109,9 +109,9 @@ public class Boss3 : Boss {
             HeadAssembly.transform.forward = Vector3.Slerp(HeadAssembly.transform.forward, (lookPosition - HeadAssembly.position).FlatY(), Time.fixedDeltaTime * 8f);
 
             // Picks one usable move at random; null means none is ready this step.
-            var c = random.Item(moves, m => m.CanUse());
-            if (c != null) {
-                yield return c.Use();
+            var move = random.Item(moves, m => m.CanUse());
+            if (move != null) {
+                yield return move.Use();
                 yield return new WaitForSeconds(1);
             }
             yield return wffu;
@@ -119,7 +119,7 @@ public class Boss3 : Boss {
 
         // From here on the boss cannot be hurt again while its death plays out.
         Health.AddInvulnerableToken(this);
-        foreach (var h in GetComponentsInChildren<HitBox>()) h.enabled = false;
+        foreach (var hitBox in GetComponentsInChildren<HitBox>()) hitBox.enabled = false;
 
         Singleton<RunManager>.Instance.Player.DisablePlayerAction();
         Singleton<CameraFollow>.Instance.Source = transform;

@@ -124,7 +124,7 @@ internal class Boss3ShootMove : Boss3Move
     {
         animator.SetTrigger("Shoot");
         boss.ChargeSound.Play(boss.transform.position);
-        var lastShotInterval = Time.time;
+        var lastShot = Time.time;
         var targetDeltaFlat = TargetDelta.FlatY();
         yield return CoroutineUtils.DurationFixedUpdate(6f, t =>
         {
@@ -137,19 +137,19 @@ internal class Boss3ShootMove : Boss3Move
             // The two streams sweep in mirror image, 20 degrees each side of the frozen aim,
             // crossing as the sine changes sign.
             var offsetAngle = 20 * Mathf.Sin(t * 4);
-            var a = transform.position + (Quaternion.Euler(0, offsetAngle, 0) * targetDeltaFlat);
-            var offsetAngle2 = -20 * Mathf.Sin(t * 4);
-            var a2 = transform.position + (Quaternion.Euler(0, offsetAngle2, 0) * targetDeltaFlat);
+            var aimPoint = transform.position + (Quaternion.Euler(0, offsetAngle, 0) * targetDeltaFlat);
+            var mirroredOffsetAngle = -20 * Mathf.Sin(t * 4);
+            var mirroredAimPoint = transform.position + (Quaternion.Euler(0, mirroredOffsetAngle, 0) * targetDeltaFlat);
             if (t < 2f)
             {
                 TurnTowards(transform.position + (targetDeltaFlat * 10), 10);
                 Body.transform.forward = Vector3.Slerp(Body.transform.forward, Target.position - Body.position, Time.fixedDeltaTime * 10);
             }
-            else if ((t > 2f) && (t < 2.95f) && (TimeUtils.Since(lastShotInterval) > 1 / 60f))
+            else if ((t > 2f) && (t < 2.95f) && (TimeUtils.Since(lastShot) > 1 / 60f))
             {
-                ShootRegular(a, 0.1f, 3);
-                ShootRegular(a2, 0.1f, 3);
-                lastShotInterval = Time.time;
+                ShootRegular(aimPoint, 0.1f, 3);
+                ShootRegular(mirroredAimPoint, 0.1f, 3);
+                lastShot = Time.time;
             }
             return !Health.IsAlive;
         });
@@ -221,9 +221,9 @@ internal class Boss3MeteorsMove : Boss3Move
             if (!boss.Health.IsAlive) { break; }
             // Each meteor lands within 5 units on each axis of where the target is at that moment;
             // 20 meteors take about 4 seconds.
-            var v = (boss.Target.position) + new Vector3(Random.Range(-5f, 5f), 0, Random.Range(-5f, 5f));
+            var meteorPosition = (boss.Target.position) + new Vector3(Random.Range(-5f, 5f), 0, Random.Range(-5f, 5f));
             // Meteors run on the boss's own coroutine so they finish even after this move returns.
-            boss.StartCoroutine(boss.Meteor(v));
+            boss.StartCoroutine(boss.Meteor(meteorPosition));
             yield return wfs;
         }
         lastUse = Time.time;

@@ -43,19 +43,19 @@ internal class Boss3StealMove : Boss3Move {
         var spriteRenderer = Object.Instantiate(boss.SuckIcon, Singleton<RunManager>.Instance.Player.transform.position + Vector3.up, Quaternion.identity);
         var particlesSystem = spriteRenderer.GetComponent<ParticleSystem>();
         spriteRenderer.sprite = icon;
-        var emission2 = particlesSystem.emission;
+        var iconEmission = particlesSystem.emission;
         var startPosition = Singleton<RunManager>.Instance.Player.transform.position + Vector3.up;
-        var d = 0.78f;
+        var flightDuration = 0.78f;
         spriteRenderer.gameObject.SetActive(true);
 
         Singleton<CameraShake>.Instance.Shake(boss.transform.position);
         Object.Instantiate(boss.NovaSphere, spriteRenderer.transform.position, boss.NovaSphere.rotation);
-        yield return CoroutineUtils.DurationUpdate(d, t => {
+        yield return CoroutineUtils.DurationUpdate(flightDuration, t => {
             if (!Health.IsAlive) {
                 return true;
             }
 
-            var p = boss.SuckTimeCurve.Evaluate(t / d);
+            var p = boss.SuckTimeCurve.Evaluate(t / flightDuration);
             // Arcs the icon from above the player to the suck particles, lifting it up to 5 units
             // by the height curve.
             spriteRenderer.transform.position = Vector3.Lerp(startPosition, boss.SuckParticles.transform.position, p) + Vector3.up * 5 * boss.SuckHeightCurve.Evaluate(p);
@@ -63,7 +63,7 @@ internal class Boss3StealMove : Boss3Move {
             return false;
         });
         Object.Instantiate(boss.NovaSphere, spriteRenderer.transform.position, boss.NovaSphere.rotation);
-        emission2.rateOverDistance = 0;
+        iconEmission.rateOverDistance = 0;
         Object.Destroy(spriteRenderer.gameObject, 2);
         // The blessing is taken, and the boss healed, only once the icon has reached a living boss.
         if (!Health.IsAlive) yield break;

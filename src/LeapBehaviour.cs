@@ -27,8 +27,8 @@ public class LeapBehaviour : EnemyBehaviour
             return false;
         }
 
-        var d = transform.position - Enemy.Target.position;
-        return Enemy.Target != null && d.magnitude < Distance && Mathf.Abs(d.y) < 0.5f;
+        var delta = transform.position - Enemy.Target.position;
+        return Enemy.Target != null && delta.magnitude < Distance && Mathf.Abs(delta.y) < 0.5f;
     }
 
     public IEnumerator Behave()

@@ -29,16 +29,16 @@ public class SegmentedWorm : MonoBehaviour
         for (int i = 1; i < segments.Length; i++)
         {
             Vector3 prev = segments[i - 1].Position;
-            Vector3 current = segments[i].Position - prev;
-            Vector3 targetPos = prev + current.normalized * Distance;
+            Vector3 offset = segments[i].Position - prev;
+            Vector3 targetPos = prev + offset.normalized * Distance;
 
             // A segment moves only when more than half of Distance from its predecessor, easing
             // toward exactly Distance behind it.
-            if (current.magnitude > Distance * 0.5d)
+            if (offset.magnitude > Distance * 0.5d)
             {
-                WormSegment worm = segments[i];
-                worm.Position = Vector3.Lerp(worm.Position, targetPos, Time.deltaTime * Smooth);
-                worm.UpdateDirection(worm.Position - segments[i - 1].Position);
+                WormSegment segment = segments[i];
+                segment.Position = Vector3.Lerp(segment.Position, targetPos, Time.deltaTime * Smooth);
+                segment.UpdateDirection(segment.Position - segments[i - 1].Position);
                 // Scale shrinks toward the tail, pulses with a phase offset per segment, and every
                 // odd segment is 75 percent size.
                 segments[i].LocalScale = Vector3.Lerp(segments[i].LocalScale, new Vector3(1f, 1.5f, 1f) * (1.25f - (float)i / segments.Length / 3f + Mathf.Sin(Time.time * 8f + i * 2f) * 0.125f) * (i % 2 == 0 ? 1f : 0.75f), Time.deltaTime * 10f);

@@ -77,8 +77,8 @@ public class ShootBehaviour : EnemyBehaviour
             yield return CoroutineUtils.DurationUpdate(Interval, t =>
             {
                 var lerp = t / Interval;
-                var sweepScale = 1f + SwellCurve.Evaluate(lerp);
-                SwellRoot.transform.localScale = Vector3.one * sweepScale;
+                var swellScale = 1f + SwellCurve.Evaluate(lerp);
+                SwellRoot.transform.localScale = Vector3.one * swellScale;
                 return false;
             }, false);
 

@@ -18,13 +18,13 @@ public class SniperBehaviour : EnemyBehaviour
     public Transform SourceEffect;
     public Transform TargetEffect;
     public LayerMask GroundMask;
-    private float last = 0;
+    private float lastSweep = 0;
 
     public bool CanShoot()
     {
         // Fires only when the cooldown since the last sweep has passed, a target exists, it is
         // within MaxDistance and nothing on VisionBlockerMask is in the way.
-        return TimeUtils.Since(last) > Delay
+        return TimeUtils.Since(lastSweep) > Delay
             && Enemy.Target != null
             && Vector3.Distance(Enemy.Target.position, transform.position) < MaxDistance
             && HasLineOfSightTo(Enemy.Target.position);
@@ -92,7 +92,7 @@ public class SniperBehaviour : EnemyBehaviour
             yield return null;
         }
         // The cooldown is measured from the end of the sweep, not its start.
-        last = Time.time;
+        lastSweep = Time.time;
         LineRenderer.enabled = false;
         SourceEffect.gameObject.SetActive(false);
         TargetEffect.gameObject.SetActive(false);
