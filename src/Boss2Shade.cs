@@ -66,7 +66,7 @@ public class Boss2Shade : Entity
         {
             path = new NavMeshPath();
         }
-        var result = NavMesh.CalculatePath(transform.position, destination, -1, path);
+        var result = NavMesh.CalculatePath(transform.position, destination, NavMesh.AllAreas, path);
         if (result)
         {
             cornerIndex = 1;

@@ -164,7 +164,7 @@ public class InputManager : Singleton<InputManager>
         lockout = StartCoroutine(LockoutInputCoroutine(t));
     }
 
-    System.Collections.IEnumerator LockoutInputCoroutine(float t)
+    IEnumerator LockoutInputCoroutine(float t)
     {
         // Disabling all actions blocks every input, UI included, for t real-time seconds, even
         // while paused.

@@ -48,7 +48,7 @@ public class MeteorWizardEnemy : BaseEnemy
         // they are 22.5 degrees apart.
         for (int i = 0; i < TeleportSamples; i++)
         {
-            float angle = (float)i / (float)TeleportSamples * Mathf.PI * 2f;
+            float angle = (float)i / TeleportSamples * Mathf.PI * 2f;
             if (NavMesh.SamplePosition(Target.transform.position + new Vector3(Mathf.Cos(angle) * TeleportRadius, 0f, Mathf.Sin(angle) * TeleportRadius), out var hit, TeleportRadius, NavMesh.AllAreas))
             {
                 samples.Add(hit.position);

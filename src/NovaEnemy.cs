@@ -49,7 +49,7 @@ public class NovaEnemy : BaseEnemy
                     {
                         // Odd salvos are offset by half a step; with 12 shots that is 15 degrees,
                         // which fills the gaps left by the previous ring.
-                        var angle = (float)(j + i % 2 / 2f) / ShotCount * 360f;
+                        var angle = (j + i % 2 / 2f) / ShotCount * 360f;
                         var targetPosition = transform.position + Quaternion.Euler(0f, angle, 0f) * TargetDelta.FlatY().normalized;
                         ShootRegular(targetPosition, 0f);
 

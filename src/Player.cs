@@ -209,8 +209,7 @@ public class Player : Entity
 
 	private void Flash()
 	{
-		FlashSprite[] array = flashSprites;
-		foreach (FlashSprite flashSprite in array)
+		foreach (FlashSprite flashSprite in flashSprites)
 		{
 			flashSprite.Flash();
 		}
