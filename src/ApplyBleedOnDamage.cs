@@ -27,17 +27,17 @@ public class ApplyBleedOnDamage : MonoBehaviour
         Entity entity = damageInfo.HitBox.Health.Entity;
 
         // Only one bleed per entity; an existing bleed is neither refreshed nor stacked.
-        BleedStatusEffect chill = entity.StatusEffects.Find(se => se is BleedStatusEffect) as BleedStatusEffect;
-        if (chill != null) {
+        BleedStatusEffect bleed = entity.StatusEffects.Find(se => se is BleedStatusEffect) as BleedStatusEffect;
+        if (bleed != null) {
             return;
         }
 
-        BleedStatusEffect chilled = new BleedStatusEffect {
+        BleedStatusEffect bleeding = new BleedStatusEffect {
             DamageParent = damageSource,
             Damage = Damage,
             Duration = Duration,
             Interval = Interval
         };
-        chilled.Apply(entity);
+        bleeding.Apply(entity);
     }
 }

@@ -87,8 +87,8 @@ public class BoomerangProjectile : DamageSource {
 
         // Extra stretch right after the throw, gone after about 0.11 s (1 / 9).
         float throwingQ = 1f - Mathf.Clamp01(Age * 9f);
-        float sq = Mathf.Pow(Mathf.Clamp01(Rigidbody.velocity.magnitude * VelocitySquash), 3);
-        SquashRoot.localScale = new Vector3(Mathf.Clamp(1f - sq, .5f, 2.5f) + (throwingQ * 2f), Mathf.Clamp(1f - sq, .5f, 2.5f) + (throwingQ * 2f), Mathf.Clamp(1f + sq, .5f, 2.5f) - (throwingQ * .5f));
+        float squash = Mathf.Pow(Mathf.Clamp01(Rigidbody.velocity.magnitude * VelocitySquash), 3);
+        SquashRoot.localScale = new Vector3(Mathf.Clamp(1f - squash, .5f, 2.5f) + (throwingQ * 2f), Mathf.Clamp(1f - squash, .5f, 2.5f) + (throwingQ * 2f), Mathf.Clamp(1f + squash, .5f, 2.5f) - (throwingQ * .5f));
     }
 
     private static int counter = 0;

@@ -26,14 +26,14 @@ public class GravityWell : DamageSource
                 continue;
             }
 
-            Vector3 v = (position - collider.ClosestPoint(position));
+            Vector3 toWell = (position - collider.ClosestPoint(position));
             // Normalized distance from the surface, 0 at the centre to 1 at the scaled edge. With
             // radius 5 and a surface 2.5 away, the curve is sampled at 0.5.
-            float x = Mathf.Clamp01(v.magnitude / radius);
+            float distance = Mathf.Clamp01(toWell.magnitude / radius);
 
             // The force points toward the well; a collider whose closest point is the centre gets
             // a zero direction.
-            Vector3 force = v.normalized * RadialStrength.Evaluate(x) * Strength;
+            Vector3 force = toWell.normalized * RadialStrength.Evaluate(distance) * Strength;
             collider.attachedRigidbody.AddForce(force, ForceMode.Force);
         }
     }

@@ -81,10 +81,10 @@ public class NovaOnKillChilledBlessing : Blessing
         {
             // Projectiles are spread evenly: with 4 they are 90 degrees apart from the offset.
             float angle = ((float)i / (float)ProjectileCount.Value * 360f) + offset;
-            Vector3 vector = Quaternion.Euler(0f, angle, 0f) * Vector3.forward;
-            Vector3 position = entity.transform.position + vector + Vector3.up;
+            Vector3 direction = Quaternion.Euler(0f, angle, 0f) * Vector3.forward;
+            Vector3 position = entity.transform.position + direction + Vector3.up;
             // The projectiles are credited to the damage source of the killing hit.
-            ProjectilePool.Spawn(position, Quaternion.LookRotation(vector), null, true).Initialize(damageInfo.Source.GetComponent<DamageSource>(), Force, 1f);
+            ProjectilePool.Spawn(position, Quaternion.LookRotation(direction), null, true).Initialize(damageInfo.Source.GetComponent<DamageSource>(), Force, 1f);
         }
     }
 

@@ -50,9 +50,9 @@ public class OrbitalBlessing : Blessing
         base.Remove(player);
         player.HasOrbitals--;
         theseOrbitals.RemoveAll((Orbital o) => o == null);
-        foreach (Orbital theseOrbital in theseOrbitals)
+        foreach (Orbital orbital in theseOrbitals)
         {
-            theseOrbital.DoDespawn();
+            orbital.DoDespawn();
         }
     }
 

@@ -59,10 +59,10 @@ public class OrbitalDefenseBlessing : Blessing, IStatModifier<float>
 		{
 			// Clamp01 caps the reduction at 100%; for example 4 orbitals at 0.3 each gives 1.2,
 			// clamped to 1, so the damage becomes zero.
-			float num = 1f - Mathf.Clamp01((float)Player.Orbitals.AllOrbitals.Count * DamageReductionPerOrbital.Value);
-			damageInfo.Delta *= num;
-			Orbital[] array = Player.Orbitals.AllOrbitals.ToArray();
-			foreach (Orbital orbital in array)
+			float damageFactor = 1f - Mathf.Clamp01((float)Player.Orbitals.AllOrbitals.Count * DamageReductionPerOrbital.Value);
+			damageInfo.Delta *= damageFactor;
+			Orbital[] orbitals = Player.Orbitals.AllOrbitals.ToArray();
+			foreach (Orbital orbital in orbitals)
 			{
 				Player.Orbitals.Remove(orbital);
 				Object.Destroy(orbital.gameObject);
@@ -73,8 +73,8 @@ public class OrbitalDefenseBlessing : Blessing, IStatModifier<float>
 	public float ModifyStat(float stat)
 	{
 		// Adds the same clamped fraction to the reduction stat; 3 orbitals at 0.1 add 0.3.
-		float num = Mathf.Clamp01((float)Player.Orbitals.AllOrbitals.Count * DamageReductionPerOrbital.Value);
-		return stat + num;
+		float reduction = Mathf.Clamp01((float)Player.Orbitals.AllOrbitals.Count * DamageReductionPerOrbital.Value);
+		return stat + reduction;
 	}
 
 	public override List<StatInfo> GetSpellStatInfos()

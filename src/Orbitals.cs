@@ -92,16 +92,16 @@ public class Orbitals : MonoBehaviour
 		angle += Time.deltaTime * RotationSpeed;
 		for (int i = 0; i < orbitals.Count; i++)
 		{
-			Orbital orbital2 = orbitals[i];
-			if (!(orbital2 == null))
+			Orbital orbital = orbitals[i];
+			if (!(orbital == null))
 			{
 				// Spreads the orbitals evenly, so 4 orbitals sit 90° apart, all turning with the
 				// shared angle.
-				float f = (float)i / (float)orbitals.Count * 360f + angle;
-				Quaternion quaternion = Quaternion.Euler(0f, f, 0f);
+				float slotAngle = (float)i / (float)orbitals.Count * 360f + angle;
+				Quaternion quaternion = Quaternion.Euler(0f, slotAngle, 0f);
 				// The Lerp eases each orbital toward its slot instead of teleporting it.
-				orbital2.transform.position = Vector3.Lerp(orbital2.transform.position, base.transform.position + offset + quaternion * Vector3.forward * Radius.Value, Time.deltaTime * Smooth);
-				orbital2.transform.forward = quaternion * Vector3.right;
+				orbital.transform.position = Vector3.Lerp(orbital.transform.position, base.transform.position + offset + quaternion * Vector3.forward * Radius.Value, Time.deltaTime * Smooth);
+				orbital.transform.forward = quaternion * Vector3.right;
 			}
 		}
 	}

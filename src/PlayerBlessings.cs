@@ -25,9 +25,9 @@ public class PlayerBlessings : MonoBehaviour
     {
         player = GetComponent<Player>();
 
-        foreach (var eube in EquipOnStart)
+        foreach (var blessing in EquipOnStart)
         {
-            Add(eube);
+            Add(blessing);
         }
     }
 

@@ -77,9 +77,9 @@ public class RailDamage : DamageSource
 
         int didHits = 0;
         // Hurt them boys
-        foreach (RaycastHit b in hits)
+        foreach (RaycastHit castHit in hits)
         {
-            HitBox hitbox = b.collider.GetComponent<HitBox>();
+            HitBox hitbox = castHit.collider.GetComponent<HitBox>();
             
             if (hitbox == null || hitbox.Health == null || !hitbox.Health.IsAlive)
             {
@@ -87,14 +87,14 @@ public class RailDamage : DamageSource
             }
 
             // The beam is cut at the last target; the first target beyond pierce is the last one hit.
-            newDistance = b.distance; // We didn't hurt anyone else so it's our new max distance
+            newDistance = castHit.distance; // We didn't hurt anyone else so it's our new max distance
             didHits++;
 
             DamageInfo damageInfo = new DamageInfo() {
                 Source = this,
                 Delta = -Damage,
                 HitBox = hitbox,
-                Position = b.point,
+                Position = castHit.point,
             };
             
             hitbox.DoDamage(damageInfo);
@@ -108,7 +108,7 @@ public class RailDamage : DamageSource
             }
 
             // spawn impact vfx
-            EffectsManager.Instance.ProjectileHit(b.point, transform.forward * 10, b.normal, ColorUtils.Cyan, 1);
+            EffectsManager.Instance.ProjectileHit(castHit.point, transform.forward * 10, castHit.normal, ColorUtils.Cyan, 1);
 
             if (didHits > pierce)
             {
@@ -120,10 +120,10 @@ public class RailDamage : DamageSource
         if (bounces > 0 && newDistance == hit.distance)
         {
             Vector3 refl = Vector3.Reflect(transform.forward, hit.normal);
-            float refl2 = refl.magnitude;
+            float length = refl.magnitude;
             // The beam is flattened to the horizontal but keeps its original length.
             refl.y = 0;
-            refl = refl.normalized * refl2;
+            refl = refl.normalized * length;
             RailDamage railDamage = Instantiate(this, hit.point, Quaternion.LookRotation(refl), transform.parent);
             // Damage from child beams adds into this beam's total.
             railDamage.DidDamage += di =>

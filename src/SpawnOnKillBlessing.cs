@@ -9,7 +9,7 @@ public class SpawnOnKillBlessing : Blessing
 
 	public PercentStat Chance;
 
-	private float last;
+	private float lastSpawn;
 
 	public override int Level
 	{
@@ -44,14 +44,14 @@ public class SpawnOnKillBlessing : Blessing
 	{
 		// Fires only on a killing hit, at least MinInterval seconds after the last spawn, and with
 		// probability Chance.Value.
-		if (!damageInfo.HitBox.Health.IsAlive && !(TimeUtils.Since(last) <= MinInterval) && !(Random.value > Chance.Value))
+		if (!damageInfo.HitBox.Health.IsAlive && !(TimeUtils.Since(lastSpawn) <= MinInterval) && !(Random.value > Chance.Value))
 		{
 			Vector3 position = damageInfo.HitBox.transform.position;
 			// Places the spawn on the ground plane regardless of the victim's height.
 			position.y = 0f;
 			// DamageParent links the spawned damage back to this blessing.
 			Object.Instantiate(Prefab, position, Prefab.transform.rotation).DamageParent = this;
-			last = Time.time;
+			lastSpawn = Time.time;
 		}
 	}
 
