@@ -120,7 +120,7 @@ public class BoomerangProjectile : DamageSource {
             // Once the pierce count is used up, a recalled boomerang deflects ±120° at half speed.
             if (hits > Pierce) {
                 if (RecallTime >= 0f) {
-                    Rigidbody.velocity = Quaternion.Euler(0, UnityEngine.Random.value < .5f ? 120 : -120, 0) * Rigidbody.velocity * .5f;
+                    Rigidbody.velocity = Quaternion.Euler(0, Random.value < .5f ? 120 : -120, 0) * Rigidbody.velocity * .5f;
                 }
             }
         };

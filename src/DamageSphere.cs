@@ -68,7 +68,7 @@ public class DamageSphere : DamageSource {
                 }
             }
 
-            UnityEngine.Vector3 delta = transform.position - lastPosition;
+            Vector3 delta = transform.position - lastPosition;
             // Only the x scale sizes the sphere, so non-uniform scaling is ignored; a mirrored
             // (negative) x scale sizes it the same.
             var cols = Physics.OverlapSphere(transform.position, Radius * Mathf.Abs(transform.lossyScale.x), LayerMask);
@@ -125,7 +125,7 @@ public class DamageSphere : DamageSource {
     public override void Spawn() {
         base.Spawn();
         // Resets the age so pooled spheres count DespawnAfter from the new spawn.
-        age = age = 0f;
+        age = 0f;
     }
 
     public string ToNumberString() {

@@ -42,7 +42,7 @@ public class GroundEffect : MonoBehaviour, ICustomVFXBindable
         Gizmos.matrix = Matrix4x4.Translate(transform.position);
         for (int i = 1; i < numSegments + 1; i++)
         {
-            float theta = (float)i / (float)numSegments * Mathf.PI * 2f;
+            float theta = (float)i / numSegments * Mathf.PI * 2f;
             Vector3 pos = new Vector3(Mathf.Cos(theta) * VFXRadius, 0f, Mathf.Sin(theta) * VFXRadius);
             Gizmos.DrawLine(lastPos, pos);
             lastPos = pos;

@@ -56,7 +56,7 @@ public class NovaOnHurtBlessing : Blessing
     {
         Quaternion quaternion = Quaternion.AngleAxis(angle, Vector3.up);
         Vector3 position = center + quaternion * Vector3.forward * 0.5f;
-        Projectile projectile = ProjectilePool.Spawn(position, quaternion, (Transform)null, true);
+        Projectile projectile = ProjectilePool.Spawn(position, quaternion, null, true);
         // Alternate projectiles get 80% force, so the ring spreads out into two bands.
         projectile.Initialize(this, Force * ((i % 2 == 0) ? 1f : 0.8f), projectile.Lifespan);
         // Damage is scaled after Initialize, so whatever base damage Initialize sets gets 5x.
@@ -74,7 +74,7 @@ public class NovaOnHurtBlessing : Blessing
         for (int i = 0; i < count; i++)
         {
             // Evenly spaced around the ring; with count 5 the step is 72 degrees.
-            float angle = 360f / (float)count * (float)i;
+            float angle = 360f / count * i;
             LaunchProjectile(position, angle, i, pierce, bounces);
         }
     }

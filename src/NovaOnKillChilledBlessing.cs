@@ -80,7 +80,7 @@ public class NovaOnKillChilledBlessing : Blessing
         for (int i = 0; i < ProjectileCount.Value; i++)
         {
             // Projectiles are spread evenly: with 4 they are 90 degrees apart from the offset.
-            float angle = ((float)i / (float)ProjectileCount.Value * 360f) + offset;
+            float angle = ((float)i / ProjectileCount.Value * 360f) + offset;
             Vector3 direction = Quaternion.Euler(0f, angle, 0f) * Vector3.forward;
             Vector3 position = entity.transform.position + direction + Vector3.up;
             // The projectiles are credited to the damage source of the killing hit.

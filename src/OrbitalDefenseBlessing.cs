@@ -59,7 +59,7 @@ public class OrbitalDefenseBlessing : Blessing, IStatModifier<float>
 		{
 			// Clamp01 caps the reduction at 100%; for example 4 orbitals at 0.3 each gives 1.2,
 			// clamped to 1, so the damage becomes zero.
-			float damageFactor = 1f - Mathf.Clamp01((float)Player.Orbitals.AllOrbitals.Count * DamageReductionPerOrbital.Value);
+			float damageFactor = 1f - Mathf.Clamp01(Player.Orbitals.AllOrbitals.Count * DamageReductionPerOrbital.Value);
 			damageInfo.Delta *= damageFactor;
 			Orbital[] orbitals = Player.Orbitals.AllOrbitals.ToArray();
 			foreach (Orbital orbital in orbitals)
@@ -73,7 +73,7 @@ public class OrbitalDefenseBlessing : Blessing, IStatModifier<float>
 	public float ModifyStat(float stat)
 	{
 		// Adds the same clamped fraction to the reduction stat; 3 orbitals at 0.1 add 0.3.
-		float reduction = Mathf.Clamp01((float)Player.Orbitals.AllOrbitals.Count * DamageReductionPerOrbital.Value);
+		float reduction = Mathf.Clamp01(Player.Orbitals.AllOrbitals.Count * DamageReductionPerOrbital.Value);
 		return stat + reduction;
 	}
 

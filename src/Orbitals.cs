@@ -97,7 +97,7 @@ public class Orbitals : MonoBehaviour
 			{
 				// Spreads the orbitals evenly, so 4 orbitals sit 90° apart, all turning with the
 				// shared angle.
-				float slotAngle = (float)i / (float)orbitals.Count * 360f + angle;
+				float slotAngle = (float)i / orbitals.Count * 360f + angle;
 				Quaternion quaternion = Quaternion.Euler(0f, slotAngle, 0f);
 				// The Lerp eases each orbital toward its slot instead of teleporting it.
 				orbital.transform.position = Vector3.Lerp(orbital.transform.position, base.transform.position + offset + quaternion * Vector3.forward * Radius.Value, Time.deltaTime * Smooth);

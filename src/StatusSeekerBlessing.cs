@@ -81,7 +81,7 @@ public class StatusSeekerBlessing : Blessing
 				{
 					// Each status effect on each living enemy adds one step; 5 effects at 0.1 give
 					// a multiplier of 1.5.
-					totalMultiplier += (float)enemy.StatusEffects.Count * DamageMultiplier.Value;
+					totalMultiplier += enemy.StatusEffects.Count * DamageMultiplier.Value;
 				}
 			}
 			// Shows text only when the value changes, so there is no popup every second.
