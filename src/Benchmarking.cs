@@ -93,9 +93,9 @@ public class Benchmarking : DamageSource {
 		yield return null;
 		// The title screen is looked up before this object deactivates, because deactivating it
 		// stops this coroutine.
-		var ui3 = FindObjectOfType<TitleScreenUI>();
+		var titleScreen = FindObjectOfType<TitleScreenUI>();
 		gameObject.SetActive(false);
-		ui3.StartCoroutine(ui3.Start());
+		titleScreen.StartCoroutine(titleScreen.Start());
 	}
 
 

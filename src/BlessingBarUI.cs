@@ -60,17 +60,17 @@ public class BlessingBarUI : MonoBehaviour {
 
     private void OnBlessingRemoved(Blessing blessing) {
         // Icons are matched by blessing reference; with none found nothing changes.
-        var iconv = GetComponentsInChildren<BlessingIconUI>()
+        var icon = GetComponentsInChildren<BlessingIconUI>()
             .Where(icon => icon.Blessing == blessing)
             .FirstOrDefault();
 
-        if (iconv == null) {
+        if (icon == null) {
             return;
         }
         
         // Destroy takes effect at frame end, so the icon still counts in the refresh that follows
         // this frame.
-        Destroy(iconv.gameObject);
+        Destroy(icon.gameObject);
         IconsChanged?.Invoke();
         UpdateUI();
     }

@@ -19,11 +19,11 @@ public class BossHealthUI : Singleton<BossHealthUI>
 
 	private void LateUpdate()
 	{
-		bool flag = this.health != null && this.health.IsAlive;
+		bool hasLivingTarget = this.health != null && this.health.IsAlive;
 		// Fades in while a living target is set and fades out otherwise, so both End and a boss
 		// death hide the bar.
-		this.canvasGroup.alpha = Mathf.Lerp(this.canvasGroup.alpha, flag ? 1f : 0f, Time.deltaTime * 10f);
-		if (flag)
+		this.canvasGroup.alpha = Mathf.Lerp(this.canvasGroup.alpha, hasLivingTarget ? 1f : 0f, Time.deltaTime * 10f);
+		if (hasLivingTarget)
 		{
 			this.slider.value = Mathf.Lerp(this.slider.value, this.health.Amount / this.health.Max, Time.deltaTime * 15f);
 		}

@@ -33,11 +33,11 @@ public class CharacterDetailsUI : UIContext
 			dragTarget.Defocused += new Action<DragTarget>(this.OnDragTargetDefocused);
 		}
 		this.SetupNavigation(true);
-		CanvasGroup component = this.SpellBar.GetComponent<CanvasGroup>();
-		CanvasGroup component2 = this.Blessings.GetComponent<CanvasGroup>();
+		CanvasGroup spellBarGroup = this.SpellBar.GetComponent<CanvasGroup>();
+		CanvasGroup blessingsGroup = this.Blessings.GetComponent<CanvasGroup>();
 		// Both bars ignore pointer input until the screen is shown; Show and Hide toggle this.
-		component.blocksRaycasts = false;
-		component2.blocksRaycasts = false;
+		spellBarGroup.blocksRaycasts = false;
+		blessingsGroup.blocksRaycasts = false;
 	}
 
 	private void OnDragTargetFocused(DragTarget dragTarget)
@@ -61,23 +61,23 @@ public class CharacterDetailsUI : UIContext
 
 	public void SetupNavigation(bool connect = true)
 	{
-		Selectable[] array = this.SpellBar.DragHandler.Targets.ToArray<Selectable>();
-		UIUtils.HorizontalNavigation(array, true, false);
+		Selectable[] spellTargets = this.SpellBar.DragHandler.Targets.ToArray<Selectable>();
+		UIUtils.HorizontalNavigation(spellTargets, true, false);
 		// Sorted by on-screen x so navigation follows visual order rather than hierarchy order.
-		Selectable[] array2 = (from bi in this.Blessings.transform.GetComponentsInChildren<Selectable>()
+		Selectable[] blessingSelectables = (from bi in this.Blessings.transform.GetComponentsInChildren<Selectable>()
 			orderby bi.transform.position.x
 			select bi).ToArray<Selectable>();
 		// With no blessings the spell bar keeps its own navigation and nothing is connected.
-		if (array2.Count<Selectable>() == 0)
+		if (blessingSelectables.Count<Selectable>() == 0)
 		{
 			return;
 		}
-		UIUtils.HorizontalNavigation(array2, true, false);
+		UIUtils.HorizontalNavigation(blessingSelectables, true, false);
 		if (!connect)
 		{
 			return;
 		}
-		UIUtils.ConnectButtonsLR(this.SpellBar.DragHandler.Targets.Last<DragTarget>(), array2.First<Selectable>());
+		UIUtils.ConnectButtonsLR(this.SpellBar.DragHandler.Targets.Last<DragTarget>(), blessingSelectables.First<Selectable>());
 	}
 
 	private void Update()
@@ -110,19 +110,19 @@ public class CharacterDetailsUI : UIContext
 		this.SpellBar.DragHandler.CancelDrag();
 		// Pause is keyed by this object; Hide unpauses with the same key.
 		Singleton<GameManager>.Instance.Pause(base.gameObject);
-		CanvasGroup component = this.SpellBar.GetComponent<CanvasGroup>();
-		CanvasGroup component2 = this.Blessings.GetComponent<CanvasGroup>();
-		component.blocksRaycasts = true;
-		component2.blocksRaycasts = true;
+		CanvasGroup spellBarGroup = this.SpellBar.GetComponent<CanvasGroup>();
+		CanvasGroup blessingsGroup = this.Blessings.GetComponent<CanvasGroup>();
+		spellBarGroup.blocksRaycasts = true;
+		blessingsGroup.blocksRaycasts = true;
 		this.SetupNavigation(true);
 	}
 
 	public override void Hide()
 	{
-		CanvasGroup component = this.SpellBar.GetComponent<CanvasGroup>();
-		CanvasGroup component2 = this.Blessings.GetComponent<CanvasGroup>();
-		component.blocksRaycasts = false;
-		component2.blocksRaycasts = false;
+		CanvasGroup spellBarGroup = this.SpellBar.GetComponent<CanvasGroup>();
+		CanvasGroup blessingsGroup = this.Blessings.GetComponent<CanvasGroup>();
+		spellBarGroup.blocksRaycasts = false;
+		blessingsGroup.blocksRaycasts = false;
 		this.SpellBar.HideTooltips();
 		Singleton<UIManager>.Instance.EventSystem.SetSelectedGameObject(null);
 		Singleton<UIManager>.Instance.RemoveContext(this);
@@ -138,16 +138,16 @@ public class CharacterDetailsUI : UIContext
 		{
 			return;
 		}
-		float num = 200f;
+		float columnWidth = 200f;
 		GUILayout.BeginVertical(Array.Empty<GUILayoutOption>());
 		GUILayout.Space(200f);
 		GUILayout.BeginHorizontal(Array.Empty<GUILayoutOption>());
 		// Centres five columns of 200: a 1920-wide screen gives (1920 - 1000) / 2 = 460 on each
 		// side.
-		GUILayout.Space(((float)Screen.width - num * 5f) / 2f);
+		GUILayout.Space(((float)Screen.width - columnWidth * 5f) / 2f);
 		foreach (ComposedSpell composedSpell in Singleton<RunManager>.Instance.Player.Spells.Spells)
 		{
-			GUILayout.BeginVertical(new GUILayoutOption[] { GUILayout.Width(num) });
+			GUILayout.BeginVertical(new GUILayoutOption[] { GUILayout.Width(columnWidth) });
 			if (composedSpell != null)
 			{
 				GUILayout.Label(composedSpell.ShopItem.Name, Array.Empty<GUILayoutOption>());
@@ -167,7 +167,7 @@ public class CharacterDetailsUI : UIContext
 			}
 			GUILayout.EndVertical();
 		}
-		GUILayout.Space(((float)Screen.width - num * 5f) / 2f);
+		GUILayout.Space(((float)Screen.width - columnWidth * 5f) / 2f);
 		GUILayout.EndHorizontal();
 		GUILayout.EndVertical();
 	}

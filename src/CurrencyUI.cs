@@ -38,10 +38,10 @@ public class CurrencyUI : MonoBehaviour
 		this.Icon.sprite = this.Frames[Mathf.FloorToInt(this.age) % this.Frames.Length];
 		// 0 right after a change, reaching 1 once Since returns 1 or more. This drives the flash
 		// back to base colour, size and scale.
-		float num = Mathf.Clamp01(TimeUtils.Since(this.lastModified));
-		this.Text.color = Color.Lerp(Color.white, this.baseColor, num);
-		this.Text.fontSize = Mathf.Lerp(this.baseTextSize * 1.25f, this.baseTextSize, num);
-		this.Icon.transform.localScale = Vector3.one * Mathf.Lerp(2f, 1.5f, num);
+		float sinceModified = Mathf.Clamp01(TimeUtils.Since(this.lastModified));
+		this.Text.color = Color.Lerp(Color.white, this.baseColor, sinceModified);
+		this.Text.fontSize = Mathf.Lerp(this.baseTextSize * 1.25f, this.baseTextSize, sinceModified);
+		this.Icon.transform.localScale = Vector3.one * Mathf.Lerp(2f, 1.5f, sinceModified);
 		this.currentAmount = Mathf.Lerp(this.currentAmount, (float)this.destinationAmount, Time.deltaTime * 5f);
 		// Snaps once within 1, so the count lands on the exact value instead of approaching it
 		// forever.
@@ -49,12 +49,12 @@ public class CurrencyUI : MonoBehaviour
 		{
 			this.currentAmount = (float)this.destinationAmount;
 		}
-		string text = Mathf.FloorToInt(this.currentAmount).ToString();
-		string text2 = this.Currency.MaxValue.ToString();
-		string text3 = text + "<size=50%>/" + text2 + "</size>";
-		if (this.Text.text != text3)
+		string amountText = Mathf.FloorToInt(this.currentAmount).ToString();
+		string maxText = this.Currency.MaxValue.ToString();
+		string label = amountText + "<size=50%>/" + maxText + "</size>";
+		if (this.Text.text != label)
 		{
-			this.Text.text = text3;
+			this.Text.text = label;
 		}
 	}
 

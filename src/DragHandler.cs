@@ -184,25 +184,25 @@ public class DragHandler : MonoBehaviour
 
             isCurrentSelectedTargetValid = IsSwapValid(previousTarget, target);
 
-            foreach (var dragTarget2 in Targets)
+            foreach (var slot in Targets)
             {
-                if (dragTarget2.Item == null)
+                if (slot.Item == null)
                 {
                     continue;
                 }
-                if (dragTarget2 != currentSelectedTarget)
+                if (slot != currentSelectedTarget)
                 {
-                    dragTarget2.Item.PreviewTarget = null;
-                    dragTarget2.Item.transform.SetParent(dragTarget2.transform);
-                    dragTarget2.Item.Animate();
+                    slot.Item.PreviewTarget = null;
+                    slot.Item.transform.SetParent(slot.transform);
+                    slot.Item.Animate();
                     continue;
                 }
 
-                if (dragTarget2 != previousTarget)
+                if (slot != previousTarget)
                 {
-                    dragTarget2.Item.PreviewTarget = previousTarget;
-                    dragTarget2.Item.transform.SetParent(dragTarget2.Item.PreviewTarget.transform);
-                    dragTarget2.Item.Animate();
+                    slot.Item.PreviewTarget = previousTarget;
+                    slot.Item.transform.SetParent(slot.Item.PreviewTarget.transform);
+                    slot.Item.Animate();
                 }
             }
 

@@ -23,8 +23,8 @@ public class GeneralSettingPanelUI : BaseSectionPanelUI
         // OnLanguageChanged and GetLanguageIndex depend on that.
         foreach (Language value in Enum.GetValues(typeof(Language)))
         {
-            var str = $"settings_language_{value}";
-            LanguageDropdown.options.Add(new TMP_Dropdown.OptionData(Singleton<LocalizationManager>.Instance.Get(str)));
+            var key = $"settings_language_{value}";
+            LanguageDropdown.options.Add(new TMP_Dropdown.OptionData(Singleton<LocalizationManager>.Instance.Get(key)));
 
         }
 

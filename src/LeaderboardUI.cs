@@ -55,8 +55,8 @@ public class LeaderboardUI : UIContext
 		foreach (DifficultySetting difficulty in GameManager.Instance.Difficulties)
 			leaderboardIds.Add("survival_" + difficulty.name.ToLower());
 
-		foreach (string leaderboardId2 in leaderboardIds)
-			options.Add(new TMP_Dropdown.OptionData(LocalizationManager.Instance.Get($"leaderboard_{leaderboardId2}")));
+		foreach (string id in leaderboardIds)
+			options.Add(new TMP_Dropdown.OptionData(LocalizationManager.Instance.Get($"leaderboard_{id}")));
 
 		Dropdown.AddOptions(options);
 		int selected = leaderboardIds.IndexOf(leaderboardId);

@@ -46,7 +46,7 @@ public class LocalizedLabel : MonoBehaviour
 		UpdateUI();
 	}
 
-	void OnLanguageModified(Language a)
+	void OnLanguageModified(Language language)
 	{
 		UpdateUI();
 	}

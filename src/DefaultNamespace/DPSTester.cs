@@ -179,13 +179,13 @@ namespace DefaultNamespace {
             var iconSize = 32f;
             var rowHeight = iconSize + 16;
             
-            // Also used as the column width and the full bar length in pixels.
-            var fontSize = 150f;
+            // Also the full bar length in pixels.
+            var columnWidth = 150f;
             
             var offsetLeft = 10;
             var offsetRight1 = offsetLeft + iconSize + 5;
             var offsetRight2 = offsetRight1 + 100 + 10;
-            var offsetEnd = offsetRight2 + fontSize + 10;
+            var offsetEnd = offsetRight2 + columnWidth + 10;
             
             
             for (var index = 0; index < results.Count; index++) {
@@ -194,44 +194,44 @@ namespace DefaultNamespace {
                 maxDps = Mathf.Max(maxDps, result.Dps);
             }
             GUI.color = ColorUtils.Alpha(Color.black, 0.7f);
-            GUI.DrawTexture(new Rect(5, y0-25, offsetEnd+fontSize+20, 20), BarTexture);
+            GUI.DrawTexture(new Rect(5, y0-25, offsetEnd+columnWidth+20, 20), BarTexture);
             GUI.color = ColorUtils.Alpha(Color.white, 0.8f);
             GUI.Label(new Rect(offsetRight1, y0-25, 100, rowHeight), "Spell");
             GUI.color = ColorUtils.Alpha(ColorUtils.Pink, 0.8f);
-            GUI.Label(new Rect(offsetRight2, y0-25, fontSize, rowHeight), "Damage (main/all)");
+            GUI.Label(new Rect(offsetRight2, y0-25, columnWidth, rowHeight), "Damage (main/all)");
             GUI.color = ColorUtils.Alpha(ColorUtils.Cyan, 0.8f);
-            GUI.Label(new Rect(offsetEnd, y0-25, fontSize, rowHeight), "DPS (main/all)");
+            GUI.Label(new Rect(offsetEnd, y0-25, columnWidth, rowHeight), "DPS (main/all)");
             
             for (var index = 0; index < results.Count; index++) {
                 var result = results[index];
                 
                 GUI.color = ColorUtils.Alpha(Color.black, 0.7f);
-                GUI.DrawTexture(new Rect(5, y0 -5 + index * rowHeight + 5, offsetEnd+fontSize+20, rowHeight-1), BarTexture);
+                GUI.DrawTexture(new Rect(5, y0 -5 + index * rowHeight + 5, offsetEnd+columnWidth+20, rowHeight-1), BarTexture);
                 GUI.color = Color.white;
                 
                 
                 GUIDrawSprite(new Rect(offsetLeft, y0 + index * rowHeight, iconSize*0.875f, iconSize), result.ShopItem.Icon);
                 GUI.Label(new Rect(offsetRight1, y0 + index * rowHeight, 100, rowHeight), result.ShopItem.Name);
                 GUI.color = ColorUtils.Pink;
-                GUI.Label(new Rect(offsetRight2, y0 + index * rowHeight, fontSize, rowHeight), $"{Mathf.RoundToInt(result.DamageDoneMain)}/{Mathf.RoundToInt(result.DamageDone)}");
+                GUI.Label(new Rect(offsetRight2, y0 + index * rowHeight, columnWidth, rowHeight), $"{Mathf.RoundToInt(result.DamageDoneMain)}/{Mathf.RoundToInt(result.DamageDone)}");
                 GUI.color = ColorUtils.Cyan;
-                GUI.Label(new Rect(offsetEnd, y0 + index * rowHeight, fontSize, rowHeight), $"{Mathf.RoundToInt(result.DpsMain)}/{Mathf.RoundToInt(result.Dps)}");
+                GUI.Label(new Rect(offsetEnd, y0 + index * rowHeight, columnWidth, rowHeight), $"{Mathf.RoundToInt(result.DpsMain)}/{Mathf.RoundToInt(result.Dps)}");
 
                 // Bars are scaled to the largest result, e.g. 500 damage against a maximum of 1000
                 // gives a 75 px bar out of 150.
-                var barLength = result.DamageDone / maxDamageDone * fontSize;
+                var barLength = result.DamageDone / maxDamageDone * columnWidth;
                 GUI.color = ColorUtils.DarkPink;
                 GUI.DrawTexture(new Rect(offsetRight2, y0 + index * rowHeight + 20, barLength, 10), BarTexture);
                 // The main bar is drawn over the total bar, so the darker part shows damage to the
                 // other dummies.
-                var barLengthMain = result.DamageDoneMain / maxDamageDone * fontSize;
+                var barLengthMain = result.DamageDoneMain / maxDamageDone * columnWidth;
                 GUI.color = ColorUtils.Pink;
                 GUI.DrawTexture(new Rect(offsetRight2, y0 + index * rowHeight + 20, barLengthMain, 10), BarTexture);
 
-                var dpsLength = result.Dps / maxDps * fontSize;
+                var dpsLength = result.Dps / maxDps * columnWidth;
                 GUI.color = ColorUtils.DarkCyan;
                 GUI.DrawTexture(new Rect(offsetEnd, y0 + index * rowHeight + 20, dpsLength, 10), BarTexture);
-                var dpsLengthMain = result.DpsMain / maxDps * fontSize;
+                var dpsLengthMain = result.DpsMain / maxDps * columnWidth;
                 GUI.color = ColorUtils.Cyan;
                 GUI.DrawTexture(new Rect(offsetEnd, y0 + index * rowHeight + 20, dpsLengthMain, 10), BarTexture);
             }
