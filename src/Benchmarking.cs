@@ -165,7 +165,7 @@ public class Benchmarking : DamageSource {
 			for (var i = 0; i < projectileCount; i++) {
 				// Spreads the burst evenly around a full circle, e.g. 150 projectiles sit 2.4
 				// degrees apart.
-				var angle = (float)i / (float)projectileCount * Mathf.PI * 2;
+				var angle = (float)i / projectileCount * Mathf.PI * 2;
 				var force = new Vector3(Mathf.Cos(angle) * 10, 0, Mathf.Sin(angle) * 10);
 				Singleton<ProjectileManager>.Instance.Create(transform.position, force, 2f, 10f);
 			}

@@ -144,7 +144,7 @@ public class CharacterDetailsUI : UIContext
 		GUILayout.BeginHorizontal(Array.Empty<GUILayoutOption>());
 		// Centres five columns of 200: a 1920-wide screen gives (1920 - 1000) / 2 = 460 on each
 		// side.
-		GUILayout.Space(((float)Screen.width - columnWidth * 5f) / 2f);
+		GUILayout.Space((Screen.width - columnWidth * 5f) / 2f);
 		foreach (ComposedSpell composedSpell in Singleton<RunManager>.Instance.Player.Spells.Spells)
 		{
 			GUILayout.BeginVertical(new GUILayoutOption[] { GUILayout.Width(columnWidth) });
@@ -167,7 +167,7 @@ public class CharacterDetailsUI : UIContext
 			}
 			GUILayout.EndVertical();
 		}
-		GUILayout.Space(((float)Screen.width - columnWidth * 5f) / 2f);
+		GUILayout.Space((Screen.width - columnWidth * 5f) / 2f);
 		GUILayout.EndHorizontal();
 		GUILayout.EndVertical();
 	}

@@ -42,12 +42,12 @@ public class CurrencyUI : MonoBehaviour
 		this.Text.color = Color.Lerp(Color.white, this.baseColor, sinceModified);
 		this.Text.fontSize = Mathf.Lerp(this.baseTextSize * 1.25f, this.baseTextSize, sinceModified);
 		this.Icon.transform.localScale = Vector3.one * Mathf.Lerp(2f, 1.5f, sinceModified);
-		this.currentAmount = Mathf.Lerp(this.currentAmount, (float)this.destinationAmount, Time.deltaTime * 5f);
+		this.currentAmount = Mathf.Lerp(this.currentAmount, this.destinationAmount, Time.deltaTime * 5f);
 		// Snaps once within 1, so the count lands on the exact value instead of approaching it
 		// forever.
-		if (Mathf.Abs(this.currentAmount - (float)this.destinationAmount) < 1f)
+		if (Mathf.Abs(this.currentAmount - this.destinationAmount) < 1f)
 		{
-			this.currentAmount = (float)this.destinationAmount;
+			this.currentAmount = this.destinationAmount;
 		}
 		string amountText = Mathf.FloorToInt(this.currentAmount).ToString();
 		string maxText = this.Currency.MaxValue.ToString();

@@ -57,8 +57,7 @@ public class DebugManager : Singleton<DebugManager>
             var spawnPoint = GetSpawnPointNearCursor();
             var interact = Instantiate(RewardInteractiblePrefab, spawnPoint.transform.position, Quaternion.identity);
 
-            var prefab = ShopItemPrefab;
-            var newPrefab = Instantiate(prefab, transform);
+            var newPrefab = Instantiate(ShopItemPrefab, transform);
             if (newPrefab.Type == ShopItemType.SpellUpgrade)
             {
                 XRandom random = new();

@@ -167,7 +167,7 @@ namespace DefaultNamespace {
         public static void GUIDrawSprite(Rect rect, Sprite sprite) {
             var spriteRect = sprite.rect;
             var texture = sprite.texture;
-            UnityEngine.GUI.DrawTextureWithTexCoords(rect, texture, new(spriteRect.x / texture.width, spriteRect.y / texture.height, spriteRect.width / texture.width, spriteRect.height / texture.height));
+            GUI.DrawTextureWithTexCoords(rect, texture, new(spriteRect.x / texture.width, spriteRect.y / texture.height, spriteRect.width / texture.width, spriteRect.height / texture.height));
         }
         
         void OnGUI() {
