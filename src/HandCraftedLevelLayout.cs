@@ -17,9 +17,9 @@ public class HandCraftedLevelLayout : MonoBehaviour
         {
             for (int x = 0; x < LevelSize.x; x++)
             {
-                var i = Layout[x + y * LevelSize.x];
+                var tileCode = Layout[x + y * LevelSize.x];
 
-                switch (i)
+                switch (tileCode)
                 {
                     // Unknown codes leave the tile unchanged.
                     default: break;

@@ -178,15 +178,15 @@ public partial class PathLevelGenerator : MonoBehaviour
 				if (generated.Count >= DesiredCount) break;
 
 				var next = cursor.Position + cursor.Direction;
-				var nt = Get(next);
+				var nextTile = Get(next);
 
-				if (InBounds(next, Border) && nt.Type == PathTileType.Pit)
+				if (InBounds(next, Border) && nextTile.Type == PathTileType.Pit)
 				{
 					cursor.Position = Expand(cursor.Position, cursor.Direction, PathTileType.Ground, true);
 
 					// Height only rises when moving up or right, where x + y is positive, and at
 					// most MaxRaises times across the whole walk.
-					if (cursor.Direction.x + cursor.Direction.y > 0 && random.Float() < RaiseChance && raises < MaxRaises) { nt.Height++; raises++; }
+					if (cursor.Direction.x + cursor.Direction.y > 0 && random.Float() < RaiseChance && raises < MaxRaises) { nextTile.Height++; raises++; }
 					if (random.Float() < TurnChance)
 					{
 						cursor.Direction = Vector2Utils.Rotate90Degrees(cursor.Direction, random.Float() < 0.5f);
@@ -214,10 +214,10 @@ public partial class PathLevelGenerator : MonoBehaviour
 		for (int x = Border; x < Size.x - Border; x++)
 		{
 			bool began = false;
-			bool hasBeen = false;
+			bool inGap = false;
 
 			int length = 0;
-			int valid = 0;
+			int gapStart = 0;
 
 			for (int y = Border; y < Size.y - Border; y++)
 			{
@@ -231,18 +231,18 @@ public partial class PathLevelGenerator : MonoBehaviour
 				}
 				else if (began && tile.Type == PathTileType.Pit)
 				{
-					if (!hasBeen) valid = y;
-					hasBeen = true;
+					if (!inGap) gapStart = y;
+					inGap = true;
 					length++;
 				}
-				else if (hasBeen && tile.Type != PathTileType.Pit) // Any positive ground terminates
+				else if (inGap && tile.Type != PathTileType.Pit) // Any positive ground terminates
 				{
 					if (length == 1) islandCount++;
 
 					if (length >= longestLength)
 					{
 						longestLength = length;
-						longestPosition = new Vector2Int(x, valid - 1);
+						longestPosition = new Vector2Int(x, gapStart - 1);
 						longestHeight = tile.Height;
 						break;
 					}
@@ -294,7 +294,7 @@ public partial class PathLevelGenerator : MonoBehaviour
 		if (NorthExit)
 		{
 			int bestDepth = 999;
-			int bestRow = -1;
+			int bestColumn = -1;
 			for (int x = Border; x < Size.x - Border; x++)
 			{
 				int depth = 0;
@@ -306,12 +306,12 @@ public partial class PathLevelGenerator : MonoBehaviour
 
 					if (depth > bestDepth) continue;
 
-					bestRow = x;
+					bestColumn = x;
 					bestDepth = depth;
 					break;
 				}
 			}
-			Expand(new Vector2Int(bestRow, Size.y - Border - bestDepth + 1), Vector2Int.up, PathTileType.Exit);
+			Expand(new Vector2Int(bestColumn, Size.y - Border - bestDepth + 1), Vector2Int.up, PathTileType.Exit);
 		}
 
 		iterations = 1000;
@@ -319,9 +319,9 @@ public partial class PathLevelGenerator : MonoBehaviour
 		while (generated.Count < DesiredCountExpand && --iterations > 0)
 		{
 			var from = random.Item(generated);
-			var start = random.Item(directions);
+			var direction = random.Item(directions);
 
-			var goal = from + start;
+			var goal = from + direction;
 
 			// Tiles within two steps of an exit are skipped so that branches do not crowd the
 			// exits.
@@ -331,7 +331,7 @@ public partial class PathLevelGenerator : MonoBehaviour
 
 			if (tileEnd.Type == PathTileType.Pit)
 			{
-				Expand(from, start, PathTileType.Ground);
+				Expand(from, direction, PathTileType.Ground);
 
 				tileEnd.Type = PathTileType.Ground;
 				tileEnd.Height = Get(from).Height;
@@ -354,16 +354,16 @@ public partial class PathLevelGenerator : MonoBehaviour
 				{
 					var tile = Get(y, x);
 					if (tile.Type != PathTileType.Pit) continue;
-					int n = 0;
-					int hm = 0;
+					int neighbours = 0;
+					int maxHeight = 0;
 					foreach (var d in directions)
 					{
 						var t = Get(tile.Position + d);
 						if (t == null || t.Type == PathTileType.Pit) continue;
-						hm = Mathf.Max(t.Height, hm);
-						n++;
+						maxHeight = Mathf.Max(t.Height, maxHeight);
+						neighbours++;
 					}
-					if (n > 0)
+					if (neighbours > 0)
 					{
 						// No wall is placed when ground or an entrance lies diagonally up-right
 						// within ObstructDepth, so walls do not hide the path behind them.
@@ -371,7 +371,7 @@ public partial class PathLevelGenerator : MonoBehaviour
 						{
 							continue;
 						}
-						tile.Height = hm;
+						tile.Height = maxHeight;
 						tile.Type = PathTileType.Wall;
 					}
 				}
@@ -391,13 +391,13 @@ public partial class PathLevelGenerator : MonoBehaviour
 
 					if (tile.Type != PathTileType.Pit) continue;
 
-					int count = 0, walls = 0, pits = 0, min = 999;
+					int grounds = 0, walls = 0, pits = 0, min = 999;
 
 					foreach (var d in directions)
 					{
 						var check = Get(position + d);
 
-						if (check.Type == PathTileType.Ground) count++;
+						if (check.Type == PathTileType.Ground) grounds++;
 						if (check.Type == PathTileType.Pit) pits++;
 
 						if (check.Type == PathTileType.Wall) walls = true ? 1 : 0;
@@ -406,7 +406,7 @@ public partial class PathLevelGenerator : MonoBehaviour
 
 					// A pit becomes a pool when it touches ground and a wall, or when it touches
 					// at least two ground tiles and no pits.
-					if ((count > 0 && walls > 0) || (count >= 2 && pits <= 0))
+					if ((grounds > 0 && walls > 0) || (grounds >= 2 && pits <= 0))
 					{
 						tile.Type = PathTileType.Pool;
 						tile.Height = min;
@@ -425,7 +425,7 @@ public partial class PathLevelGenerator : MonoBehaviour
 			}
 		}
 
-		var islands = new List<(Vector2Int start, Vector2Int end)>();
+		var islands = new List<(Vector2Int start, Vector2Int direction)>();
 
 		for (int y = 0; y < Tiles.GetLength(1); y++)
 		{
@@ -435,16 +435,16 @@ public partial class PathLevelGenerator : MonoBehaviour
 
 				foreach (var d in directions)
 				{
-					var two = Get(x + d.x * 2, y + d.y * 2);
+					var islandTile = Get(x + d.x * 2, y + d.y * 2);
 
 					// A candidate is a pit two steps away whose eight neighbours are all pits, so
 					// the bridge leads to an isolated one-tile island.
-					if (two is not null && two.Type == PathTileType.Pit)
+					if (islandTile is not null && islandTile.Type == PathTileType.Pit)
 					{
 						bool isValid = true;
 						foreach (var other in Vector2IntUtils.Directions8)
 						{
-							var t = Get(two.Position + other);
+							var t = Get(islandTile.Position + other);
 							if (t == null || t.Type != PathTileType.Pit)
 							{ 
 								isValid = false; 
@@ -458,13 +458,13 @@ public partial class PathLevelGenerator : MonoBehaviour
 			}
 		}
 
-		foreach (var i in random.ItemTake(islands, IslandCount))
+		foreach (var island in random.ItemTake(islands, IslandCount))
 		{
-			var tile = Get(i.start);
-			var bridge = Get(i.start + i.Item2);
-			var next = Get(i.start + i.Item2 + i.Item2);
+			var tile = Get(island.start);
+			var bridge = Get(island.start + island.direction);
+			var next = Get(island.start + island.direction + island.direction);
 
-			bridge.Type = i.Item2.x == 0 ? PathTileType.Bridge_Ver : PathTileType.Bridge_Hor;
+			bridge.Type = island.direction.x == 0 ? PathTileType.Bridge_Ver : PathTileType.Bridge_Hor;
 			next.Type = PathTileType.Ground;
 			// The bridge and the island take the height of the ground tile they start from.
 			next.Height = bridge.Height = tile.Height;
@@ -497,12 +497,12 @@ public partial class PathLevelGenerator : MonoBehaviour
 		else BaseGeneration(random);
 
 		// Components
-		foreach (var con in GetComponents<PathLevelGeneratorStep>())
+		foreach (var step in GetComponents<PathLevelGeneratorStep>())
 		{
 			// Every step is cleared, even a disabled one, so no step keeps output from an earlier
 			// seed.
-			con.Clear();
-			if (con.Enabled) con.Process(this, seed);
+			step.Clear();
+			if (step.Enabled) step.Process(this, seed);
 		}
 
 		// Calculate rect
@@ -557,10 +557,10 @@ public partial class PathLevelGenerator : MonoBehaviour
 	{
 		for (int i = 0; i < d; i++)
 		{
-			var pit = Get(p + i * Vector2Int.one);
+			var tile = Get(p + i * Vector2Int.one);
 
-			if (pit == null) return false;
-			if (pit.Type == PathTileType.Ground || pit.Type == PathTileType.Entrance) return true;
+			if (tile == null) return false;
+			if (tile.Type == PathTileType.Ground || tile.Type == PathTileType.Entrance) return true;
 		}
 
 		return false;
@@ -586,12 +586,12 @@ public partial class PathLevelGenerator : MonoBehaviour
 		{
 			for (int x = 0; x < Tiles.GetLength(0); x++)
 			{
-				var pit = Get(x, y);
-				if (pit.Type == PathTileType.Pit) continue;
+				var tile = Get(x, y);
+				if (tile.Type == PathTileType.Pit) continue;
 
 				// Each cube is centred at half its height, so it stands on the base plane and
 				// reaches up to its tile height.
-				matrices.Add(matrix * Matrix4x4.TRS(new Vector3(x, pit.Height / 2f, y), Quaternion.identity, new Vector3(1, pit.Height, 1)));
+				matrices.Add(matrix * Matrix4x4.TRS(new Vector3(x, tile.Height / 2f, y), Quaternion.identity, new Vector3(1, tile.Height, 1)));
 			}
 		}
 
@@ -655,9 +655,9 @@ public partial class PathLevelGenerator : MonoBehaviour
 		SpawnPoints.Clear();
 
 		// Components
-		foreach (var con in GetComponents<PathLevelGeneratorStep>())
+		foreach (var step in GetComponents<PathLevelGeneratorStep>())
 		{
-			con.Clear();
+			step.Clear();
 		}
 	}
 }
