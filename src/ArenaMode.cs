@@ -183,19 +183,19 @@ public class ArenaMode : Level
             var start = false;
 
             // Iterates over a copy, so selling items cannot disturb the loop. Dash is always kept.
-            foreach (var sp in player.Spells.Spells.ToArray())
+            foreach (var composedSpell in player.Spells.Spells.ToArray())
             {
-                if (sp == null)
+                if (composedSpell == null)
                 {
                     continue;
                 }
 
-                if (sp.Spell is DashSpell)
+                if (composedSpell.Spell is DashSpell)
                 {
                     continue;
                 }
 
-                sp.ShopItem.Sell();
+                composedSpell.ShopItem.Sell();
             }
 
             // Three reward positions, 1.5 units apart along a diagonal in front of the player.
@@ -217,26 +217,26 @@ public class ArenaMode : Level
 
                 yield return new WaitForSeconds(0.25f);
 
-                var ri = Instantiate(RewardInteractiblePrefab, spawnPoint, RewardInteractiblePrefab.transform.rotation);
-                ri.Initialize(reward);
-                rewardInteractibles.Add(ri);
+                var rewardInteractible = Instantiate(RewardInteractiblePrefab, spawnPoint, RewardInteractiblePrefab.transform.rotation);
+                rewardInteractible.Initialize(reward);
+                rewardInteractibles.Add(rewardInteractible);
 
                 // Picking one reward clears the others. Setting hasSelectedSpell lets Update fade
                 // the music in.
-                ri.Interact += (_go, _ia) =>
+                rewardInteractible.Interact += (picked, _) =>
                 {
                     start = true;
 
-                    foreach (var rii in rewardInteractibles)
+                    foreach (var other in rewardInteractibles)
                     {
-                        if (rii != _go)
+                        if (other != picked)
                         {
-                            Singleton<EffectsManager>.Instance.SpawnEnemyDeath(rii.transform.position + Vector3.up);
-                            rii.Clear();
+                            Singleton<EffectsManager>.Instance.SpawnEnemyDeath(other.transform.position + Vector3.up);
+                            other.Clear();
                         }
                         else
                         {
-                            Instantiate(PostDespawnEffect, rii.transform.position + Vector3.up, PostDespawnEffect.rotation);
+                            Instantiate(PostDespawnEffect, other.transform.position + Vector3.up, PostDespawnEffect.rotation);
                             hasSelectedSpell = true;
 
                             PickedSpellSound.Play(player.transform.position);
@@ -251,9 +251,9 @@ public class ArenaMode : Level
                 yield return null;
             }
 
-            foreach (var ev in rewardInteractibles)
+            foreach (var rewardInteractible in rewardInteractibles)
             {
-                ev.gameObject.SetActive(false);
+                rewardInteractible.gameObject.SetActive(false);
             }
         }
         
@@ -267,14 +267,14 @@ public class ArenaMode : Level
         StartCoroutine(Singleton<MusicPlayer>.Instance.Crossfade(null, 2, false));
         survivalMusicPlayer.Play();        
 
-        player.Health.Modified += (_h, _dmg) =>
+        player.Health.Modified += (health, damageInfo) =>
         {
-            if (_h.IsAlive)
+            if (health.IsAlive)
             {
                 return;
             }
 
-            playerDeathDamage = _dmg;
+            playerDeathDamage = damageInfo;
         };
 
         // Pickup rates used only in this mode.
@@ -289,11 +289,11 @@ public class ArenaMode : Level
         {
             // Copies the index so each closure keeps its own value instead of sharing the loop
             // variable.
-            var _i = i;
+            var index = i;
 
-            Buttons[_i].onClick.AddListener(() =>
+            Buttons[index].onClick.AddListener(() =>
             {
-                selected = shopItems[_i];
+                selected = shopItems[index];
             });
         }
         
