@@ -16,10 +16,10 @@ public class CameraStretchSprite : MonoBehaviour {
     void Update() {
         // Find angle from camera
         Vector3 direction = transform.position - camera.transform.position;
-        Vector3 direction2 = direction.normalized;
+        Vector3 normalizedDirection = direction.normalized;
         // A value in -1 to 1 that is positive when the camera looks down at the sprite. Straight
         // down adds 0.5 to the y scale.
-        float angle = -direction2.y;
+        float angle = -normalizedDirection.y;
         
         transform.localScale = new Vector3(baseScale.x, baseScale.y + angle * 0.5f, baseScale.z);
 

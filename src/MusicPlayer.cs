@@ -12,9 +12,9 @@ public class MusicPlayer : Singleton<MusicPlayer>
     public AudioClip CurrentTrack;
     public event Action<AudioClip> CurrentTrackChanged;
 
-    private bool currentAudioSource = false;
-    public AudioSource CurrentAudioSource => !currentAudioSource ? AudioSourceA : AudioSourceB;
-    public AudioSource NotCurrentAudioSource => !currentAudioSource ? AudioSourceB : AudioSourceA;
+    private bool sourceBIsCurrent = false;
+    public AudioSource CurrentAudioSource => !sourceBIsCurrent ? AudioSourceA : AudioSourceB;
+    public AudioSource NotCurrentAudioSource => !sourceBIsCurrent ? AudioSourceB : AudioSourceA;
 
     private void OnEnable()
     {
@@ -80,7 +80,7 @@ public class MusicPlayer : Singleton<MusicPlayer>
         audioSourceFrom.Stop();
 
         // Swapped only after the fade, so Current stays the fading-out source until then.
-        currentAudioSource = !currentAudioSource;
+        sourceBIsCurrent = !sourceBIsCurrent;
 
         CurrentTrack = music;
         CurrentTrackChanged?.Invoke(CurrentTrack);
