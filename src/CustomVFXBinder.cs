@@ -53,7 +53,7 @@ class CustomVFXBinder : VFXBinderBase
 
         // Disabled targets are removed permanently; setting Enabled back to true doesn't re-add
         // them.
-        Targets.RemoveAll((target) => target == null ||  target == null || !target.Enabled);
+        Targets.RemoveAll((target) => target == null || !target.Enabled);
         count = Targets.Count;
         if (count == 0)
         {
@@ -80,7 +80,7 @@ class CustomVFXBinder : VFXBinderBase
 
             // The row index is the offset in multiples of count: row 0 is i, row 1 is i + count,
             // and so on.
-            pixels[i + 0 * 0] = new Color(bindable.Position.x, bindable.Position.y, bindable.Position.z, 0f);
+            pixels[i] = new Color(bindable.Position.x, bindable.Position.y, bindable.Position.z, 0f);
             pixels[i + count] = new Color(bindable.Velocity.x, bindable.Velocity.y, bindable.Velocity.z, 0f);
             pixels[i + count * 3] = new Color(bindable.Direction.x, bindable.Direction.y, bindable.Direction.z, bindable.VFXRadius);
             pixels[i + count * 2] = bindable.VFXColor;

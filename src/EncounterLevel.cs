@@ -232,7 +232,7 @@ public class EncounterLevel : Level
         var waveCount = WaveCount;
         // Budget moves from MinBudget to MaxBudget across the section, e.g. Min 20, Max 100, depth
         // 5 of length 10 gives 60, then times the run's BudgetMultiplier.
-        var budget = (float)Mathf.RoundToInt(Mathf.Lerp(MinBudget, MaxBudget, Mathf.Clamp01((float)(Depth - Section.StartDepth) / (float)Section.Length))) * Singleton<RunManager>.Instance.Difficulty.BudgetMultiplier;
+        var budget = Mathf.RoundToInt(Mathf.Lerp(MinBudget, MaxBudget, Mathf.Clamp01((float)(Depth - Section.StartDepth) / Section.Length))) * Singleton<RunManager>.Instance.Difficulty.BudgetMultiplier;
         if (options.Difficult)
         {
             // Difficult options triple the budget and add three waves.
@@ -243,7 +243,7 @@ public class EncounterLevel : Level
         for (var i = 0; i < waveCount; i++)
         {
             // Later waves get more: with budget 60 over 3 waves the shares are 20, 22 and 24.
-            var waveBudget = (int)Mathf.RoundToInt((float)budget / waveCount * (1 + (float)i * 0.1f));
+            var waveBudget = Mathf.RoundToInt(budget / waveCount * (1 + i * 0.1f));
             var wave = new WaveData() { Duration = 10 };
             wave.Index = i;
 

@@ -20,7 +20,7 @@ public enum PathTileType
 	Bridge_Ver = 8,
 }
 
-[System.Serializable]
+[Serializable]
 public class PathTile
 {
 	public PathTileType Type;
@@ -101,7 +101,7 @@ public partial class PathLevelGenerator : MonoBehaviour
 
 	public bool EntranceDirection;
 
-	[System.NonSerialized]
+	[NonSerialized]
 	public List<SpawnPoint> SpawnPoints = new List<SpawnPoint>();
 
 	public PathLevelMatcherLibrary MatcherLibrary;
@@ -400,7 +400,7 @@ public partial class PathLevelGenerator : MonoBehaviour
 						if (check.Type == PathTileType.Ground) grounds++;
 						if (check.Type == PathTileType.Pit) pits++;
 
-						if (check.Type == PathTileType.Wall) walls = true ? 1 : 0;
+						if (check.Type == PathTileType.Wall) walls = 1;
 						min = Mathf.Min(min, check.Height);
 					}
 
