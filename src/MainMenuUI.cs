@@ -15,9 +15,9 @@ public class MainMenuUI : MonoBehaviour
     {
         // The settings struct is copied, changed and assigned back, then the feature is rebuilt so
         // it uses the new material.
-        var s = BlitSRF.settings;
-        s.blitMaterial = BlitMaterial;
-        BlitSRF.settings = s;
+        var settings = BlitSRF.settings;
+        settings.blitMaterial = BlitMaterial;
+        BlitSRF.settings = settings;
         BlitSRF.Create();
 
         Loading.gameObject.SetActive(false);

@@ -72,7 +72,7 @@ public class MiniHealthBarUI : MonoBehaviour
         }
     }
 
-    private void OnDeath(Health arg1, DamageInfo arg2)
+    private void OnDeath(Health health, DamageInfo damageInfo)
     {
         if (damageDone > 0)
         {

@@ -33,9 +33,9 @@ public class ModifiableIntNumberUI : MonoBehaviour
 		}
 	}
 
-	private void OnModifiableIntModified(ModifiableInt ModifiableInt, int delta)
+	private void OnModifiableIntModified(ModifiableInt modifiableInt, int delta)
 	{
-		this.destinationAmount = ModifiableInt.Amount;
+		this.destinationAmount = modifiableInt.Amount;
 	}
 
 }

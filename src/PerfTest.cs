@@ -58,10 +58,10 @@ public class PerfTest : MonoBehaviour
         {
             // Spawned within one unit of the player on the flat plane. These are new instances,
             // not pooled ones.
-            var newEne = Instantiate(Enemy, Player.transform.position + Random.insideUnitSphere.FlatY(), Quaternion.identity);
-            enemies.Add(newEne);
+            var enemy = Instantiate(Enemy, Player.transform.position + Random.insideUnitSphere.FlatY(), Quaternion.identity);
+            enemies.Add(enemy);
 
-            newEne.Target = Player.transform;
+            enemy.Target = Player.transform;
         }
     }
 }

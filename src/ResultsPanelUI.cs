@@ -106,8 +106,8 @@ public class ResultsPanelUI : BaseSectionPanelUI
         waitingForGoToLeaderboards++;
         yield return null;
 
-        var ll = SubmitScoreButton.GetComponentInChildren<LocalizedLabel>();
-        ll.Initialize("run_results_submitting_score");
+        var submitLabel = SubmitScoreButton.GetComponentInChildren<LocalizedLabel>();
+        submitLabel.Initialize("run_results_submitting_score");
 
         Platform.Instance.PostScore(lastRunResults.LeaderboardID, lastRunResults.Score, (r) =>
         {
@@ -119,13 +119,13 @@ public class ResultsPanelUI : BaseSectionPanelUI
             if (failed)
             {
                 waitingForGoToLeaderboards--;
-                ll.Initialize("run_results_submit_score");
+                submitLabel.Initialize("run_results_submit_score");
                 StartCoroutine(AddDataText("run_results_error_submitting", ""));
                 SubmitScoreButton.interactable = true;
                 return;
             }
 
-            ll.Initialize("run_results_submitted_score");
+            submitLabel.Initialize("run_results_submitted_score");
             // One successful manual submit switches automatic submission on for later runs.
             Singleton<Settings>.Instance.AutomaticallySubmitScore.Value = true;
 

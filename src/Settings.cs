@@ -45,7 +45,7 @@ public class Settings : Singleton<Settings> {
 		UnityEngine.Rendering.Universal.ScriptableRendererFeature ssaoRenderer = SSAOSRF;
 		UnityEngine.Rendering.Universal.ScriptableRendererFeature rimLightRenderer = RimLightSRF;
 		UnityEngine.Rendering.Universal.ScriptableRendererFeature colorGradeRenderer = ColorGradeSRF;
-		Light l = MainLight;
+		Light mainLight = MainLight;
 		// FromJsonOverwrite replaces the serialized scene references too, so they are kept before
 		// and restored after.
 		JsonUtility.FromJsonOverwrite(json, this);
@@ -54,7 +54,7 @@ public class Settings : Singleton<Settings> {
 		SSAOSRF = ssaoRenderer;
 		RimLightSRF = rimLightRenderer;
 		ColorGradeSRF = colorGradeRenderer;
-		MainLight = l;
+		MainLight = mainLight;
 
 		// Each value is pushed to listeners once after load, before the save handlers are
 		// attached, so loading does not write the file back.

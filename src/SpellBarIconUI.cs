@@ -200,18 +200,18 @@ public class SpellBarIconUI : MonoBehaviour
         }
 
         // One divider between each pair of charges; above seven charges the dividers are dropped.
-        var totalNubs = spell.Stats.Charges.Value - 1;
-        if (totalNubs > 6)
+        var dividerCount = spell.Stats.Charges.Value - 1;
+        if (dividerCount > 6)
         {
-            totalNubs = 0;
+            dividerCount = 0;
         }
 
         // Dividers are repositioned only when their count changes.
-        if(chargeDividers.UpdateChildCount(totalNubs))
+        if(chargeDividers.UpdateChildCount(dividerCount))
         {
             // Spaces the dividers evenly, e.g. 3 charges means 2 dividers at 1/3 and 2/3 of the
             // width.
-            var step = (ChargesRight.position.x - ChargesContainer.position.x) / (totalNubs+1);
+            var step = (ChargesRight.position.x - ChargesContainer.position.x) / (dividerCount+1);
             for (var i = 0; i < chargeDividers.Items.Count; i++)
             {
                 var divider = chargeDividers.Items[i];

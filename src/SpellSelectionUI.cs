@@ -113,19 +113,19 @@ public class SpellSelectionUI : UIContext
                 // Runs once, when the purchased spell is added to the player, and then
                 // unsubscribes itself. An index below zero means no free upgrade, so nothing is
                 // levelled.
-                void f(SpellsAction spells, ComposedSpell spell, int slot)
+                void LevelUpFreeUpgrade(SpellsAction spells, ComposedSpell spell, int slot)
                 {
                     if (selectedSpellInfo.UpgradeIndex < 0)
                         return;
                     spell.Spells = Singleton<RunManager>.Instance.Player.Spells;
                     var spellUpgrades = spell.GetComponents<SpellUpgrade>();
                     spellUpgrades[selectedSpellInfo.UpgradeIndex].LevelUp();
-                    Singleton<RunManager>.Instance.Player.Spells.SpellAdded -= f;
+                    Singleton<RunManager>.Instance.Player.Spells.SpellAdded -= LevelUpFreeUpgrade;
                 }
 
                 // Subscribed before the purchase so it catches the SpellAdded raised while
                 // OnPurchase runs.
-                Singleton<RunManager>.Instance.Player.Spells.SpellAdded += f;
+                Singleton<RunManager>.Instance.Player.Spells.SpellAdded += LevelUpFreeUpgrade;
                 yield return selectedSpellInfo.ShopItem.OnPurchase(Singleton<RunManager>.Instance.Player.Interact);
                 break;
             }

@@ -104,9 +104,9 @@ public class SteamPlatform : Platform
 
     private void GetLeaderboardHandle(string name, Action<SteamLeaderboard_t?> callback)
     {
-        var call2 = SteamUserStats.FindOrCreateLeaderboard(name, ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric);
+        var findCall = SteamUserStats.FindOrCreateLeaderboard(name, ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric);
 
-        SteamCall<LeaderboardFindResult_t>.Call(call2,
+        SteamCall<LeaderboardFindResult_t>.Call(findCall,
             (LeaderboardFindResult_t result, bool ioError) =>
             {
                 Debug.Log("OnLeaderBoardFound (" + name + "): " + result.m_bLeaderboardFound + " : " + result.m_hSteamLeaderboard + " : " + ioError);

@@ -43,9 +43,9 @@ public static class SteamPlatform2
     public static void GetLeaderboardHandle(string name, Action<SteamLeaderboard_t?> callback)
     {
         // Creates the board when it is missing: sorted descending, numeric display.
-        var call2 = SteamUserStats.FindOrCreateLeaderboard(name, ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric);
+        var findCall = SteamUserStats.FindOrCreateLeaderboard(name, ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric);
 
-        SteamCall<LeaderboardFindResult_t>.Call(call2,
+        SteamCall<LeaderboardFindResult_t>.Call(findCall,
             (LeaderboardFindResult_t result, bool ioError) =>
         {
             Debug.Log("OnLeaderBoardFound (" + name + "): " + result.m_bLeaderboardFound + " : " + result.m_hSteamLeaderboard + " : " + ioError);

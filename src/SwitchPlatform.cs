@@ -74,7 +74,7 @@ public class SwitchPlatform : Platform {
 	/// Builds count entries locally; the middle one (index count / 2) is flagged as the local user,
 	/// and scores fall by 6 per rank.
 	/// </summary>
-	void GetLeaderboardEntries2(string leaderboardId, Action<List<LeaderboardEntry>> callback, uint count = 10, bool aroundSelf = false, bool onlyFriends = false) {
+	void GetLocalLeaderboardEntries(string leaderboardId, Action<List<LeaderboardEntry>> callback, uint count = 10, bool aroundSelf = false, bool onlyFriends = false) {
 		List<LeaderboardEntry> entries = new List<LeaderboardEntry>();
 		for (int i = 0; i < count; i++) {
 			LeaderboardEntry entry = new LeaderboardEntry {
@@ -144,9 +144,9 @@ public class SwitchPlatform : Platform {
 				}
 				bool requesting = true;
 				List<LeaderboardEntry> results = null;
-				GetLeaderboardEntries2(request.leaderboardId, r => {
+				GetLocalLeaderboardEntries(request.leaderboardId, entries => {
 					requesting = false;
-					results = r;
+					results = entries;
 				}, request.count, request.aroundSelf, request.onlyFriends);
 				// Waits frame by frame in case the fetch completes asynchronously; the local fetch
 				// calls back immediately, so this loop exits at once.

@@ -29,9 +29,9 @@ public class TooltipFrameUI : Singleton<TooltipFrameUI>
     public void Show(Transform attachTo, string title, string description, string button, bool canInteract)
     {
 
-        var b = StringUtils.WithColor(button, canInteract ? ColorUtils.Cyan : ColorUtils.Pink);
-        var t = StringUtils.WithSize(StringUtils.WithColor(title, canInteract ? ColorUtils.Cyan : ColorUtils.Pink), 1.5f);
-        var text = b + "\n" + t + "\n" + description;
+        var coloredButton = StringUtils.WithColor(button, canInteract ? ColorUtils.Cyan : ColorUtils.Pink);
+        var coloredTitle = StringUtils.WithSize(StringUtils.WithColor(title, canInteract ? ColorUtils.Cyan : ColorUtils.Pink), 1.5f);
+        var text = coloredButton + "\n" + coloredTitle + "\n" + description;
 
         Show(attachTo, text);
     }

@@ -47,16 +47,16 @@ public class WavesUI : MonoBehaviour
 		if (this.currentWave != null)
 		{
 			// Fraction of the wave elapsed, e.g. 15 s into a 30 s wave gives 0.5.
-			float num = (Time.time - this.waveStart) / this.currentWave.Duration;
-			this.ProgressBar.value = num;
+			float progress = (Time.time - this.waveStart) / this.currentWave.Duration;
+			this.ProgressBar.value = progress;
 			for (int i = 0; i < this.icons.Items.Count; i++)
 			{
 				Image image = this.icons.Items[i];
 				// Icons run right to left, so item i stands for wave count-1-i. With 5 waves, item
 				// 0 is wave 4.
-				int num2 = this.icons.Items.Count - 1 - i;
+				int waveIndex = this.icons.Items.Count - 1 - i;
 				image.transform.localPosition = Vector3.Lerp(image.transform.localPosition, Vector3.left * (float)i * this.IconWidth, Time.deltaTime * 10f);
-				image.transform.localScale = Vector3.Lerp(image.transform.localScale, (num2 != this.currentWave.Index) ? Vector3.one : (Vector3.one * (Mathf.Sin(Time.time * 10f) * 0.25f + 1.25f)), Time.deltaTime * 15f);
+				image.transform.localScale = Vector3.Lerp(image.transform.localScale, (waveIndex != this.currentWave.Index) ? Vector3.one : (Vector3.one * (Mathf.Sin(Time.time * 10f) * 0.25f + 1.25f)), Time.deltaTime * 15f);
 			}
 		}
 	}
@@ -66,10 +66,10 @@ public class WavesUI : MonoBehaviour
 		this.icons.UpdateChildCount(count);
 		for (int i = 0; i < this.icons.Items.Count; i++)
 		{
-			int num = this.icons.Items.Count - 1 - i;
+			int waveIndex = this.icons.Items.Count - 1 - i;
 			Image image = this.icons.Items[i];
 			image.gameObject.SetActive(true);
-			if (index == num)
+			if (index == waveIndex)
 			{
 				image.sprite = this.IconPresent;
 				if (this.cacheCount != count)
@@ -80,7 +80,7 @@ public class WavesUI : MonoBehaviour
 				}
 				image.transform.localScale = Vector3.one * 2f;
 			}
-			else if (index > num)
+			else if (index > waveIndex)
 			{
 				image.sprite = this.IconPast;
 			}
