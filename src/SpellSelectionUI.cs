@@ -40,14 +40,12 @@ public class SpellSelectionUI : UIContext
         var infos = new List<SpellSelectionInfo>();
         foreach (ShopItem spell in spells)
         {
-            // Copy kept for the closure, so each button's listener sees its own spell.
-            var spell_ = spell;
             var button = Instantiate(IconPrefab, IconRoot);
             var info = new SpellSelectionInfo() { ShopItem = spell };
             infos.Add(info);
             if (freeUpgradedSpells.Contains(spell))
             {
-                var upgrades = ((IEnumerable<SpellUpgrade>)spell_.GetComponents<SpellUpgrade>()).ToList();
+                var upgrades = spell.GetComponents<SpellUpgrade>().ToList();
                 // The first child of the icon is the free-upgrade badge; it is shown only for
                 // spells that get one.
                 button.transform.GetChild(0).gameObject.SetActive(true);

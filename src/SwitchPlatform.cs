@@ -80,7 +80,7 @@ public class SwitchPlatform : Platform {
 			LeaderboardEntry entry = new LeaderboardEntry {
 				GlobalRank = 100 + i,
 				DisplayName = leaderboardId ?? "",
-				Score = 1000 + (int)(((int)count - i) * 6),
+				Score = 1000 + ((int)count - i) * 6,
 				LocalUser = i == count / 2
 			};
 			entries.Add(entry);
@@ -125,8 +125,7 @@ public class SwitchPlatform : Platform {
 			else if (requests.Count > 0) {
 				LeaderboardRequest request;
 				lock (requests) {
-					int c = requestCountInPeriod;
-					requestCountInPeriod = c + 1;
+					requestCountInPeriod++;
 					// Only the newest queued request is served; every older one gets its callback
 					// invoked with null, so callers must handle a null list.
 					request = requests.Last();

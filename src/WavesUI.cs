@@ -55,7 +55,7 @@ public class WavesUI : MonoBehaviour
 				// Icons run right to left, so item i stands for wave count-1-i. With 5 waves, item
 				// 0 is wave 4.
 				int waveIndex = this.icons.Items.Count - 1 - i;
-				image.transform.localPosition = Vector3.Lerp(image.transform.localPosition, Vector3.left * (float)i * this.IconWidth, Time.deltaTime * 10f);
+				image.transform.localPosition = Vector3.Lerp(image.transform.localPosition, Vector3.left * i * this.IconWidth, Time.deltaTime * 10f);
 				image.transform.localScale = Vector3.Lerp(image.transform.localScale, (waveIndex != this.currentWave.Index) ? Vector3.one : (Vector3.one * (Mathf.Sin(Time.time * 10f) * 0.25f + 1.25f)), Time.deltaTime * 15f);
 			}
 		}
@@ -76,7 +76,7 @@ public class WavesUI : MonoBehaviour
 				{
 					// Raised 16 only when the icon count changed, so Update's lerp slides it down
 					// into place.
-					image.transform.localPosition = Vector3.left * (float)i * this.IconWidth + Vector3.up * 16f;
+					image.transform.localPosition = Vector3.left * i * this.IconWidth + Vector3.up * 16f;
 				}
 				image.transform.localScale = Vector3.one * 2f;
 			}
