@@ -29,7 +29,7 @@ public class ResultsPanelUI : BaseSectionPanelUI
 
     private RunResults lastRunResults;
 
-    private string G(string key) => Singleton<LocalizationManager>.Instance.Get(key);
+    private string Localize(string key) => Singleton<LocalizationManager>.Instance.Get(key);
 
     private void SetupNavigation()
     {
@@ -70,7 +70,7 @@ public class ResultsPanelUI : BaseSectionPanelUI
     public IEnumerator AddDataText(string key, string value)
     {
         yield return new WaitForSecondsRealtime(0.2f);
-        DataText.text += StringUtils.WithColor(value, ColorUtils.Pink) + " " + StringUtils.WithColor(G(key), ColorUtils.DarkPink) + "\n";
+        DataText.text += StringUtils.WithColor(value, ColorUtils.Pink) + " " + StringUtils.WithColor(Localize(key), ColorUtils.DarkPink) + "\n";
         UIUtils.UpdateCanvases(transform);
     }
 
@@ -165,7 +165,7 @@ public class ResultsPanelUI : BaseSectionPanelUI
             yield return SubmitScore();
         }
 
-        yield return AddDataText("difficulty", G(runResults.Difficulty.LocalizationKey));
+        yield return AddDataText("difficulty", Localize(runResults.Difficulty.LocalizationKey));
         if (!runResults.Success && runResults.Level != null && runResults.Level.Section != null)
         {
             yield return AddDataText("run_results_level", $"{runResults.Level.Section.Name}-{runResults.Level.Depth}");

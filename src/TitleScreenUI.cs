@@ -79,7 +79,7 @@ public class TitleScreenUI : UIContext
         for (var i = 0; i < Singleton<GameManager>.Instance.Difficulties.Length; i++)
         {
             // Index copied for the click listener so each button stores its own value in settings.
-            var _d = i;
+            var difficultyIndex = i;
             var difficulty = Singleton<GameManager>.Instance.Difficulties[i];
             if (Singleton<RunManager>.Instance.Difficulty == null || i == Singleton<Settings>.Instance.Difficulty.Value)
                 Singleton<RunManager>.Instance.Difficulty = difficulty;
@@ -92,7 +92,7 @@ public class TitleScreenUI : UIContext
             button.onClick.AddListener(() =>
             {
                 Singleton<RunManager>.Instance.Difficulty = difficulty;
-                Singleton<Settings>.Instance.Difficulty.Value = _d;
+                Singleton<Settings>.Instance.Difficulty.Value = difficultyIndex;
                 updateDifficultyButtons();
             });
             button.GetComponentInChildren<LocalizedLabel>().Initialize(difficulty.LocalizationKey);
