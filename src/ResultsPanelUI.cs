@@ -29,7 +29,7 @@ public class ResultsPanelUI : BaseSectionPanelUI
 
     private RunResults lastRunResults;
 
-    private string G(string key) => Singleton<LocalizationManager>.Instance.Get(key);
+    private string Localize(string key) => Singleton<LocalizationManager>.Instance.Get(key);
 
     private void SetupNavigation()
     {
@@ -70,7 +70,7 @@ public class ResultsPanelUI : BaseSectionPanelUI
     public IEnumerator AddDataText(string key, string value)
     {
         yield return new WaitForSecondsRealtime(0.2f);
-        DataText.text += StringUtils.WithColor(value, ColorUtils.Pink) + " " + StringUtils.WithColor(G(key), ColorUtils.DarkPink) + "\n";
+        DataText.text += StringUtils.WithColor(value, ColorUtils.Pink) + " " + StringUtils.WithColor(Localize(key), ColorUtils.DarkPink) + "\n";
         UIUtils.UpdateCanvases(transform);
     }
 
@@ -106,8 +106,8 @@ public class ResultsPanelUI : BaseSectionPanelUI
         waitingForGoToLeaderboards++;
         yield return null;
 
-        var ll = SubmitScoreButton.GetComponentInChildren<LocalizedLabel>();
-        ll.Initialize("run_results_submitting_score");
+        var submitLabel = SubmitScoreButton.GetComponentInChildren<LocalizedLabel>();
+        submitLabel.Initialize("run_results_submitting_score");
 
         Platform.Instance.PostScore(lastRunResults.LeaderboardID, lastRunResults.Score, (r) =>
         {
@@ -119,13 +119,13 @@ public class ResultsPanelUI : BaseSectionPanelUI
             if (failed)
             {
                 waitingForGoToLeaderboards--;
-                ll.Initialize("run_results_submit_score");
+                submitLabel.Initialize("run_results_submit_score");
                 StartCoroutine(AddDataText("run_results_error_submitting", ""));
                 SubmitScoreButton.interactable = true;
                 return;
             }
 
-            ll.Initialize("run_results_submitted_score");
+            submitLabel.Initialize("run_results_submitted_score");
             // One successful manual submit switches automatic submission on for later runs.
             Singleton<Settings>.Instance.AutomaticallySubmitScore.Value = true;
 
@@ -165,7 +165,7 @@ public class ResultsPanelUI : BaseSectionPanelUI
             yield return SubmitScore();
         }
 
-        yield return AddDataText("difficulty", G(runResults.Difficulty.LocalizationKey));
+        yield return AddDataText("difficulty", Localize(runResults.Difficulty.LocalizationKey));
         if (!runResults.Success && runResults.Level != null && runResults.Level.Section != null)
         {
             yield return AddDataText("run_results_level", $"{runResults.Level.Section.Name}-{runResults.Level.Depth}");

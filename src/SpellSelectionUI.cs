@@ -40,14 +40,12 @@ public class SpellSelectionUI : UIContext
         var infos = new List<SpellSelectionInfo>();
         foreach (ShopItem spell in spells)
         {
-            // Copy kept for the closure, so each button's listener sees its own spell.
-            var spell_ = spell;
             var button = Instantiate(IconPrefab, IconRoot);
             var info = new SpellSelectionInfo() { ShopItem = spell };
             infos.Add(info);
             if (freeUpgradedSpells.Contains(spell))
             {
-                var upgrades = ((IEnumerable<SpellUpgrade>)spell_.GetComponents<SpellUpgrade>()).ToList();
+                var upgrades = spell.GetComponents<SpellUpgrade>().ToList();
                 // The first child of the icon is the free-upgrade badge; it is shown only for
                 // spells that get one.
                 button.transform.GetChild(0).gameObject.SetActive(true);
@@ -113,19 +111,19 @@ public class SpellSelectionUI : UIContext
                 // Runs once, when the purchased spell is added to the player, and then
                 // unsubscribes itself. An index below zero means no free upgrade, so nothing is
                 // levelled.
-                void f(SpellsAction spells, ComposedSpell spell, int slot)
+                void LevelUpFreeUpgrade(SpellsAction spells, ComposedSpell spell, int slot)
                 {
                     if (selectedSpellInfo.UpgradeIndex < 0)
                         return;
                     spell.Spells = Singleton<RunManager>.Instance.Player.Spells;
                     var spellUpgrades = spell.GetComponents<SpellUpgrade>();
                     spellUpgrades[selectedSpellInfo.UpgradeIndex].LevelUp();
-                    Singleton<RunManager>.Instance.Player.Spells.SpellAdded -= f;
+                    Singleton<RunManager>.Instance.Player.Spells.SpellAdded -= LevelUpFreeUpgrade;
                 }
 
                 // Subscribed before the purchase so it catches the SpellAdded raised while
                 // OnPurchase runs.
-                Singleton<RunManager>.Instance.Player.Spells.SpellAdded += f;
+                Singleton<RunManager>.Instance.Player.Spells.SpellAdded += LevelUpFreeUpgrade;
                 yield return selectedSpellInfo.ShopItem.OnPurchase(Singleton<RunManager>.Instance.Player.Interact);
                 break;
             }

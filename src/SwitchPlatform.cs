@@ -74,13 +74,13 @@ public class SwitchPlatform : Platform {
 	/// Builds count entries locally; the middle one (index count / 2) is flagged as the local user,
 	/// and scores fall by 6 per rank.
 	/// </summary>
-	void GetLeaderboardEntries2(string leaderboardId, Action<List<LeaderboardEntry>> callback, uint count = 10, bool aroundSelf = false, bool onlyFriends = false) {
+	void GetLocalLeaderboardEntries(string leaderboardId, Action<List<LeaderboardEntry>> callback, uint count = 10, bool aroundSelf = false, bool onlyFriends = false) {
 		List<LeaderboardEntry> entries = new List<LeaderboardEntry>();
 		for (int i = 0; i < count; i++) {
 			LeaderboardEntry entry = new LeaderboardEntry {
 				GlobalRank = 100 + i,
 				DisplayName = leaderboardId ?? "",
-				Score = 1000 + (int)(((int)count - i) * 6),
+				Score = 1000 + ((int)count - i) * 6,
 				LocalUser = i == count / 2
 			};
 			entries.Add(entry);
@@ -125,8 +125,7 @@ public class SwitchPlatform : Platform {
 			else if (requests.Count > 0) {
 				LeaderboardRequest request;
 				lock (requests) {
-					int c = requestCountInPeriod;
-					requestCountInPeriod = c + 1;
+					requestCountInPeriod++;
 					// Only the newest queued request is served; every older one gets its callback
 					// invoked with null, so callers must handle a null list.
 					request = requests.Last();
@@ -144,9 +143,9 @@ public class SwitchPlatform : Platform {
 				}
 				bool requesting = true;
 				List<LeaderboardEntry> results = null;
-				GetLeaderboardEntries2(request.leaderboardId, r => {
+				GetLocalLeaderboardEntries(request.leaderboardId, entries => {
 					requesting = false;
-					results = r;
+					results = entries;
 				}, request.count, request.aroundSelf, request.onlyFriends);
 				// Waits frame by frame in case the fetch completes asynchronously; the local fetch
 				// calls back immediately, so this loop exits at once.
