@@ -159,7 +159,6 @@ public class Benchmarking : DamageSource {
 		var projectileBursts = 100;
 		var projectileCount = 150;
 		var w100 = new WaitForSeconds(0.1f);
-		var w2 = new WaitForFixedUpdate();
 
 		for (var x = 0; x < projectileBursts; x++) {
 			for (var i = 0; i < projectileCount; i++) {

@@ -49,7 +49,6 @@ public class CameraFade : Singleton<CameraFade> {
         FadeOutAudioClip.Play();
         fading = true;
 
-        Color oldColor = Image.color;
         float time = 0f;
 
         while (time <= 1f) {
@@ -76,7 +75,6 @@ public class CameraFade : Singleton<CameraFade> {
         FadeInAudioClip.Play();
         fading = true;
 
-        Color oldColor = Image.color;
         // Starts at 0.15, so the fade covers about 85% of the duration. Alpha goes from about
         // 0.075 up to 0.5.
         float time = 0.15f;

@@ -34,7 +34,6 @@ public class CameraFollow : Singleton<CameraFollow>
 
         Vector3 position = Bounds.ClosestPoint(desiredPosition) + Offset;
 
-        var deltaPosition = position - Source.position;
         var toPosition = position - transform.position;
 
         velocity += toPosition * Acceleration * Time.deltaTime;

@@ -26,7 +26,6 @@ public class ChaserBehaviour : EnemyBehaviour
     private IEnumerator UpdatePath(Transform target)
     {
         var wfs = new WaitForSeconds(PathUpdateInterval);
-        var self = GetComponent<NavMeshAgent>();
 
         while (true)
         {

@@ -14,8 +14,6 @@ public class PathLevelSpawnPointPlacer : PathLevelGeneratorStep {
   public override void Process(PathLevelGenerator generator, int seed) {
     base.Process(generator, seed);
 
-    XRandom random = new XRandom(seed);
-
     int width = generator.Tiles.GetLength(0);
     int height = generator.Tiles.GetLength(1);
     Matrix4x4 matrix = generator.GetMatrix();

@@ -41,7 +41,6 @@ public class ProjectileManager : Singleton<ProjectileManager> {
 
   void Update() {
     float deltaTime = Time.deltaTime;
-    Bounds bounds = new Bounds(transform.position, Vector3.one * 100);
     RenderParams rp = new RenderParams(ProjectileMaterial);
 
     for (int i = 0; i < projectiles.Count; i += 1023) {

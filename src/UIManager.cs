@@ -71,7 +71,6 @@ public class UIManager : Singleton<UIManager>
     
     void Update()
     {
-        var allowInput = CurrentContext == null || CurrentContext.AllowInput;
         // Player gameplay input is off while any screen is open and comes back once the stack is
         // empty.
         if (Singleton<InputManager>.Instance.Actions.Default.enabled && CurrentContext != null )
