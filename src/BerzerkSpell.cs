@@ -36,20 +36,19 @@ public class BerzerkSpell : SimpleSpell, ISpellInfoStat {
             ComposedSpell.CurrentStateProgress = t / Stats.Duration.Value;
             return false;
         });
-        // Only the spells hasted above lose the modifier, even if the slots changed meanwhile.
-        foreach (var spell in hasted) {
-            if (spell == null) { continue; }
-            spell.Spell.Stats.Cooldown.RemoveModifier(haste);
-            spell.Spell.Stats.FireRate.RemoveModifier(haste);
-            spell.Spell.Stats.RechargeTime.RemoveModifier(haste);
-        }
-        hasted.Clear();
+        RemoveHaste();
         ComposedSpell.Player.Stats.MovementSpeedStat.RemoveModifier(movementModifier);
     }
     /// <summary>
     /// Unequipping mid-buff ends the cast coroutine, so the modifiers are removed here as well.
     /// </summary>
     public override void OnUnequipped(ComposedSpell composedSpell) {
+        RemoveHaste();
+        RunManager.Instance.Player.Stats.MovementSpeedStat.RemoveModifier(movementModifier);
+        base.OnUnequipped(composedSpell);
+    }
+    private void RemoveHaste() {
+        // Only the spells hasted by the cast lose the modifier, even if the slots changed meanwhile.
         foreach (var spell in hasted) {
             if (spell == null) { continue; }
             spell.Spell.Stats.Cooldown.RemoveModifier(haste);
@@ -57,8 +56,6 @@ public class BerzerkSpell : SimpleSpell, ISpellInfoStat {
             spell.Spell.Stats.RechargeTime.RemoveModifier(haste);
         }
         hasted.Clear();
-        RunManager.Instance.Player.Stats.MovementSpeedStat.RemoveModifier(movementModifier);
-        base.OnUnequipped(composedSpell);
     }
     public List<StatInfo> GetSpellStatInfos() {
         List<StatInfo> statInfos = new List<StatInfo>();

@@ -56,20 +56,7 @@ public class SlowMotionSpell : SimpleSpell, ISpellInfoStat
             yield return null;
         }
 
-        // Only the spells hasted above lose the modifier, even if the slots changed meanwhile.
-        foreach (ComposedSpell composed in hasted)
-        {
-            if (composed == null)
-            {
-                continue;
-            }
-
-            composed.Spell.Stats.Cooldown.RemoveModifier(hasteModifier);
-            composed.Spell.Stats.FireRate.RemoveModifier(hasteModifier);
-            composed.Spell.Stats.RechargeTime.RemoveModifier(hasteModifier);
-        }
-
-        Singleton<GameManager>.Instance.TimeScale.RemoveModifier(timeScaleModifier);
+        RemoveModifiers();
     }
 
     /// <summary>
@@ -77,6 +64,13 @@ public class SlowMotionSpell : SimpleSpell, ISpellInfoStat
     /// </summary>
     public override void OnUnequipped(ComposedSpell composedSpell)
     {
+        RemoveModifiers();
+        base.OnUnequipped(composedSpell);
+    }
+
+    private void RemoveModifiers()
+    {
+        // Only the spells hasted by the cast lose the modifier, even if the slots changed meanwhile.
         foreach (ComposedSpell composed in hasted)
         {
             if (composed == null)
@@ -90,7 +84,6 @@ public class SlowMotionSpell : SimpleSpell, ISpellInfoStat
         }
 
         Singleton<GameManager>.Instance.TimeScale.RemoveModifier(timeScaleModifier);
-        base.OnUnequipped(composedSpell);
     }
 
     public List<StatInfo> GetSpellStatInfos()
